@@ -1,0 +1,35 @@
+namespace ZALRELIN.Device
+{
+    using ZALRELIN.Common;
+    using System.Security.Authentication;
+
+    public static class IDeviceAppItemHelper
+    {
+        ///<param name="sourcePath">file full path</param>
+        ///<param name="destFileName">dest to name with ext</param>
+        public static IDeviceAppItem Install(this IAppItemList This, string sourcePath, string destFileName, AppInstallMedia appInstallMedia, bool overwrite, SyncCompletedHandler completed, object userState, out IAsyncTask task) {
+            // Adds a list entry named after the local file, then starts putting the package into
+            // it. The entry is returned at once, and the running task comes back through the out
+            // parameter.
+            FileProvider sourceProvider = new FileProvider(sourcePath);
+            // Zero means no install options; overwrite adds Overwrite.
+            AppInstallOptions options = 0;
+            if (overwrite)
+                options |= AppInstallOptions.Overwrite;
+            IDeviceAppItem appItem = This.Add(sourceProvider.Name);
+            task = appItem.Put(sourceProvider, appInstallMedia,options,completed, userState);
+            return appItem;
+        }
+
+        ///<param name="sourcePath">file full path</param>
+        ///<param name="destFileName">dest to name with ext</param>
+        public static IAsyncTask Write(this IDeviceAppItem This, string sourcePath, string destFileName, AppInstallMedia appInstallMedia, bool overwrite, SyncCompletedHandler completed, object userState)
+        {
+            // Same option mapping as Install, but for an app item that already exists.
+            AppInstallOptions options = 0;
+            if (overwrite)
+                options |= AppInstallOptions.Overwrite;
+            return This.Put(new FileProvider(sourcePath),appInstallMedia,options,completed, userState);
+        }
+    }
+}

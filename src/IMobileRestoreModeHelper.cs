@@ -1,0 +1,37 @@
+using ZALRELIN.Common;
+using ZALRELIN.Common.Data;
+using ZALRELIN.Serialization;
+using ZALRELIN.Tasks;
+using ZALRELIN.Device.Base;
+using ZALRELIN.Device.Dal.Restore;
+using System.Runtime.InteropServices.ComTypes;
+using ZALRELIN.Message;
+using System.Runtime.ConstrainedExecution;
+using System.Runtime.CompilerServices;
+
+namespace ZALRELIN.Device
+{
+    public static class IMobileRestoreModeHelper
+    {
+        /// <summary>
+        /// Forwards to RestoreManager, which must be non-null.
+        /// </summary>
+        public static IAsyncTask GetRestoreTask(this IMobileRestoreMode This, bool commit, SyncCompletedHandler completed, object userState)
+        {
+            return This.RestoreManager.GetRestoreTask(commit, completed, userState);
+        }
+
+        public static bool EnterRestoreMode(this IMobileRestoreMode This)
+        {
+            return This.RestoreManager.EnterRestoreMode();
+        }
+
+        /// <summary>
+        /// By default waits for pending work to finish before leaving restore mode.
+        /// </summary>
+        public static bool LeaveRestoreMode(this IMobileRestoreMode This, bool waitdone = true)
+        {
+            return This.RestoreManager.LeaveRestoreMode(waitdone);
+        }
+    }
+}
