@@ -26,8 +26,9 @@ namespace ZALRELIN.Device
 
         public bool IsRecovered
         {
-            // Reads as true when any of the three specific recovered flags is set.
-            get { return (this.RecoveryState & (RecoveryDataItemState.RecoveredDisconnect | RecoveryDataItemState.RecoveredEmpty | RecoveryDataItemState.RecoveredNew)) != 0; }
+            // Reads as true when Recovered, which the setter sets, or any of the three specific
+            // recovered flags is set.
+            get { return (this.RecoveryState & (RecoveryDataItemState.Recovered | RecoveryDataItemState.RecoveredDisconnect | RecoveryDataItemState.RecoveredEmpty | RecoveryDataItemState.RecoveredNew)) != 0; }
             set
             {
                 if (value)

@@ -205,7 +205,7 @@ namespace ZALRELIN.Device
                 StreamProvider s = this.bufferedSource;
                 if (s == null)
                 {
-                    Stream stream = this.sourceMedia.Open(Common.FileStreamAccess.Read, options);
+                    Stream stream = this.sourceMedia.Open(FileStreamAccess.Read, options);
                     if (stream != null)
                     {
                         if (!this.buffered
@@ -276,7 +276,7 @@ namespace ZALRELIN.Device
                 if (this.buffered)
                     return StreamBufferedLevel.Full;
                 else
-                    return StreamBufferedLevel.No;
+                    return StreamBufferedLevel.None;
             }
         }
 

@@ -37,11 +37,9 @@ namespace ZALRELIN.Device
         {
             this.fileInfo = new FileInfo(fullName ?? String.Empty);
             this.fileName = fileInfo.Name;
-            this.mimeType = mimeType;
-            // This test reads the parameter, not the field, so the MIME type stored in the field
-            // stays empty while only the media type uses the derived value.
             if (String.IsNullOrEmpty(mimeType) && !String.IsNullOrEmpty(fileName))
                 mimeType = MimeTypes.MimeTypeByFileName(fileName);
+            this.mimeType = mimeType;
             this.mediaType = MediaTypeHelper.MediaTypeByMimeType(mimeType);
         }
 

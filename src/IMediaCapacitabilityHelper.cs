@@ -1,6 +1,7 @@
 namespace ZALRELIN.Device
 {
     using System;
+    using System.IO;
     using System.Text;
     using System.Collections.Generic;
     using ZALRELIN.Common;

@@ -1,11 +1,6 @@
 using ZALRELIN.Common;
-using ZALRELIN.Common.Data;
-using ZALRELIN.Serialization;
-using ZALRELIN.Tasks;
 using ZALRELIN.Device.Base;
-using ZALRELIN.Device.Dal.Restore;
 using System.Runtime.InteropServices.ComTypes;
-using ZALRELIN.Message;
 using System.Runtime.ConstrainedExecution;
 using System.Runtime.CompilerServices;
 

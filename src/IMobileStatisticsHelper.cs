@@ -45,10 +45,14 @@ namespace ZALRELIN.Device
 
             /// <summary>
             /// Adopts a task that is already running by hooking OnLoaded to its Completed event.
+            /// The loader is registered first, so a task that has already ended removes it again.
             /// </summary>
             public SyncLoader(IMobileStatistics readSync, IAsyncTask loadTask) {
                 this.readSync = readSync;
                 this.loadTask = loadTask;
+                lock (syncRoot) {
+                    loaders[readSync] = this;
+                }
                 if (loadTask != null)
                     loadTask.Completed += this.OnLoaded;
             }
@@ -161,11 +165,8 @@ namespace ZALRELIN.Device
             return loader.Load(completed, userState);
         }
 
-        internal static IAsyncTask AddLoader(IMobileStatistics This, IAsyncTask loadTask, SyncCompletedHandler completed, object userState) {
+        internal static IAsyncTask AddLoader(this IMobileStatistics This, IAsyncTask loadTask, SyncCompletedHandler completed, object userState) {
             SyncLoader loader = new SyncLoader(This, loadTask);
-            lock (syncRoot) {
-                loaders[This] = loader;
-            }
 
             return loader.Load(completed, userState);
         }
@@ -174,7 +175,7 @@ namespace ZALRELIN.Device
         /// Registers the callback on the running loader and returns its task, or returns null when
         /// nothing is loading.
         /// </summary>
-        internal static IAsyncTask GetLoadTask(IMobileStatistics This, SyncCompletedHandler completed, object userState) {
+        internal static IAsyncTask GetLoadTask(this IMobileStatistics This, SyncCompletedHandler completed, object userState) {
             lock (syncRoot) {
                 SyncLoader loader;
                 if (loaders.TryGetValue(This, out loader)) {

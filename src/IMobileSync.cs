@@ -1,10 +1,5 @@
 using ZALRELIN.Common;
-using ZALRELIN.Common.Data;
-using ZALRELIN.Serialization;
-using ZALRELIN.Tasks;
 using ZALRELIN.Device.Base;
-using ZALRELIN.Device.Dal.Backup;
-using ZALRELIN.Message;
 
 namespace ZALRELIN.Device
 {

@@ -1,10 +1,5 @@
 using ZALRELIN.Common;
-using ZALRELIN.Common.Data;
-using ZALRELIN.Serialization;
-using ZALRELIN.Tasks;
 using ZALRELIN.Device.Base;
-using ZALRELIN.Device.Dal.Backup;
-using ZALRELIN.Message;
 
 namespace ZALRELIN.Device
 {
@@ -19,10 +14,9 @@ namespace ZALRELIN.Device
             IAsyncTask task = This.GetLoadTask(completed, userState);
             if (task == null)
             {
-                if (This.StatItem.IsDirtied) // 未加载
+                if (!This.StatItem.IsDirtied) // 已加载
                 {
-                    // WhenNeed skips the reload and completes through a dummy task. Note this
-                    // happens only on the dirtied branch; a clean StatItem always reloads.
+                    // WhenNeed skips the reload and completes through a dummy task.
                     if (loadKind == SyncLoadKind.WhenNeed)
                     {
                         DummyAsyncTask dummyTask = new DummyAsyncTask(true, completed, userState);
@@ -35,7 +29,7 @@ namespace ZALRELIN.Device
                         task = This.AddLoader(task, completed, userState);
                     }
                 }
-                else // 已加载
+                else // 未加载
                 {
                     task = This.LoadStat(loadWay, completed, userState);
                     task = This.AddLoader(task, completed, userState);

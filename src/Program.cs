@@ -12,6 +12,7 @@ namespace ZALRELIN
 		// Each data kind adds its command here.
 		static readonly Dictionary<string, Func<string[], int>> Commands = new Dictionary<string, Func<string[], int>>(StringComparer.OrdinalIgnoreCase)
 		{
+			{ "info", Info },
 		};
 
 		public static int Main(string[] args)

@@ -1,7 +1,6 @@
 using System;
 using ZALRELIN.Common;
 using ZALRELIN.Device.Base;
-using ZALRELIN.Multimedia;
 
 namespace ZALRELIN.Device.Backup
 {

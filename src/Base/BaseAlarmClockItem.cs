@@ -1,7 +1,7 @@
 using ZALRELIN.Device;
 using ZALRELIN.Device.MobileDevices;
 using ZALRELIN.Tasks;
-using WUL.Localization;
+using ZALRELIN.Localization;
 
 namespace ZALRELIN.Device.Base
 {

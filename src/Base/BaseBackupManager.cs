@@ -1,7 +1,6 @@
 using System;
 
 namespace ZALRELIN.Device.Base {
-    using Tasks;
 
     /// <summary>
     /// Reference-counted backup mode: nested enter calls share one session, and only the last leave

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using ZALRELIN.Common.Data;
-using ZALRELIN.Common.Xml;
-using ZALRELIN.Device.Telephony;
 
 namespace ZALRELIN.Device.Base
 {

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using ZALRELIN.Common;
-using ZALRELIN.Device.IO;
 
 namespace ZALRELIN.Device.Base
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using WUL.Localization;
+using ZALRELIN.Localization;
 using ZALRELIN.Device;
 using ZALRELIN.Device.MobileDevices;
 using ZALRELIN.Common;

@@ -23,13 +23,13 @@ namespace ZALRELIN.Device.Base
         }
 
         /// <summary>
-        /// When embedded data exists a worker task is started, yet the base method is still called
-        /// and its task returned, so both may write to the same storage.
+        /// When embedded data exists a worker task writes it; otherwise the base method's task is
+        /// returned.
         /// </summary>
         public override IAsyncTask GetThumbnail(IFileConsumer storage, Size resolution, SyncCompletedHandler completed, object userState)
         {
             if (this.Record.data != null)
-                AsyncTask.NewTask(string.Empty, this.GetThumbnailWorker, storage, resolution, completed, userState);
+                return AsyncTask.NewTask(string.Empty, this.GetThumbnailWorker, storage, resolution, completed, userState).Start(ExpectTaskState.Start);
 
             return base.GetThumbnail(storage, resolution, completed, userState);
         }

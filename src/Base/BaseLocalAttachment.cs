@@ -78,7 +78,7 @@ namespace ZALRELIN.Device.Base
 
         #region IThumbnailMedia 成员
 
-        public IAsyncTask GetThumbnail(IFileConsumer destStream, Size resolution, SyncCompletedHandler completed, object userState)
+        public virtual IAsyncTask GetThumbnail(IFileConsumer destStream, Size resolution, SyncCompletedHandler completed, object userState)
         {
             // Returns null when neither the thumbnail nor the local file exists.
             if (File.Exists(Record.localthumb))

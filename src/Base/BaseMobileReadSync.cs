@@ -1,5 +1,4 @@
 namespace ZALRELIN.Device.Base {
-    using Tasks;
 
     /// <summary>
     /// Base for read-only loading: subclasses supply OnLoad, and this class tracks sync state and a

@@ -1,8 +1,5 @@
 using System;
 using System.Security.Cryptography;
-using ZALRELIN.Common.Data;
-using ZALRELIN.Common.IO;
-using ZALRELIN.Common.Xml;
 using ZALRELIN.Common;
 
 namespace ZALRELIN.Device.Base

@@ -21,7 +21,7 @@ namespace ZALRELIN.Device.Base
 		/// </summary>
 		public new ISmsThread Find(string[] numbers)
 		{
-			return base.Find(numbers);
+			return (ISmsThread)base.Find(numbers);
 		}
 	}
 }

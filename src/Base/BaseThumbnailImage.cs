@@ -54,7 +54,7 @@ namespace ZALRELIN.Device.Base
             {
                 if (image.GetThumbnail(destStream, new Size(256, 256), null, null).WaitDone() && destStream.Length > 0)
                 {
-                    using (var iconStream = source.OpenRead())
+                    using (var iconStream = destStream.OpenRead())
                     {
                         var length = (int)iconStream.Length;
                         thumbnaildata = new byte[length];

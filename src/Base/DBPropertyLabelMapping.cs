@@ -118,7 +118,7 @@ namespace ZALRELIN.Device.Base
             string name = label;
             if (string.IsNullOrEmpty(label))
             {
-                name = WUL.Localization.ML.GetText("INF_Other", "Other");
+                name = ZALRELIN.Localization.ML.GetText("INF_Other", "Other");
             }
             else
             {
@@ -171,7 +171,7 @@ namespace ZALRELIN.Device.Base
             }
             else if (string.IsNullOrEmpty(label))
             {
-                name = WUL.Localization.ML.GetText("INF_Other", "Other");
+                name = ZALRELIN.Localization.ML.GetText("INF_Other", "Other");
             }
             else
             {

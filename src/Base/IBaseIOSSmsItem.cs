@@ -1,5 +1,4 @@
 using ZALRELIN.Common;
-using ZALRELIN.Device.Media;
 
 namespace ZALRELIN.Device.Base
 {

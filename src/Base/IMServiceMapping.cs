@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace ZALRELIN.Device.Base
@@ -44,7 +45,7 @@ namespace ZALRELIN.Device.Base
             LabelType2LabelName.Add(PropertyLabelId.AIM,"AIM");
             LabelType2LabelName.Add(PropertyLabelId.MSN,"MSN");
             LabelType2LabelName.Add(PropertyLabelId.Yahoo,"Yahoo");
-            LabelType2LabelName.Add(PropertyLabelId.ICQ, "ICO");
+            LabelType2LabelName.Add(PropertyLabelId.ICQ, "ICQ");
             LabelType2LabelName.Add(PropertyLabelId.GoogleTalk,"GoogleTalk");
             LabelType2LabelName.Add(PropertyLabelId.Facebook, "Facebook");
             LabelType2LabelName.Add(PropertyLabelId.Gadu, "GaduGadu");
@@ -75,7 +76,7 @@ namespace ZALRELIN.Device.Base
 
             labelType2String.Add(PropertyLabelId.Mother, "mother");
             labelType2String.Add(PropertyLabelId.Father, "father");
-            labelType2String.Add(PropertyLabelId.Parent, "parent,");
+            labelType2String.Add(PropertyLabelId.Parent, "parent");
             labelType2String.Add(PropertyLabelId.Brother, "brother");
             labelType2String.Add(PropertyLabelId.Sister, "sister");
             labelType2String.Add(PropertyLabelId.Child, "child");

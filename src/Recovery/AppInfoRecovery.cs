@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
+using System.IO;
 using ZALRELIN.Common;
 using ZALRELIN.Device;
 using ZALRELIN.Device.Backup;
@@ -355,8 +356,8 @@ namespace ZALRELIN.Device.Recovery
             record.localpath = pchRealLocalPath;
             // The size is taken from the local copy if it exists; otherwise fileSize is left as it
             // was.
-            System.IO.FileInfo fileinfo = new System.IO.FileInfo(record.localpath);
-            if (fileinfo.Exists)
+            System.IO.FileInfo fileinfo = String.IsNullOrEmpty(record.localpath) ? null : new System.IO.FileInfo(record.localpath);
+            if (fileinfo != null && fileinfo.Exists)
             {
                 record.fileSize = fileinfo.Length;
             }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using ZALRELIN.Common;
-using WUL.Localization;
+using ZALRELIN.Localization;
 namespace ZALRELIN.Device.Base.Photos
 {
     //------------------------------------------------------------------------------

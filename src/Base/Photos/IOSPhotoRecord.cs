@@ -1,6 +1,6 @@
 using System;
 using ZALRELIN.Common;
-using WUL.Localization;
+using ZALRELIN.Localization;
 using WUL.Zip;
 
 namespace ZALRELIN.Device.Base.Photos

@@ -11,7 +11,7 @@ using ZALRELIN.Common;
 using ZALRELIN.Common.Data;
 using ZALRELIN.Serialization;
 using System.Reflection;
-using WUL.Localization;
+using ZALRELIN.Localization;
 using ZALRELIN.Conversion;
 
 namespace ZALRELIN.Device.Base.Photos

@@ -53,9 +53,10 @@ namespace ZALRELIN.Common.Data
                     This.Serialize(This.ObjType, currentData, row);
                     break;
                 case DataItemState.Deleted:
-                    // The row is filled first and then deleted, so its original values can supply
-                    // the key for the DELETE.
+                    // The row is filled and accepted first, then deleted, so its original values can
+                    // supply the key for the DELETE.
                     This.Serialize(This.ObjType, currentData, row);
+                    row.AcceptChanges();
                     row.Delete();
                     break;
                 case DataItemState.Modified:

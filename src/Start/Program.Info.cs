@@ -1,0 +1,27 @@
+using System;
+using ZALRELIN.Device.Base;
+
+namespace ZALRELIN
+{
+	public static partial class Program
+	{
+		/// <summary>
+		/// info &lt;backup&gt;: the backup's device from its Info.plist.
+		/// </summary>
+		static int Info(string[] args)
+		{
+			if (args.Length < 2)
+			{
+				Console.WriteLine("usage: Backend.exe info <backup>");
+				return 2;
+			}
+			var storage = new IOSBackupStorage(args[1]);
+			Console.WriteLine("name: " + storage.Name);
+			Console.WriteLine("product type: " + storage.ProductType);
+			Console.WriteLine("iOS version: " + storage.ProductVersion);
+			Console.WriteLine("serial number: " + storage.SerialNumber);
+			Console.WriteLine("UDID: " + storage.UniqueDeviceID);
+			return 0;
+		}
+	}
+}
