@@ -11,10 +11,7 @@ namespace ZALRELIN
 		static int Info(string[] args)
 		{
 			if (args.Length < 2)
-			{
-				Console.WriteLine("usage: Backend.exe info <backup>");
-				return 2;
-			}
+				return Usage("info <backup>");
 			var storage = new IOSBackupStorage(args[1]);
 			Console.WriteLine("name: " + storage.Name);
 			Console.WriteLine("product type: " + storage.ProductType);
