@@ -8,6 +8,8 @@ namespace ZALRELIN.Device
     public enum MediaType
     {
         None = 0,
+        Unknown = None,
+        Unknow = None,
         Audio = 1,
         Video = 2,
         Text = 3,
@@ -33,8 +35,6 @@ namespace ZALRELIN.Device
         VirusText = 16,
         Other = 17,
         OTHER = Other,
-        Unknown = 18,
-        Unknow = Unknown,
     }
 
     [Flags]
