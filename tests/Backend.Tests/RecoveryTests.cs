@@ -127,25 +127,21 @@ namespace ZALRELIN.Tests
 		[Fact]
 		public void ScanAnswersByWhetherPathIsDatabase()
 		{
-			string db = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".sqlite");
-			using (var connection = new SQLiteConnection("Data Source=" + db))
+			using (var folder = new TestBackup())
 			{
-				connection.Open();
-				using (var command = new SQLiteCommand("CREATE TABLE t (a INTEGER)", connection))
-					command.ExecuteNonQuery();
-			}
-			try
-			{
-				int found = 0;
-				AppRecover.ScanItemCallBack<DRPicAttachment> callback = (item, percent) => found++;
-				Assert.Equal(ScanResult.Successe, AppRecover.Scan(db, callback, AppRecover.ScanType.All, AppRecover.ScanDBType.ALL));
-				Assert.Equal(ScanResult.ScanError, AppRecover.Scan(db + ".missing", callback, AppRecover.ScanType.All, AppRecover.ScanDBType.ALL));
-				Assert.Equal(0, found);
-			}
-			finally
-			{
+				string db = folder.Local("app.sqlite");
+				using (var connection = new SQLiteConnection("Data Source=" + db))
+				{
+					connection.Open();
+					using (var command = new SQLiteCommand("CREATE TABLE t (a INTEGER)", connection))
+						command.ExecuteNonQuery();
+				}
 				SQLiteConnection.ClearAllPools();
-				File.Delete(db);
+				string output;
+				Assert.Equal(0, TestBackup.Run(out output, "scan", db));
+				Assert.Equal("scan: Successe, 0 records", output.Trim());
+				Assert.NotEqual(0, TestBackup.Run(out output, "scan", db + ".missing"));
+				Assert.Equal("scan: ScanError, 0 records", output.Trim());
 			}
 		}
 	}
