@@ -55,5 +55,13 @@ namespace ZALRELIN.Device.Base
                 base.Record.uuid = value;
             }
         }
+
+        /// <summary>
+        /// A reminder is written through its store (IReminderDB.UpdateItem), not on its own.
+        /// </summary>
+        IAsyncTask IMobileItemSync.Save(SyncItemCompletedHandler completed, object userState)
+        {
+            throw new System.NotSupportedException();
+        }
     }
 }

@@ -1,12 +1,6 @@
 using System;
 using System.ComponentModel;
 
-using ZALRELIN.Data.Base;
-using ZALRELIN.Data.Interfaces;
-using ZALRELIN.Data.Interfaces.Collections;
-using ZALRELIN.Device.Base.Collections;
-using ZALRELIN.Device.Interfaces;
-using ZALRELIN.Helpers;
 
 namespace ZALRELIN.Device.Base {
   /// <summary>

@@ -13,7 +13,7 @@ namespace ZALRELIN.Device.Base
     public class CalendarDB : ICalendarDB, IDisposable
     {
         const string SELECT_CALENDAR_ITEM = "select a.RowId as ID,a.summary,a.description,a.start_tz,cast(a.start_date as double) as start_date,cast(a.end_date as double) as end_date,a.all_day,a.calendar_id,a.url,a.birthday_id,a.hidden,a.availability, a.has_recurrences,a.has_attendees,a.priority,cast(a.due_date as double) as due_date,a.due_all_day,cast(a.completion_date as double) as completion_date,a.birthday_id, a.orig_item_id,cast(a.orig_date as double) as orig_date, b.Title as Location,c.Frequency,c.Interval,cast(c.End_date as double) as Recurrence_End_Date,d.title as calendarName,c.count as Recurrence_Cout,c.week_start as weekStart,c.specifier as specifier,p.status as invite_status from CalendarItem a left join location b on a.ROWID=b.item_owner_id left join Recurrence c on a.ROWID=c.owner_id left join Calendar d on a.calendar_id=d.ROWID left join Participant as p on a.self_attendee_id=p.[ROWID]";
-        const string SELECT_ALARM = "select ROWID as ID,Trigger_Date,Trigger_interval,Type,Owner_Id,Proximity,Disabled from Alarm where Owner_Id=@Owner_Id";
+        const string SELECT_ALARM = "select ROWID as ID,Trigger_Date,Trigger_interval,Type,Owner_Id,Proximity,Disabled from Alarm where Owner_Id=@Owner_id";
         const string SELECT_ALART_IOS9 = "select ROWID as ID,Trigger_Date,Trigger_interval,Type,calendaritem_owner_id as Owner_Id,Proximity,Disabled from Alarm where calendaritem_owner_id=@Owner_id";
         /// <summary>
         /// Only calendars whose supported entity type is 4 or 0 are listed; 4 is also the value
@@ -26,6 +26,8 @@ namespace ZALRELIN.Device.Base
         const string INSERT_RECURRENCE = "INSERT INTO Recurrence(frequency,interval,week_start,count,end_date,owner_id,UUID) " +
             " VALUES(@frequency,@interval,7,0,@end_date,@owner_id,@UUID)";
         const string INSERT_ALARM = "INSERT INTO Alarm(trigger_interval,type,owner_id,external_id,UUID,proximity,disabled,location_id) " +
+            " VALUES(@trigger_interval,0,@owner_id,@UUID,@UUID,0,0,0)";
+        const string INSERT_ALARM_IOS9 = "INSERT INTO Alarm(trigger_interval,type,calendaritem_owner_id,external_id,UUID,proximity,disabled,location_id) " +
             " VALUES(@trigger_interval,0,@owner_id,@UUID,@UUID,0,0,0)";
         const string INSERT_EVENT = "INSERT INTO CalendarItem(summary,location_id,description,start_date,start_tz,end_date,all_day,calendar_id,orig_item_id,organizer_id,self_attendee_id, status,availability,privacy_level,url,sequence_num,birthday_id,modified_properties,external_tracking_status,unique_identifier,hidden, has_recurrences,has_attendees,UUID,entity_type,priority,due_all_day,creation_date) values(@summary,0,@description,@start_date,null,@end_date,@all_day,@calendar_id,0,0,0,0,0,0,@url,0,0,0,0,@unique_identifier,0, @has_recurrences,@has_attendees,@UUID,2,0,@due_all_day,@creation_date)";
         const string INSERT_OCCURRENCE = "INSERT INTO OccurrenceCache(day,event_id,calendar_id,store_id,occurrence_date,occurrence_start_date,occurrence_end_date) " +
@@ -367,7 +369,7 @@ namespace ZALRELIN.Device.Base
                 SQLiteParameter pEndDate = new SQLiteParameter("@end_date", cEvent.EndTime.ToEpoch2001());
                 SQLiteParameter pAllDay = new SQLiteParameter("@all_day", cEvent.AllDay ? 1 : 0);
                 SQLiteParameter pCalendarId = new SQLiteParameter("@calendar_id", calendarId);
-                SQLiteParameter pUrl = new SQLiteParameter("@url", cEvent.Notes);
+                SQLiteParameter pUrl = new SQLiteParameter("@url", CalendarCommon.UrlEncode(cEvent.Notes, System.Text.Encoding.UTF8));
                 SQLiteParameter pUniqueIdentifier = new SQLiteParameter("@unique_identifier", Guid.NewGuid().ToString().ToUpper());
                 SQLiteParameter pHasRecurrences = new SQLiteParameter("@has_recurrences", (cEvent.Repeat == CalendarEventRepeatType.None) ? 0 : 1);
                 // These two parameters are created with only a type and no value, so their columns
@@ -470,7 +472,8 @@ namespace ZALRELIN.Device.Base
                         SQLiteParameter pTrigger = new SQLiteParameter("@trigger_interval", reminder.Minutes * 60);
                         SQLiteParameter pOwnerId = new SQLiteParameter("@owner_id", eventId);
                         SQLiteParameter pGuid = new SQLiteParameter("@UUID", Guid.NewGuid().ToString().ToUpper());
-                        int nTempcount = SQLHelper.ExecuteNonQuery(INSERT_ALARM, pTrigger, pOwnerId, pGuid);
+                        // From iOS 9 the alarm's owner is calendaritem_owner_id, as GetEventReminders reads it.
+                        int nTempcount = SQLHelper.ExecuteNonQuery(osVersion.Major >= 9 ? INSERT_ALARM_IOS9 : INSERT_ALARM, pTrigger, pOwnerId, pGuid);
                         // Keeps inserting the remaining reminders after one fails but reports
                         // false overall. Null or empty reminder lists succeed with no rows.
                         b = b && (nTempcount > 0);

@@ -185,6 +185,14 @@ namespace ZALRELIN.Device.Base
                 case DataItemState.Add:
                     {
                         string ins = RemindersSql.InsertRemindersItem;
+                        // The item's list is a title; the row takes the list's ROWID, and a list
+                        // missing from the store is added.
+                        object listid = helper.ExecuteScalar(RemindersSql.SelectReminderList, new SQLiteParameter("@title", item.List));
+                        if (listid == null)
+                        {
+                            helper.ExecuteNonQuery(RemindersSql.InsertRemindersList, new SQLiteParameter("@title", item.List), new SQLiteParameter("@uuid", Guid.NewGuid().ToString().ToUpper()));
+                            listid = helper.GetLastInsertRowId();
+                        }
 
                         newid = helper.ExecuteNonQuery(ins,
                             new SQLiteParameter("@title", item.Title),
@@ -197,8 +205,9 @@ namespace ZALRELIN.Device.Base
                             new SQLiteParameter("@allday", false),
                             new SQLiteParameter("@uid", item.UID),
                             new SQLiteParameter("@uuid", item.UUID),
-                            new SQLiteParameter("@reminderlistid", item.List),
-                            new SQLiteParameter("@recurrences", item));
+                            new SQLiteParameter("@reminderlistid", listid),
+                            new SQLiteParameter("@recurrences", item.Repeat != ReminderRepeatType.None),
+                            new SQLiteParameter("@priority", (int)item.Priority));
                     }
                     break;
                 case DataItemState.Update:
@@ -214,10 +223,10 @@ namespace ZALRELIN.Device.Base
 
         public int ClearAll()
         {
-            // Above 13, the whole object table and its cloud state are emptied, which includes
+            // From 13, the whole object table and its cloud state are emptied, which includes
             // lists, alarms and accounts. Other versions delete only reminder items and custom
             // lists. The method always returns 0.
-            if (version.Major > 13)
+            if (version.Major >= 13)
             {
                 helper.ExecuteNonQuery("delete from ZREMCDOBJECT");
                 helper.ExecuteNonQuery("delete from ZREMCKCLOUDSTATE");
