@@ -608,9 +608,9 @@ and a.[raw_contact_id]=@contact_id";
             [Obfuscation]
             public long contact_last_updated_timestamp;
             [Obfuscation]
-            public String photo_url;
+            public String photo_uri;
             [Obfuscation]
-            public String photo_thumb_url;
+            public String photo_thumb_uri;
             #endregion
 
             public void Fill(BaseContactRecord record)
@@ -632,8 +632,9 @@ and a.[raw_contact_id]=@contact_id";
                 // Any nonzero starred value counts as starred.
                 record.starred = this.starred != 0;
                 record.ringtone = this.custom_ringtone;
-                // The icon is taken from photo_url, not from icondata.
-                record.icon = this.photo_url;
+                // The icon is taken from photo_uri; the picture bytes from icondata.
+                record.icon = this.photo_uri;
+                record.icondata = this.icondata;
 
                 // Creation and last-write times are both set from the one stored timestamp.
                 record.creationTime = record.lastWriteTime = DateTimeUtils.DateTimeFrom1970((double)this.contact_last_updated_timestamp);
