@@ -7,8 +7,6 @@ using System.Data.SQLite;
 using System.Reflection;
 using ZALRELIN.Common;
 using ZALRELIN.Common.Data;
-using ZALRELIN.Iphone.SMS;
-using ZALRELIN.Multimedia;
 
 namespace ZALRELIN.Device.Base.SMS
 {
@@ -150,9 +148,9 @@ namespace ZALRELIN.Device.Base.SMS
 		{
 			get
 			{
-				// Counts rows of the mms table; with recoverOnly only rows marked deleted are
+				// Counts rows of the sms table; with recoverOnly only rows marked deleted are
 				// counted.
-				string sql="select count(*) from mms";
+				string sql="select count(*) from sms";
 				if(recoverOnly)
 				{
 					sql+=" where isdeleted";
@@ -511,7 +509,7 @@ namespace ZALRELIN.Device.Base.SMS
 					{
 						filename=filename.Substring(0,248);
 					}
-					record.path=System.IO.UnixPath.Combine("/var/mobile/",filename.Substring(1));
+					record.path=System.IO.UnixPath.Combine("/var/mobile/",filename.Substring(1).TrimStart('/'));
 				}
 				else
 				{

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using ZALRELIN.Common;
-using AddrBook = ZALRELIN.Device.Base.Contacts;
-using ZALRELIN.Utilities;
 
 namespace ZALRELIN.Device.Base.SMS
 {

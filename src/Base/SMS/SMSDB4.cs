@@ -7,7 +7,6 @@ using System.Reflection;
 using ZALRELIN.Common;
 using ZALRELIN.Common.Data;
 using System.Runtime.CompilerServices;
-using ZALRELIN.MobileDevice;
 using ZALRELIN.Serialization;
 using System.Xml.Serialization;
 using System.Text;
@@ -351,6 +350,7 @@ namespace ZALRELIN.Device.Base.SMS
 			{
 				System.Data.SQLite.SQLiteFunctionHelper.SafeRegisterFunction(typeof(read));
 			    System.Data.SQLite.SQLiteFunctionHelper.SafeRegisterFunction(typeof(delete_attachment_path));
+			    System.Data.SQLite.SQLiteFunctionHelper.SafeRegisterFunction(typeof(before_delete_attachment_path));
 			}
 		}
 
@@ -619,7 +619,7 @@ namespace ZALRELIN.Device.Base.SMS
 						// not inserted again. A null Numbers throws here.
 						foreach(string number in ((ISmsThread)thread).Numbers)
 						{
-							IList<GroupMemberTable> retTable = QueryGroupMembers(dataObj.ROWID, number);
+							IList<GroupMemberTable> retTable = QueryGroupMembers(lastThreadId, number);
 							if (null != retTable && 0 < retTable.Count)
 							{
 								groupMemberTable = retTable[0];

@@ -807,7 +807,7 @@ namespace ZALRELIN.Device.Base.SMS
                                 var groupMem = new GroupMemberTable();
                                 foreach (var item in thread.Numbers)
                                 {
-                                    var list = this.QueryGroupMembers(p.ROWID, item);
+                                    var list = this.QueryGroupMembers(smsThreadId, item);
                                     if (list != null && list.Count > 0)
                                     {
                                         groupMem = list[0];

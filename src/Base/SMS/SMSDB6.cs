@@ -820,13 +820,13 @@ namespace ZALRELIN.Device.Base.SMS
         }
 
         //从备份文件夹构造
-        public SMSDB6(IIOSBackupStorage bacukpInfo, bool needCheckCreateDB)
+        public SMSDB6(IIOSBackupStorage bacukpInfo, bool needCheckCreateDB, string phoneNumber = "")
         {
             // ProductVersion is only the starting point; CheckCreateDB may replace it with the
             // database's own _ClientVersion.
             dbVersion = bacukpInfo.ProductVersion;
             dbPath = bacukpInfo.GetBackupFilePath("3d0d7e5fb2ce288813306e4d4636395e047a3d28");
-            phoneNumber = PhoneNumberUtils.stripSeparators(phoneNumber);
+            this.phoneNumber = PhoneNumberUtils.stripSeparators(phoneNumber);
             helper = new SqliteHelper(dbPath, SQLiteDateFormats.ISO8601, DateTimeKind.Utc, SQLiteJournalModeEnum.Wal, SQLiteConnectionFlags.LogCallbackException | SQLiteConnectionFlags.LogModuleException);
             CheckCreateDB(needCheckCreateDB);
             InitSqls();
@@ -2551,7 +2551,7 @@ namespace ZALRELIN.Device.Base.SMS
             public int time_expressive_send_played;
 
             [Obfuscation(Exclude = true)]
-            public int message_summary_info;
+            public byte[] message_summary_info;
 
             [Obfuscation(Exclude = true)]
             public int ck_sync_state;

@@ -31,7 +31,7 @@ namespace System.IO
         }
 
         /// <summary>Replaces the characters this system does not allow in a path.</summary>
-        public static string ReplacePathInvalidChars(string path, char replacement)
+        public static string ReplacePathInvalidChars(this string path, char replacement)
         {
             return Replace(path, Path.GetInvalidPathChars(), replacement);
         }

@@ -57,6 +57,14 @@ namespace System
             return index < 0 ? value : value.Substring(0, index);
         }
 
+        /// <summary>The text without the suffix when it ends with it; else the text unchanged.</summary>
+        public static string RemoveEnd(this string value, string suffix)
+        {
+            if (value == null || !value.EndsWith(suffix, StringComparison.Ordinal))
+                return value;
+            return value.Substring(0, value.Length - suffix.Length);
+        }
+
         /// <summary>Compares two texts, a null text being equal to an empty one.</summary>
         public static bool EqualsIgnoreNull(string a, string b)
         {

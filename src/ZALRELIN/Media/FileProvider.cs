@@ -18,6 +18,11 @@ namespace ZALRELIN.Device
         {
         }
 
+        public FileProvider(string fileName, string name)
+            : this(new FileInfo(fileName), name)
+        {
+        }
+
         public FileProvider(FileInfo fileInfo, string name = null)
         {
             this.fileInfo = fileInfo;

@@ -10,12 +10,15 @@ namespace ZALRELIN.Device
         None = 0,
         Unknown = None,
         Unknow = None,
+        unknown = None,
         Audio = 1,
         Video = 2,
+        video = Video,
         Text = 3,
         /// <summary>MediaType_Photo = 0x04</summary>
         Picture = 4,
         Image = Picture,
+        image = Picture,
         Photo = Picture,
         Screenshot = 5,
         Recording = 6,
@@ -26,6 +29,7 @@ namespace ZALRELIN.Device
         Geo = Location,
         Contact = 10,
         Vcard = Contact,
+        vCard = Contact,
         Emotion = 11,
         Emoji = Emotion,
         AnimatedEmoji = 12,
@@ -35,6 +39,8 @@ namespace ZALRELIN.Device
         VirusText = 16,
         Other = 17,
         OTHER = Other,
+        /// <summary>An iMessage app's balloon payload (SMSDB6 BalloonMediaType).</summary>
+        pluginPayloadAttachment = 16384,
     }
 
     [Flags]
@@ -86,6 +92,8 @@ namespace ZALRELIN.Device
         Notes,
         ContainerRootNotesLocal,
         ContainerRootNotesIcloud,
+        iCloudCamera,
+        iCloudShareAlbum,
     }
 
     /// <summary>

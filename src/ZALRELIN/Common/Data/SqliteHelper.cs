@@ -85,7 +85,13 @@ namespace ZALRELIN.Common.Data
         public void Open()
         {
             if (this.connection.State != ConnectionState.Open)
+            {
                 this.connection.Open();
+                // The stores' SQL quotes some strings with double quotes ("unixepoch"), which the
+                // phone's SQLite takes as strings; this SQLite is built to refuse them unless asked.
+                this.connection.SetConfigurationOption(SQLiteConfigDbOpsEnum.SQLITE_DBCONFIG_DQS_DML, true);
+                this.connection.SetConfigurationOption(SQLiteConfigDbOpsEnum.SQLITE_DBCONFIG_DQS_DDL, true);
+            }
         }
 
         public void Close()
@@ -190,6 +196,11 @@ namespace ZALRELIN.Common.Data
         public int ExecuteIntScalar(string sql, params SQLiteParameter[] parameters)
         {
             return (int)ConvertValue(ExecuteScalar(sql, parameters), typeof(int));
+        }
+
+        public long ExecuteInt64Scalar(string sql, params SQLiteParameter[] parameters)
+        {
+            return (long)ConvertValue(ExecuteScalar(sql, parameters), typeof(long));
         }
 
         public string ExecuteStringScalar(string sql, params SQLiteParameter[] parameters)
