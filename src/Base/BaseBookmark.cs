@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 
 namespace ZALRELIN.Device.Base {
-    using Data;
+    using BookmarkSpecialType = BookmarkDB.specialtype;
     using Tasks;
 
     /// <summary>

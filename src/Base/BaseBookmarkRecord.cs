@@ -1,5 +1,5 @@
 namespace ZALRELIN.Device.Base {
-    using Data;
+    using BookmarkSpecialType = BookmarkDB.specialtype;
 
     /// <summary>
     /// Plain field storage behind BaseBookmark; parentid links an entry to its parent folder.

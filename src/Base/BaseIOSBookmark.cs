@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using ZALRELIN.Localization;
 using ZALRELIN.Device;
-using ZALRELIN.Device.MobileDevices;
 using ZALRELIN.Common;
 using ZALRELIN.Tasks;
 

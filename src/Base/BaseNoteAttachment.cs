@@ -3,7 +3,7 @@ using ZALRELIN.Common;
 namespace ZALRELIN.Device.Base
 {
 	/// <summary>备忘录附件项的基类。</summary>
-	public abstract class BaseNoteAttachment<T> : BaseFileMedia<T>, INoteAttachment, IFileMedia, IBaseMedia, WUL.IO.IRenamableTitledObject, WUL.IO.ITitledObject, WUL.IO.ITimeObject, WUL.Data.IDataItem, WUL.Data.IRecoveryDataItem, 
+	public abstract class BaseNoteAttachment<T> : BaseFileMedia<T>, INoteAttachment, IFileMedia, IBaseMedia, IRenamableTitledObject, ITitledObject, ITimeObject, IDataItem, IRecoveryDataItem, 
 		IMobileItemSync, IThumbnailMedia, IIntIdKeyDataItem where T : BaseNoteAttachmentRecord, new()
 	{
 		/// <summary>

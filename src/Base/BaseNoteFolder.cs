@@ -1,7 +1,7 @@
 namespace ZALRELIN.Device.Base
 {
 	/// <summary>备忘录文件夹项基类。</summary>
-	public abstract class BaseNoteFolder<T> : DataItem<T>, INoteFolder, WUL.IO.IBaseFolder, WUL.IO.IRenamableTitledObject, WUL.IO.ITitledObject, IRWIntIdKeyDataItem, WUL.Data.IDataItem, WUL.Data.IRecoveryDataItem, IMobileItemSync, WUL.IO.IMobileAssignable
+	public abstract class BaseNoteFolder<T> : DataItem<T>, INoteFolder, IBaseFolder, IRenamableTitledObject, ITitledObject, IRWIntIdKeyDataItem, IDataItem, IRecoveryDataItem, IMobileItemSync, IMobileAssignable
 		where T : BaseNoteFolderRecord, new()
 	{
 		protected INoteItemList items;
@@ -70,6 +70,14 @@ namespace ZALRELIN.Device.Base
 		{
 			// Nothing in this class assigns items, so this returns null unless a subclass sets it.
 			get { return this.items; }
+		}
+
+		/// <summary>
+		/// A folder is saved through its store (INotesDB.UpdateFolder), not by itself.
+		/// </summary>
+		IAsyncTask IMobileItemSync.Save(SyncItemCompletedHandler completed, object userState)
+		{
+			throw new System.NotSupportedException();
 		}
 	}
 }

@@ -3,7 +3,7 @@ using System;
 namespace ZALRELIN.Device.Base
 {
 	/// <summary>备忘录项的基类。</summary>
-	public abstract class BaseNoteItem<T> : DataItem<T>, INoteItem, WUL.IO.IRenamableTitledObject, WUL.IO.ITitledObject, WUL.IO.ITimeObject, WUL.Data.IDataItem, WUL.Data.IRecoveryDataItem, IIntIdKeyDataItem, IMobileItemSync where T : BaseNoteRecord, new()
+	public abstract class BaseNoteItem<T> : DataItem<T>, INoteItem, IRenamableTitledObject, ITitledObject, ITimeObject, IDataItem, IRecoveryDataItem, IIntIdKeyDataItem, IMobileItemSync where T : BaseNoteRecord, new()
 	{
 		/// <summary>
 		/// Each property reads and writes Record directly, so changes go into the stored record.
@@ -66,6 +66,21 @@ namespace ZALRELIN.Device.Base
 		{
 			get { return Record.encryption; }
 			set { Record.encryption = value; }
+		}
+
+		/// <summary>
+		/// The folder and the attachments are not in the record: the store's item class keeps them.
+		/// </summary>
+		public abstract int FolderId { get; set; }
+
+		public abstract System.Collections.Generic.IEnumerable<INoteAttachment> Attachments { get; }
+
+		/// <summary>
+		/// A note is saved through its store (INotesDB.UpdateItem), not by itself.
+		/// </summary>
+		IAsyncTask IMobileItemSync.Save(SyncItemCompletedHandler completed, object userState)
+		{
+			throw new NotSupportedException();
 		}
 
 		/// <summary>构造 <see cref="BaseNoteItem{T}"/> 类的新实例。</summary>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using ZALRELIN.Common;
-using ZALRELIN.Device.MobileDevices;
 using ZALRELIN.Serialization;
 
 namespace ZALRELIN.Device.Base

@@ -63,17 +63,14 @@ namespace ZALRELIN.Device.Base
         {
             using (MemoryStream outms = new MemoryStream())
             {
-                using (WUL.Zip.GZip.GZipOutputStream zip = new WUL.Zip.GZip.GZipOutputStream(outms))
+                // leaveOpen keeps outms open when the gzip stream is disposed, so the array is taken
+                // from a stream this method still owns.
+                using (GZipStream zip = new GZipStream(outms, CompressionMode.Compress, true))
                 {
-                    // Leaves outms open when the gzip stream is disposed, so the array is taken
-                    // from a stream this method still owns.
-                    zip.IsStreamOwner = false;
                     zip.Write(data, 0, data.Length);
-                    zip.Flush();
-                    // Finish writes the remaining deflate data and the gzip trailer. Reading outms
-                    // before this would give a truncated stream.
-                    zip.Finish();
                 }
+                // Disposing the gzip stream wrote the remaining deflate data and the gzip trailer;
+                // reading outms before that would give a truncated stream.
                 return outms.ToArray();
             }
         }
@@ -254,7 +251,7 @@ namespace ZALRELIN.Device.Base
                 {
                     int num1 = (num3 / 256) * 2;
                     int num2 = num3 % 256;
-                    if (num2 > 128)
+                    if (num2 >= 128)
                     {
                         num1 += 1;
                     }

@@ -210,7 +210,7 @@ namespace ZALRELIN.Device.Base
             num += this.helper.ExecuteNonQuery(NotesDB8.NoteSql.Clear3);
             SQLiteParameter[] parameters = new SQLiteParameter[]
             {
-                new SQLiteParameter("@max", DbType.AnsiString)
+                new SQLiteParameter("@max", (object)0)
             };
             // Z_PRIMARYKEY keeps the highest key handed out per entity, by name, so "Note" and
             // "NoteBody" are reset separately.

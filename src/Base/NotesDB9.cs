@@ -6,7 +6,6 @@ using ZALRELIN.Common;
 
 using System.IO.Compression;
 
-using NotesDB = ZALRELIN.MediaManage.IOS.NotesDB;
 using System.IO;
 using ZALRELIN.Common.Data;
 
@@ -1362,6 +1361,7 @@ namespace ZALRELIN.Device.Base
         new SQLiteParameter("@cloudstate", cloudid),
         new SQLiteParameter("@folderid", folderid),
         new SQLiteParameter("@foldertype", this.accountFolderKey),
+        new SQLiteParameter("@incloud", (object)0),
         new SQLiteParameter("@doubleTime", dtTime),
         new SQLiteParameter("@localversion", localuser));
 
