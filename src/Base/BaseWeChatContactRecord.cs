@@ -1,4 +1,3 @@
-using ZALRELIN.Data;
 using ZALRELIN.Device.Base;
 using ZALRELIN.Localization;
 using ZALRELIN.Serialization;

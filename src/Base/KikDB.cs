@@ -6,8 +6,6 @@ using ZALRELIN.Common.Data;
 using System.IO;
 using System.Reflection;
 using ZALRELIN.Serialization;
-using ZALRELIN.Common.Data.Device;
-using ZALRELIN.Common.Metadata;
 
 namespace ZALRELIN.Device.Base
 {
@@ -40,7 +38,7 @@ namespace ZALRELIN.Device.Base
             /// KikChatMember. It holds an NSKeyedArchiver blob decoded in GetThreads.
             /// </summary>
             public const string selectChatMembersFromContactId = @"select Z_PK as id, ZDISPLAYNAME as name, ZJID as number, ZGROUPPERMISSIONS as members from ZKIKUSER where ZJID = @contactid";
-            public const string selectChatMembers = @"select m.Z_9ADMINS as id, u.ZJID as number, u.ZDISPLAYNAME as name from Z_9ADMINSINVERSE as m left join ZKIKCHAT as c on c.ZUSER = m.Z_9ADMINSINVERSE left join ZKIKUSER as u on m.Z_9ADMINS = u.Z_PK union  select m.Z_9MEMBERS as id, u.ZJID as number, u.ZDISPLAYNAME as name from Z_9MEMBERS as m left join ZKIKCHAT as c on c.ZUSER = m.Z_9MEMBERSINVERSE left join ZKIKUSER as u on m.Z_9MEMBERS = u.Z_PK";
+            public const string selectChatMembers = @"select m.Z_{0}ADMINS as id, u.ZJID as number, u.ZDISPLAYNAME as name from Z_{0}ADMINSINVERSE as m left join ZKIKCHAT as c on c.ZUSER = m.Z_{0}ADMINSINVERSE left join ZKIKUSER as u on m.Z_{0}ADMINS = u.Z_PK union  select m.Z_{0}MEMBERS as id, u.ZJID as number, u.ZDISPLAYNAME as name from Z_{0}MEMBERS as m left join ZKIKCHAT as c on c.ZUSER = m.Z_{0}MEMBERSINVERSE left join ZKIKUSER as u on m.Z_{0}MEMBERS = u.Z_PK";
             public const string selectKikContacts = "select Z_PK as id, ZFLAGS as flags, ZEXTRA as extraid, ZDISPLAYNAME as displayname, ZDISPLAYNAMEASCII as nameascii, \n                                                   ZEMAIL as email, ZFIRSTNAME as firstname, ZLASTNAME as lastname, ZJID as contactJID, ZPPURL as url, \n                                                   ZUSERNAME as username from ZKIKUSER";
             public const string selectKikMsgAttachmentFromMsgId = "select Z_PK as id, ZMESSAGE as msgid, ZFLAGS as flags, ZRETRYCOUNT as retrycount, ZSTATE as state, ZTYPE as type,\n                                                        cast(ZTIMESTAMP as double) as createtime, ZCONTENT as filename\n                                                        from ZKIKATTACHMENT where ZMESSAGE = @msgid";
             public const string selectKikMsgAttachment = "select Z_PK as id, ZMESSAGE as msgid, ZFLAGS as flags, ZRETRYCOUNT as retrycount, ZSTATE as state, ZTYPE as type,\n                                                        cast(ZTIMESTAMP as double) as createtime, ZCONTENT as filename\n                                                        from ZKIKATTACHMENT";
@@ -790,7 +788,7 @@ namespace ZALRELIN.Device.Base
         List<KikId> GetChatMsgIds(int chatid)
         {
             InitPrimarykey();
-            var sql = string.Format(KikSql.selectChatMsgIds, chatSign, msgSign);
+            var sql = string.Format(KikSql.selectChatMsgIds, msgSign, chatSign);
 
             return helper.ExecuteDataList<KikId>(sql, new SQLiteParameter("@chatid", chatid));
         }

@@ -5,8 +5,6 @@ using System.Reflection;
 using System.Data.SQLite;
 using System.Collections.Generic;
 using ZALRELIN.Common.Data;
-using ZALRELIN.Device.Entry;
-using ZALRELIN.Device.File.Base;
 
 namespace ZALRELIN.Device.Base
 {
@@ -391,6 +389,7 @@ namespace ZALRELIN.Device.Base
             WeChatMsgDB msgdb = new WeChatMsgDB(backupInfo, false);
             this.dbPath = msgdb.ContactPath;
             this.account = msgdb.GetCurrentAccount();
+            msgdb.Dispose();
             this.helper = new SqliteHelper(this.dbPath, SQLiteDateFormats.UnixEpoch, DateTimeKind.Utc, SQLiteJournalModeEnum.Wal, SQLiteConnectionFlags.LogCallbackException | SQLiteConnectionFlags.LogModuleException);
         }
         /// <summary>

@@ -407,7 +407,7 @@ namespace ZALRELIN.Device.Base
                     // Leaves out system and public-platform sessions.
                     if (string.Equals(msgInfo.username, "weixin", StringComparison.OrdinalIgnoreCase) // 微信不作为聊天
                       || string.Equals(msgInfo.username, "newsapp", StringComparison.OrdinalIgnoreCase) // 微信公众平台不作为聊天
-                      || string.Equals(msgInfo.username, "gh_")) // 公众账号跳过
+                      || msgInfo.username.StartsWith("gh_")) // 公众账号跳过
                     {
                         continue;
                     }
@@ -599,10 +599,10 @@ namespace ZALRELIN.Device.Base
         /// </summary>
         private int AddThread(IWeChatThread thread)
         {
-            var record = (BaseWeChatChatRecord)thread.Record;
             var result = 0;
             if (thread != null && thread.Items.Count > 0)
             {
+                var record = (BaseWeChatChatRecord)thread.Record;
                 var tableName = string.Format("Chat_{0}", HashHelper.ComputeMD5(record.id, Encoding.UTF8, false));
 
                 // 检查聊天记录

@@ -1,4 +1,3 @@
-using ZALRELIN.Data;
 using ZALRELIN.Localization;
 using ZALRELIN.Serialization;
 
