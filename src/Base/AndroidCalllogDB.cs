@@ -41,8 +41,8 @@ namespace ZALRELIN.Device.Base
 			
 			/// <summary>
 			/// Only an outgoing call with duration above zero counts as Outgoing, otherwise
-			/// Rejected. Voicemail and unknown types map to Missed. Date is read from 1970-based
-			/// time.
+			/// Rejected. Voicemail and unknown types map to Missed. Date is read as milliseconds
+			/// since 1970.
 			/// </summary>
 			public void Fill(BaseCalllogRecord record)
 			{
@@ -50,7 +50,7 @@ namespace ZALRELIN.Device.Base
 				record.id = _id;
 				record.number = System.StringUtils.TrimAfter(number, '\0');
 				record.contactName = System.StringUtils.TrimAfter(name, '\0');
-				record.time = System.DateTimeUtils.DateTimeFrom1970(date);
+				record.time = System.DateTimeUtils.DateTimeFrom1970M(date);
 				record.duration = TimeSpan.FromSeconds(duration);
 				switch(type)
 				{

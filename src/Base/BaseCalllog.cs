@@ -1,5 +1,4 @@
 using System;
-using ZALRELIN.Device.IO;
 
 namespace ZALRELIN.Device.Base
 {

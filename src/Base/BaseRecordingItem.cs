@@ -69,7 +69,7 @@ namespace ZALRELIN.Device.Base
 
         public MediaAttributes Attributes
         {
-            get { return MediaAttributes.Device | MediaAttributes.File | MediaAttributes.Compilation | BaseRecordRecord.DefaultAttributes; }
+            get { return MediaAttributes.Device | MediaAttributes.File | MediaAttributes.Compilation; }
         }
 
         public MediaType MediaType

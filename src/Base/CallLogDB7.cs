@@ -383,21 +383,20 @@ namespace ZALRELIN.Device.Base
                     {
                         // Both the before and after images are built, so the generic update can
                         // compare them and write only the columns that changed.
-                        callTable origRecord = new callTable(item, item.OriginalRecord, countryCode);
-                        callTable record = new callTable(item, item.Record, countryCode);
+                        callTable origRecord = new callTable(item, (BaseCalllogRecord)item.OriginalRecord, countryCode);
+                        callTable record = new callTable(item, (BaseCalllogRecord)item.Record, countryCode);
                         result = this.UpdateTableByDataItem("call", item, origRecord, record);
                     }
                     break;
                 case DataItemState.New:
                     {
-                        callTable newRecord = new callTable(item, item.Record, countryCode);
+                        callTable newRecord = new callTable(item, (BaseCalllogRecord)item.Record, countryCode);
                         // The id column is set to one past the current highest ROWID. ROWID itself
                         // is left to AUTOINCREMENT.
                         newRecord.id = this.GetMaxPK() + 1;
                         result = this.UpdateTableByDataItem("call", item, newRecord);
-                        // The item takes whatever ROWID newRecord holds once UpdateTableByDataItem
-                        // has returned. It is copied even when nothing was inserted.
-                        item.Id = newRecord.ROWID;
+                        // UpdateTableByDataItem has given the item the inserted row's ROWID.
+                        newRecord.ROWID = item.Id;
 
                         // The key is remembered only when the insert reported affected rows.
                         if (result > 0)

@@ -134,15 +134,16 @@ namespace ZALRELIN.Device.Base
         #endregion
 
         /// <summary>
-        /// Registers the trigger function once per app domain under the shared helper lock. Without
-        /// it, the triggers' SELECT names an unknown function, and inserts, deletes and folder
-        /// moves on ZCLOUDRECORDING fail with it.
+        /// Registers the trigger functions once per app domain under the shared helper lock. Without
+        /// them, the triggers' SELECT names an unknown function, and inserts, deletes and folder
+        /// moves on ZCLOUDRECORDING, and inserts on ZFOLDER, fail with it.
         /// </summary>
         static IOSRecordingDB()
         {
             lock (SqliteHelper.SyncRoot)
             {
                 SQLiteFunctionHelper.SafeRegisterFunction(typeof(NSCoreDataDATriggerUpdatedAffectedObjectValue));
+                SQLiteFunctionHelper.SafeRegisterFunction(typeof(NSCoreDataDATriggerInsertUpdatedAffectedObjectValue));
             }
         }
         
@@ -469,7 +470,7 @@ namespace ZALRELIN.Device.Base
                 // two rows.
                 if (helper.ExecuteNonQuery(insertiOS15RecordingSql, new SQLiteParameter("@zpk", maxId), new SQLiteParameter("@zent", recordingSign)
                     , new SQLiteParameter("@zopt", opt), new SQLiteParameter("@flags", flags)
-                    , new SQLiteParameter("@folderid", folderid), new SQLiteParameter("@zdate", item.AddedTime)
+                    , new SQLiteParameter("@folderid", folderid), new SQLiteParameter("@zdate", item.AddedTime.ToEpoch2001())
                     , new SQLiteParameter("@duration", item.Duration), new SQLiteParameter("@title", item.Title)
                     , new SQLiteParameter("@path", path), new SQLiteParameter("@uid", GuidHelper.ToUUIDString(Guid.NewGuid()))) > 0)
                 {
@@ -560,6 +561,14 @@ namespace ZALRELIN.Device.Base
                 }
                 return "Z_PK";
             }
+        }
+
+        /// <summary>
+        /// The same function under the name the ZFOLDER insert trigger calls.
+        /// </summary>
+        [SQLiteFunctionAttribute(Name = "NSCoreDataDATriggerInsertUpdatedAffectedObjectValue", Arguments = 5, FuncType = FunctionType.Scalar)]
+        private class NSCoreDataDATriggerInsertUpdatedAffectedObjectValue : NSCoreDataDATriggerUpdatedAffectedObjectValue
+        {
         }
     }
 }
