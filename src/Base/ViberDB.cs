@@ -5,7 +5,6 @@ using System.IO;
 using System.Reflection;
 using ZALRELIN.Common;
 using ZALRELIN.Common.Data;
-using ZALRELIN.Device.DataItems;
 using UnixPath=System.IO.UnixPath;
 
 namespace ZALRELIN.Device.Base
@@ -264,7 +263,7 @@ namespace ZALRELIN.Device.Base
 
     public ViberContactItem GetContactInfo(int contactid)
     {
-      var result = helper.ExecuteDataItem<ViberContactItem>("select ZCONTACTID as uid, ZDATAHASH as datahash, ZISICON as isicon from ZABCONTACT where Z_PK = @id", new SQLiteParameter("@id", contactid));
+      var result = helper.ExecuteDataItem<ViberContactItem>("select Z_PK as id, ZCONTACTID as uid, ZDATAHASH as datahash, ZISICON as isicon from ZABCONTACT where Z_PK = @id", new SQLiteParameter("@id", contactid));
       if(result != null)
       {
         // A contact with its own icon uses its contact id as the icon name. Otherwise the icon id
@@ -868,7 +867,7 @@ namespace ZALRELIN.Device.Base
         // The MIME type is always derived from the extension here, and GetAttachments may override
         // it for camera-roll items.
         record.mimeType = MimeTypes.MimeTypeByExtension(record.extension);
-        if(record.mediaType == ZALRELIN.Common.MediaType.Unknow)
+        if(record.mediaType == ZALRELIN.Device.MediaType.Unknow)
         {
           record.mediaType = MediaTypeHelper.MediaTypeByMimeType(record.mimeType);
         }

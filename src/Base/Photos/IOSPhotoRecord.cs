@@ -1,7 +1,7 @@
 using System;
 using ZALRELIN.Common;
 using ZALRELIN.Localization;
-using WUL.Zip;
+using System.IO;
 
 namespace ZALRELIN.Device.Base.Photos
 {
@@ -64,9 +64,7 @@ namespace ZALRELIN.Device.Base.Photos
                 filename = UnixPath.GetFileName(path);
                 originalfilename = filename;
                 extension = UnixPath.GetExtensionWithoutDot(path);
-                // The cleaned path is used only to derive names, and the stored path is always
-                // empty.
-                this.path = string.Empty;
+                this.path = path;
                 mimetype = MimeTypes.MimeTypeByExtension(extension);
             }
 

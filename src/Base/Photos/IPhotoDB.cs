@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using ZALRELIN.Common;
-using ZALRELIN.Device.Base.Contacts;
-using ZALRELIN.Utilities;
-using ZALRELIN.Device.Media;
 
 namespace ZALRELIN.Device.Base.Photos
 {

@@ -5,7 +5,6 @@ using System.Data.Common;
 using System.Data.SQLite;
 using System.Drawing;
 using System.IO;
-using System.IO.Backup;
 using System.Text;
 using ZALRELIN.Common;
 using ZALRELIN.Common.Data;
