@@ -14,7 +14,7 @@ namespace ZALRELIN.Device.Recovery
 
         public static implicit operator String(CUTF8String value)
         {
-            return UTF8Marshaler.PtrToString(value.Pointer);
+            return StringUtils.StringFromUTF8(value.Pointer);
         }
     }
 
@@ -30,18 +30,6 @@ namespace ZALRELIN.Device.Recovery
             return instance;
         }
 
-        internal static String PtrToString(IntPtr ptr)
-        {
-            if (ptr == IntPtr.Zero)
-                return null;
-            int length = 0;
-            while (Marshal.ReadByte(ptr, length) != 0)
-                length++;
-            byte[] bytes = new byte[length];
-            Marshal.Copy(ptr, bytes, 0, length);
-            return Encoding.UTF8.GetString(bytes);
-        }
-
         public IntPtr MarshalManagedToNative(object managedObj)
         {
             if (managedObj == null)
@@ -55,7 +43,7 @@ namespace ZALRELIN.Device.Recovery
 
         public object MarshalNativeToManaged(IntPtr pNativeData)
         {
-            return PtrToString(pNativeData);
+            return StringUtils.StringFromUTF8(pNativeData);
         }
 
         public void CleanUpNativeData(IntPtr pNativeData)
