@@ -418,7 +418,7 @@ namespace ZALRELIN.Device.Base
 
         public int GetMsgCount(int chatid)
         {
-            string sql = "select count(*) from messages where key_remote_jid = @chatid";
+            string sql = "select count(*) from messages where key_remote_jid = (select key_remote_jid from chat_list where _id = @chatid)";
             if (recoveryOnly)
             {
                 sql += " and isdeleted";

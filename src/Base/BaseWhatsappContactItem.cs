@@ -1,14 +1,13 @@
 namespace ZALRELIN.Device.Base
 {
     using System;
-    using ZALRELIN.Device.Contact2.Feature.Interface;
 
     /// <summary>
     /// Contact item backed by a BaseWhatsappContactRecord. Only the properties that map onto record
     /// fields work; every other interface member throws NotImplementedException, so callers going
     /// through IContact or IAccount must stick to the mapped ones.
     /// </summary>
-    public class BaseWhatsappContactItem<T> : DataItem<T>, ZALRELIN.Device.Contact2.Feature.Interface.IWhatsappContactItem, ZALRELIN.Device.Contact2.Feature.Interface.IContact2, ZALRELIN.Device.Contact.Feature.Interface.IContact, ZALRELIN.Device.DataItem.Feature.Interface.IDataItem, ZALRELIN.Device.FTCCopier.Feature.Interface.IRecoveryDataItem, ZALRELIN.Device.FTCCopier.Feature.Interface.IIntIdKeyDataItem, ZALRELIN.Device.IAccount, ZALRELIN.Device.IMobileItemSync where T: BaseWhatsappContactRecord, new()
+    public class BaseWhatsappContactItem<T> : DataItem<T>, IWhatsappContactItem, IContact2, IContact, IDataItem, IRecoveryDataItem, IIntIdKeyDataItem, ZALRELIN.Device.IAccount, ZALRELIN.Device.IMobileItemSync where T: BaseWhatsappContactRecord, new()
     {
         public BaseWhatsappContactItem()
         {
@@ -385,17 +384,17 @@ namespace ZALRELIN.Device.Base
             }
         }
 
-        public ZALRELIN.Device.Contact.Feature.Interface.IContactGroupPropertyList Groups
+        public IContactGroupPropertyList Groups
         {
             get { throw new NotImplementedException(); }
         }
 
-        public ZALRELIN.Device.Contact.Feature.Interface.IContactNormalPropertyList PhoneNumbers
+        public IContactNormalPropertyList PhoneNumbers
         {
             get { throw new NotImplementedException(); }
         }
 
-        public ZALRELIN.Device.Contact.Feature.Interface.IContactNormalPropertyList Emails
+        public IContactNormalPropertyList Emails
         {
             get { throw new NotImplementedException(); }
         }
@@ -405,37 +404,37 @@ namespace ZALRELIN.Device.Base
             get { throw new NotImplementedException(); }
         }
 
-        public ZALRELIN.Device.Contact.Feature.Interface.IContactAddressPropertyList Addresses
+        public IContactAddressPropertyList Addresses
         {
             get { throw new NotImplementedException(); }
         }
 
-        public ZALRELIN.Device.Contact.Feature.Interface.IContactOrganizationPropertyList Organizations
+        public IContactOrganizationPropertyList Organizations
         {
             get { throw new NotImplementedException(); }
         }
 
-        public ZALRELIN.Device.Contact.Feature.Interface.IContactNormalPropertyList Websites
+        public IContactNormalPropertyList Websites
         {
             get { throw new NotImplementedException(); }
         }
 
-        public ZALRELIN.Device.Contact.Feature.Interface.IContactStringPropertyList NickNames
+        public IContactStringPropertyList NickNames
         {
             get { throw new NotImplementedException(); }
         }
 
-        public ZALRELIN.Device.Contact.Feature.Interface.IContactStringPropertyList Notes
+        public IContactStringPropertyList Notes
         {
             get { throw new NotImplementedException(); }
         }
 
-        public ZALRELIN.Device.Contact.Feature.Interface.IContactDatePropertyList Dates
+        public IContactDatePropertyList Dates
         {
             get { throw new NotImplementedException(); }
         }
 
-        public ZALRELIN.Device.Contact.Feature.Interface.IContactNormalPropertyList Sips
+        public IContactNormalPropertyList Sips
         {
             get { throw new NotImplementedException(); }
         }

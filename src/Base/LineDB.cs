@@ -251,6 +251,11 @@ namespace ZALRELIN.Device.Base
 
         private bool Clear()
         {
+            helper.ExecuteNonQuery(LineSql.clearLineMsg);
+            helper.ExecuteNonQuery(LineSql.clearLineMsgMetaData);
+            helper.ExecuteNonQuery(LineSql.clearLineChat);
+            helper.ExecuteNonQuery(LineSql.clearLineChatMetaData);
+            helper.ExecuteNonQuery(LineSql.clearLineGroup);
             return true;
         }
 
@@ -339,6 +344,12 @@ namespace ZALRELIN.Device.Base
             public const string deleteLineChat = @"delete from ZCHAT where ZMID = @mid";
             public const string deleteLineChatMetaData = @"delete from ZCHATMETADATA where ZCHAT = @chatid";
             public const string deleteLineGroup = @"delete from ZGROUP where ZID = @mid";
+
+            public const string clearLineMsg = @"delete from ZMESSAGE";
+            public const string clearLineMsgMetaData = @"delete from ZMESSAGEMETADATA";
+            public const string clearLineChat = @"delete from ZCHAT";
+            public const string clearLineChatMetaData = @"delete from ZCHATMETADATA";
+            public const string clearLineGroup = @"delete from ZGROUP";
         }
 
         /// <summary>

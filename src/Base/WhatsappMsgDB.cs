@@ -9,7 +9,6 @@ using System.Data.SQLite;
 using ZALRELIN.Localization;
 using ZALRELIN.Common;
 using ZALRELIN.Common.Data;
-using ZALRELIN.Interface;
 using ZALRELIN.Device;
 using ZALRELIN.Serialization;
 
@@ -958,11 +957,11 @@ namespace ZALRELIN.Device.Base
         /// <summary>
         /// Picture paths are stored without an extension. The .jpg file is tried first and then the
         /// .thumb file. A thumbnail is returned even when neither file exists, and a null or empty
-        /// path gives null. This needs backupInfo, which only the backup constructor sets.
+        /// path gives null, as does the path constructor, which has no backupInfo.
         /// </summary>
         BaseThumbnailImage GetChatIcon(string picturepath)
         {
-            if (!string.IsNullOrEmpty(picturepath))
+            if (!string.IsNullOrEmpty(picturepath) && this.backupInfo != null)
             {
                 var fileinfo = this.backupInfo.GetBackupFile(domain, picturepath + ".jpg");
                 if (!fileinfo.Exists)
@@ -1130,7 +1129,7 @@ namespace ZALRELIN.Device.Base
 
         public int GetMsgCount(int chatid)
         {
-            const string selectCount = "select count(*) from ZWAGROUPMEMBER where ZCHATSESSION = @chatid ";
+            const string selectCount = "select count(*) from ZWAMESSAGE where ZCHATSESSION = @chatid ";
             return this.helper.ExecuteIntScalar(selectCount, new SQLiteParameter("@chatid", chatid));
         }
 
@@ -1226,8 +1225,8 @@ namespace ZALRELIN.Device.Base
                 new SQLiteParameter("@groupzent", this.groupzent),
                 new SQLiteParameter("@groupzopt", 3),
                 new SQLiteParameter("@chatid", thread.Id),
-                new SQLiteParameter("@createtime", thread.Time),
-                new SQLiteParameter("@subjecttime", thread.Time),
+                new SQLiteParameter("@createtime", DateTimeUtils.ToEpoch2001(thread.Time)),
+                new SQLiteParameter("@subjecttime", DateTimeUtils.ToEpoch2001(thread.Time)),
                 new SQLiteParameter("@createJID", num.Number),
                 new SQLiteParameter("@pictureid", string.Empty),
                 new SQLiteParameter("@srcJID", num.Number),
@@ -1294,7 +1293,7 @@ namespace ZALRELIN.Device.Base
 
             SQLiteParameter[] param = 
             {
-                new SQLiteParameter("@maxchatid", this.maxchatid),
+                new SQLiteParameter("@maxchatid", thread.Id),
                 new SQLiteParameter("@zchatent", this.zchatent),
                 new SQLiteParameter("@zchatopt", thread.Items.Count*2),
                 new SQLiteParameter("@msgcount", thread.Items.Count),
@@ -1302,8 +1301,9 @@ namespace ZALRELIN.Device.Base
                 new SQLiteParameter("@status", status),
                 new SQLiteParameter("@groupinfo", groupid),
                 new SQLiteParameter("@lastmsgid", thread.LastMsgId),
-                new SQLiteParameter("@lastmsgtime", thread.Time),
+                new SQLiteParameter("@lastmsgtime", DateTimeUtils.ToEpoch2001(thread.Time)),
                 new SQLiteParameter("@contactuid", thread.ContactId),
+                new SQLiteParameter("@contactJID", thread.ContactJID),
                 new SQLiteParameter("@etag", null),
                 new SQLiteParameter("@partnername",thread.ChatName)
             };
@@ -1364,8 +1364,8 @@ namespace ZALRELIN.Device.Base
                 new SQLiteParameter("@chatid", chatid),
                 new SQLiteParameter("@groupmemberid", groupid),
                 new SQLiteParameter("@attachmentid", attachmentId),
-                new SQLiteParameter("@msgtime", record.time),
-                new SQLiteParameter("@sendtime", record.time),
+                new SQLiteParameter("@msgtime", DateTimeUtils.ToEpoch2001(record.time)),
+                new SQLiteParameter("@sendtime", DateTimeUtils.ToEpoch2001(record.time)),
                 new SQLiteParameter("@fromJID", record.number),
                 new SQLiteParameter("@hash", null),
                 new SQLiteParameter("@pushname", record.contactName),
@@ -1397,7 +1397,7 @@ namespace ZALRELIN.Device.Base
                 new SQLiteParameter("@msgid", msgid),
                 new SQLiteParameter("@latitude", record.latitude),
                 new SQLiteParameter("@longitude", record.longitude),
-                new SQLiteParameter("@mediaurltime", record.modifiedTime),
+                new SQLiteParameter("@mediaurltime", DateTimeUtils.ToEpoch2001(record.modifiedTime)),
                 new SQLiteParameter("@attachmentpath", record.path),
                 new SQLiteParameter("@mediaurl", record.attachmenturl),
                 new SQLiteParameter("@title", record.title),

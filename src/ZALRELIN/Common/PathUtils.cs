@@ -19,7 +19,7 @@ namespace System.IO
         }
 
         /// <summary>The extension without its dot ("jpg"), or empty.</summary>
-        public static string GetExtensionWithoutDot(string path)
+        public static string GetExtensionWithoutDot(this string path)
         {
             return (Path.GetExtension(path) ?? string.Empty).TrimStart('.');
         }
