@@ -741,7 +741,7 @@ namespace ZALRELIN.Device.Base
 				{
 					using (SqliteHelper helper = new SqliteHelper(applicationStatePath, System.Data.SQLite.SQLiteDateFormats.UnixEpoch, System.DateTimeKind.Utc))
 					{
-						string sql = "select value from kvs_debug where application_identifier = 'com.apple.mobiletimer' and key = 'PendingNotificationRecords'";
+						string sql = "select value from kvs where kvs.application_identifier=(select id from application_identifier_tab where application_identifier='com.apple.mobiletimer') and kvs.key=(select id from key_tab where key='PendingNotificationRecords')";
                         var binaryData = helper.ExecuteScalar(sql) as byte[];
                         if (binaryData != null)
 						{

@@ -1,5 +1,4 @@
 using ZALRELIN.Device;
-using ZALRELIN.Device.MobileDevices;
 using ZALRELIN.Tasks;
 using ZALRELIN.Localization;
 

@@ -1,4 +1,3 @@
-using ZALRELIN.Device.MobileDevices;
 using ZALRELIN.Tasks;
 
 namespace ZALRELIN.Device.Base

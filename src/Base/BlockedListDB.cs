@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using ZALRELIN.Device.MobileDevices;
 using ZALRELIN.Common;
 
 namespace ZALRELIN.Device.Base
@@ -195,7 +194,7 @@ namespace ZALRELIN.Device.Base
             content.__kCMFBlockListStoreTopLevelKey.__kCMFBlockListStoreArrayKey = list.ToArray();
 
             var helper = new PlistHelper();
-            helper.SavePList(this.dbPath, content);
+            helper.SavePList(this.dbPath, content, ZALRELIN.Serialization.NSPropertyListFormat.Binary);
         }
 
         /// <summary>

@@ -1,7 +1,6 @@
 using System.IO;
 using ZALRELIN.Common;
 using ZALRELIN.Configuration;
-using ZALRELIN.Net;
 using ZALRELIN.Serialization;
 
 namespace ZALRELIN.Device.Base

@@ -104,6 +104,12 @@ namespace ZALRELIN.Configuration
             {
                 get { return Path.Combine(this.working.CachePath, "AppleWallpaperList.plist"); }
             }
+
+            /// <summary>
+            /// The address (file or http) the wallpaper list is fetched from; a run sets it with
+            /// ZALRELIN_WALLPAPER_LIST_URL. Empty: the list already in the cache is used.
+            /// </summary>
+            public string AppleWallpaperListUrl { get; set; } = Environment.GetEnvironmentVariable("ZALRELIN_WALLPAPER_LIST_URL");
         }
     }
 }
