@@ -70,6 +70,16 @@ namespace ZALRELIN.Device.StandIn
         public IMobileResManager SmsManager { get; set; }
     }
 
+    /// <summary>A messenger's manager on the phone, to be added to the connection as a service.</summary>
+    public class StandInMsgResManager : IWhatsappManager, IWeChatManager, IKikManager, IViberManager, ILineManager
+    {
+    }
+
+    /// <summary>The phone's photo albums: the folders it is given.</summary>
+    public class StandInPhotoFolderList : List<IPhotoFolder>, IPhotoFolderList
+    {
+    }
+
     /// <summary>The phone's file system, played by a local folder.</summary>
     public class StandInFileManager : IFileManager
     {

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using Xunit;
 using ZALRELIN.Device;
+using ZALRELIN.Device.Base.Photos;
 using ZALRELIN.Device.StandIn;
 
 namespace ZALRELIN.Tests
@@ -28,10 +29,6 @@ namespace ZALRELIN.Tests
 			File.WriteAllText(path, text);
 			return path;
 		}
-
-		class WhatsApp : IWhatsappManager { }
-		class Kik : IKikManager { }
-		class Sms : IMsgResManager { }
 
 		[Fact]
 		public void DeviceInfoTakesNamesFromBaseInfoAndItsChanges()
@@ -63,11 +60,11 @@ namespace ZALRELIN.Tests
 			var ios = new StandInMobileDevice(new StandInDeviceBaseInfo { Id = "i", OSPlatform = MobilePlatformID.iOS }, capa);
 			var virt = new StandInMobileDevice(new StandInDeviceBaseInfo { Id = "v", OSPlatform = MobilePlatformID.Virtual }, DeviceCapacitabilities.SmsManager);
 
-			var whatsapp = new WhatsApp();
-			var kik = new Kik();
+			var whatsapp = new StandInMsgResManager();
+			var kik = new StandInMsgResManager();
 			android.AddService<IWhatsappManager>(whatsapp);
 			android.AddService<IKikManager>(kik);
-			android.SmsManager = new Sms();
+			android.SmsManager = new StandInMsgResManager();
 			Assert.Same(whatsapp, android.GetWhatsappManager());
 			Assert.Same(whatsapp, android.GetMsgResManager(DeviceCapacitabilities.WhatsappManager));
 			Assert.Same(kik, android.GetMsgResManager(DeviceCapacitabilities.KikManager));
@@ -86,6 +83,18 @@ namespace ZALRELIN.Tests
 			Assert.True(android.IsAppCompatible(virt));
 			Assert.True(android.IsAppCompatible(virt, DeviceCapacitabilities.SmsManager));
 			Assert.False(android.IsAppCompatible(virt, capa));
+		}
+
+		[Fact]
+		public void PhotoFoldersFoundByCategoryAndId()
+		{
+			var camera = new IOSPhotoFolder(new IOSPhotoFolderRecord(1, "c1", "Camera Roll", MediaFolderCategory.Camera, AlbumType.Real));
+			var album = new IOSPhotoFolder(new IOSPhotoFolderRecord(2, "a2", "Trips", MediaFolderCategory.RegularAlbum, AlbumType.Real));
+			var folders = new StandInPhotoFolderList { album, camera };
+			Assert.Same(camera, folders.GetCameraFolder());
+			Assert.Null(folders.GetLibraryFolder());
+			Assert.Same(album, folders.Find("a2"));
+			Assert.Null(folders.Find("a3"));
 		}
 
 		[Fact]
