@@ -55,19 +55,48 @@ namespace ZALRELIN.Device.StandIn
         }
     }
 
-    public class StandInMobileDevice : IMobileDevice
+    public class StandInMobileDevice : IMobileDevice, IMobileBackupMode, IMobileRestoreMode
     {
         public StandInMobileDevice(IDeviceBaseInfo baseInfo, DeviceCapacitabilities capacitabilities)
         {
             this.Connection = new StandInConnection();
             this.DeviceInfo = new DeviceInfo(baseInfo);
             this.Capacitabilities = capacitabilities;
+            this.BackupManager = new StandInBackupManager();
+            this.RestoreManager = new StandInRestoreManager();
         }
 
+        public IMobileBackupManager BackupManager { get; private set; }
+        public IMobileRestoreManager RestoreManager { get; private set; }
         public IDeviceConnection Connection { get; private set; }
         public IDeviceInfo DeviceInfo { get; private set; }
         public DeviceCapacitabilities Capacitabilities { get; private set; }
         public IMobileResManager SmsManager { get; set; }
+    }
+
+    /// <summary>The phone's backup service: a backup it is asked for is counted and succeeds.</summary>
+    public class StandInBackupManager : BaseBackupManager
+    {
+        public int Backups;
+
+        protected override IAsyncTask GetBackupTask(SyncCompletedHandler completed, object userState)
+        {
+            return AsyncTask.NewTask("backup", task => { System.Threading.Interlocked.Increment(ref this.Backups); return true; }, completed, userState);
+        }
+    }
+
+    /// <summary>The phone's restore service: a restore it is asked for is counted, with whether it committed, and succeeds.</summary>
+    public class StandInRestoreManager : BaseRestoreManager
+    {
+        public int Restores;
+        public bool Committed;
+
+        protected override bool RestoreWorker(AsyncTask task, bool commit)
+        {
+            this.Restores++;
+            this.Committed = commit;
+            return true;
+        }
     }
 
     /// <summary>A messenger's manager on the phone, to be added to the connection as a service.</summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using Xunit;
+using ZALRELIN.Device.StandIn;
 using ZALRELIN.Device;
 using ZALRELIN.Device.Backup;
 using ZALRELIN.Device.Base;
@@ -211,60 +212,42 @@ namespace ZALRELIN.Tests
 			Assert.Equal(2, statistics.Books.Count);
 		}
 
-		class TestBackup : BaseBackupManager
-		{
-			public int Runs;
-
-			protected override IAsyncTask GetBackupTask(SyncCompletedHandler completed, object userState)
-			{
-				return AsyncTask.NewTask("backup", t => { Interlocked.Increment(ref Runs); return true; }, completed, userState);
-			}
-		}
-
 		// Nested backup mode leaves only once: the inner leave waits for the outer one, which runs
-		// the backup.
+		// the backup. Through the stand-in phone's backup mode.
 		[Fact]
 		public void NestedBackupModeLeavesOnce()
 		{
-			var manager = new TestBackup();
+			var device = new StandInMobileDevice(new StandInDeviceBaseInfo(), DeviceCapacitabilities.None);
+			var manager = (StandInBackupManager)device.BackupManager;
 			int entered = 0, leaved = 0;
 			manager.EnteredBackupMode += (s, e) => entered++;
 			manager.LeavedBackupMode += (s, e) => leaved++;
-			manager.EnterBackupMode();
-			manager.EnterBackupMode();
-			IAsyncTask inner = manager.GetBackupTask(true, null, null);
+			device.EnterBackupMode();
+			device.EnterBackupMode();
+			IAsyncTask inner = device.GetBackupTask(true, null, null);
 			Assert.False(inner.WaitDone(100));
 			Assert.True(manager.InBackupMode);
-			Assert.True(manager.LeaveBackupMode(true));
+			Assert.True(device.LeaveBackupMode(true));
 			Assert.True(inner.WaitDone(5000));
-			Assert.Equal(1, manager.Runs);
+			Assert.Equal(1, manager.Backups);
 			Assert.Equal(1, entered);
 			Assert.Equal(1, leaved);
 			Assert.False(manager.InBackupMode);
 		}
 
-		class TestRestore : BaseRestoreManager
-		{
-			public bool Committed;
-
-			protected override bool RestoreWorker(AsyncTask task, bool commit)
-			{
-				Committed = commit;
-				return true;
-			}
-		}
-
 		[Fact]
 		public void NestedRestoreModeRestoresAtOutermostLeave()
 		{
-			var manager = new TestRestore();
+			var device = new StandInMobileDevice(new StandInDeviceBaseInfo(), DeviceCapacitabilities.None);
+			var manager = (StandInRestoreManager)device.RestoreManager;
 			int leaved = 0;
 			manager.LeavedRestoreMode += (s, e) => leaved++;
-			manager.EnterRestoreMode();
-			manager.EnterRestoreMode();
-			Assert.False(manager.LeaveRestoreMode(true));
-			Assert.False(manager.Committed);
-			Assert.True(manager.LeaveRestoreMode(true));
+			device.EnterRestoreMode();
+			device.EnterRestoreMode();
+			Assert.False(device.LeaveRestoreMode());
+			Assert.Equal(0, manager.Restores);
+			Assert.True(device.LeaveRestoreMode());
+			Assert.Equal(1, manager.Restores);
 			Assert.True(manager.Committed);
 			Assert.Equal(1, leaved);
 			Assert.False(manager.InRestoreMode);
