@@ -89,11 +89,6 @@ namespace ZALRELIN.Tests
 			return db;
 		}
 
-		static string[] Lines(string output)
-		{
-			return output.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
-		}
-
 		static readonly string Account = "account: bob bob@example.com +15550001 Bob Smith "
 			+ new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(1600000000).ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss");
 
@@ -114,7 +109,7 @@ namespace ZALRELIN.Tests
 					"attachment: photo.jpg image/jpeg 2048",
 					"chat: 2 \"Team\" members=team@groups.kik.com,alice@talk.kik.com,carol@talk.kik.com messages=1",
 					"message: " + Date(30) + " received - Carol joined",
-				}, Lines(output));
+				}, TestBackup.Lines(output));
 			}
 		}
 
@@ -129,9 +124,9 @@ namespace ZALRELIN.Tests
 				Assert.Equal("deleted kik chat 1", output.Trim());
 				Assert.Equal(0, code);
 				Assert.Equal(0, TestBackup.Run(out output, "kik", backup.Dir));
-				Assert.Contains("chat: 1 \"Alice\" members=alice@talk.kik.com messages=0", Lines(output));
-				Assert.DoesNotContain("attachment: photo.jpg image/jpeg 2048", Lines(output));
-				Assert.Contains("message: " + Date(30) + " received - Carol joined", Lines(output));
+				Assert.Contains("chat: 1 \"Alice\" members=alice@talk.kik.com messages=0", TestBackup.Lines(output));
+				Assert.DoesNotContain("attachment: photo.jpg image/jpeg 2048", TestBackup.Lines(output));
+				Assert.Contains("message: " + Date(30) + " received - Carol joined", TestBackup.Lines(output));
 				using (var helper = new SqliteHelper(db))
 					Assert.Equal(1, helper.ExecuteIntScalar("select count(*) from ZKIKMESSAGE") + helper.ExecuteIntScalar("select count(*) from ZKIKATTACHMENT"));
 
@@ -150,7 +145,7 @@ namespace ZALRELIN.Tests
 				Assert.Equal(0, TestBackup.Run(out output, "clear", "kik", backup.Dir));
 				Assert.Equal("cleared kik", output.Trim());
 				Assert.Equal(0, TestBackup.Run(out output, "kik", backup.Dir));
-				Assert.Equal(new[] { Account }, Lines(output));
+				Assert.Equal(new[] { Account }, TestBackup.Lines(output));
 			}
 		}
 
@@ -162,7 +157,7 @@ namespace ZALRELIN.Tests
 				WriteKik(backup, 49);
 				string output;
 				Assert.Equal(0, TestBackup.Run(out output, "kik", backup.Dir));
-				Assert.Equal(new[] { Account }, Lines(output));
+				Assert.Equal(new[] { Account }, TestBackup.Lines(output));
 
 				SavePlist(backup, "2210c77048cee3a939ad5f281f4754e7caafea9e", new NSDictionary { { "lastUsedUsername", "someone" } });
 				Assert.Equal(1, TestBackup.Run(out output, "kik", backup.Dir));

@@ -47,11 +47,6 @@ namespace ZALRELIN.Tests
 			return db;
 		}
 
-		static string[] Lines(string output)
-		{
-			return output.Split(new[] { '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries);
-		}
-
 		[Fact]
 		public void LinePrintsChatsMessagesAndAttachments()
 		{
@@ -70,7 +65,7 @@ namespace ZALRELIN.Tests
 					"  message 1 | " + Date(1600000000000) + " | received | u1 | Alice A. | hi bob",
 					"  message 2 | " + Date(1600000100000) + " | sent |  |  | ",
 					"    attachment 101.jpg | " + MediaType.Image + " | 0 | " + localPath,
-				}, Lines(output));
+				}, TestBackup.Lines(output));
 			}
 		}
 
@@ -84,7 +79,7 @@ namespace ZALRELIN.Tests
 				Assert.Equal(0, TestBackup.Run(out output, "delete", "line", backup.Dir, "1"));
 				Assert.Equal("deleted chat 1", output.Trim());
 				TestBackup.Run(out output, "line", backup.Dir);
-				Assert.Equal(new[] { "chat 2 | c9 | Team | group | messages: 1" }, Array.FindAll(Lines(output), l => l.StartsWith("chat ")));
+				Assert.Equal(new[] { "chat 2 | c9 | Team | group | messages: 1" }, Array.FindAll(TestBackup.Lines(output), l => l.StartsWith("chat ")));
 				using (var helper = new SqliteHelper(db))
 				{
 					Assert.Equal(1, helper.ExecuteIntScalar("select count(*) from ZMESSAGE"));

@@ -64,6 +64,12 @@ namespace ZALRELIN.Tests
 			return path;
 		}
 
+		/// <summary>The printed lines, empty ones left out.</summary>
+		public static string[] Lines(string output)
+		{
+			return output.Split(new[] { '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries);
+		}
+
 		/// <summary>Runs the start and returns its exit code; output gets what it printed.</summary>
 		public static int Run(out string output, params string[] args)
 		{

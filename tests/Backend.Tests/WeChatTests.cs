@@ -122,11 +122,6 @@ namespace ZALRELIN.Tests
 			};
 		}
 
-		static string[] Lines(string output)
-		{
-			return output.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
-		}
-
 		[Fact]
 		public void WeChatPrintsAccountChatsMessagesAttachmentsAndContacts()
 		{
@@ -135,7 +130,7 @@ namespace ZALRELIN.Tests
 				string dir = WriteData(backup);
 				string output;
 				Assert.Equal(0, TestBackup.Run(out output, "wechat", backup.Dir));
-				Assert.Equal(Expected(dir), Lines(output));
+				Assert.Equal(Expected(dir), TestBackup.Lines(output));
 			}
 		}
 
@@ -151,7 +146,7 @@ namespace ZALRELIN.Tests
 					50, 0, "<invitetype>0</invitetype>", 50, 0, "<invitetype>1</invitetype>");
 				string output;
 				Assert.Equal(0, TestBackup.Run(out output, "wechat", backup.Dir));
-				var kinds = Lines(output).Where(l => l.StartsWith("message: ")).Select(l => l.Split(' ')[5]);
+				var kinds = TestBackup.Lines(output).Where(l => l.StartsWith("message: ")).Select(l => l.Split(' ')[5]);
 				Assert.Equal(new[] { "Audio", "Video", "ShortVideo", "Text", "UserNotice", "LinkFile", "RedPack", "PublicNews", "Link", "VideoCall", "AudioCall" }, kinds);
 			}
 		}
@@ -172,7 +167,7 @@ namespace ZALRELIN.Tests
 				Assert.Equal(0, TestBackup.Run(out output, "restore", "wechat", from.Dir, to.Dir));
 				Assert.Equal("restored wechat: 2 chats, 3 messages, 2 contacts", output.Trim());
 				Assert.Equal(0, TestBackup.Run(out output, "wechat", to.Dir));
-				Assert.Equal(Expected(toDir), Lines(output));
+				Assert.Equal(Expected(toDir), TestBackup.Lines(output));
 			}
 		}
 

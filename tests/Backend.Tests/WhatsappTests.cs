@@ -53,11 +53,6 @@ namespace ZALRELIN.Tests
 			}
 		}
 
-		static string[] Lines(string output)
-		{
-			return output.Split(new[] { '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries);
-		}
-
 		[Fact]
 		public void WhatsappPrintsChatsMessagesAttachmentsAndContacts()
 		{
@@ -66,7 +61,7 @@ namespace ZALRELIN.Tests
 				WriteWhatsapp(backup);
 				string output;
 				Assert.Equal(0, TestBackup.Run(out output, "whatsapp", backup.Dir));
-				string[] lines = Lines(output);
+				string[] lines = TestBackup.Lines(output);
 				string localPath = backup.Storage.GetBackupFilePath(backup.Storage.GetBackupFileId(Domain, "Message/" + MediaPath));
 				Assert.Equal(new[]
 				{
@@ -112,7 +107,7 @@ namespace ZALRELIN.Tests
 					"  message 2 | " + Date(600000100) + " | sent |  | look",
 					"chat 2 | 123-456@g.us | Team | group | members: 15550002@s.whatsapp.net Team, 15550003@s.whatsapp.net Team | messages: 1",
 					"  message 3 | " + Date(600000200) + " | received | 123-456@g.us | hello team",
-				}, Lines(copy).Select(WithoutType));
+				}, TestBackup.Lines(copy).Select(WithoutType));
 			}
 		}
 
@@ -168,7 +163,7 @@ namespace ZALRELIN.Tests
 				WriteAndroid(path);
 				string output;
 				Assert.Equal(0, TestBackup.Run(out output, "android-whatsapp", path));
-				string[] lines = Lines(output);
+				string[] lines = TestBackup.Lines(output);
 				Assert.Equal("chat 7 | 15550001@s.whatsapp.net |  | single | members: 15550001@s.whatsapp.net | messages: 2", lines[0]);
 				Assert.StartsWith("  message 1 | ", lines[1]);
 				Assert.EndsWith(" | received |  | " + MsgType.Text + " | hi bob", lines[1]);
