@@ -71,11 +71,5 @@ namespace ZALRELIN.Device.Base
 			get { return this.Record.visitcount; }
 			set { this.Record.visitcount = value; }
 		}
-
-		public bool LoadSuccessful
-		{
-			get { return this.Record.loadsuccessful; }
-			set { this.Record.loadsuccessful = value; }
-		}
 	}
 }
