@@ -4,7 +4,7 @@ namespace ZALRELIN.Device.Base
 {
     /// <summary>
     /// Id, SyncId, AddedTime, Duration, Title, Path and flags match the aliases of the recording
-    /// queries. None of those queries sets FolderId or LocalPath.
+    /// queries. Only the iOS 15 query sets FolderId (0 outside a folder); none sets LocalPath.
     /// </summary>
     public class BaseIOSRecordingRecord : DataRecord
     {

@@ -41,7 +41,7 @@ namespace ZALRELIN.Device.Base
         private static readonly string RecordingsQuery12 = "select Z_PK as Id, ZFLAGS as flags, ZITUNESPERSISTENTID as SyncId, DATETIME(ZDATE + 978307200, 'unixepoch', 'localtime') as AddedTime, ZDURATION as Duration, ZCUSTOMLABEL as Title, ZPATH as Path from ZCLOUDRECORDING where ZPATH is not null";
 
         private static readonly string RecordingsQuery15 = "select a.Z_PK as Id, a.ZFLAGS as flags, a.ZITUNESPERSISTENTID as SyncId, DATETIME(a.ZDATE + 978307200, 'unixepoch', 'localtime') as AddedTime, a.ZDURATION as Duration, a.ZCUSTOMLABEL as Title, a.ZPATH as Path,  f.Z_PK as folderId, f.ZCOUNTOFRECORDINGS as folderItemsCount, f.ZRANK as rank, f.ZENCRYPTEDNAME as folderName, f.ZUUID as folderUid  " +
-                                                      "from ZCLOUDRECORDING as a, ZFOLDER as f where a.ZFOLDER = f.Z_PK and a.ZPATH is not null ";
+                                                      "from ZCLOUDRECORDING as a left join ZFOLDER as f on a.ZFOLDER = f.Z_PK where a.ZPATH is not null ";
         private static readonly string RecordingsClear = "delete from ZRECORDING";
 
         private static readonly string RecordingsClear12 = "delete from ZCLOUDRECORDING";
@@ -221,7 +221,9 @@ namespace ZALRELIN.Device.Base
         public IEnumerable<BaseIOSRecordingRecord> GetAllRecordings()
         {
             var sql = RecordingsQuery;
-            if (version.Major >= 12)
+            if (version.Major >= 15)
+                sql = RecordingsQuery15;
+            else if (version.Major >= 12)
                 sql = RecordingsQuery12;
 
             return helper.ExecuteDataReader<BaseIOSRecordingRecord>(sql);

@@ -17,7 +17,8 @@ namespace ZALRELIN
 
 		/// <summary>
 		/// recordings &lt;backup&gt;: the voice memo folders (iOS 15 on), then each recording with its
-		/// file in the backup (MediaDomain, Media/Recordings) and that file's size.
+		/// file in the backup (MediaDomain, Media/Recordings, or Library/Recordings from iOS 15) and
+		/// that file's size.
 		/// </summary>
 		static int Recordings(string[] args)
 		{
@@ -36,7 +37,7 @@ namespace ZALRELIN
 				foreach (var recording in db.GetAllRecordings())
 				{
 					var item = new IOSRecordingItem(recording);
-					string file = storage.GetBackupFilePath(storage.GetBackupFileId("MediaDomain", "Media/Recordings/" + item.FileName));
+					string file = RecordingFile(storage, item.FileName);
 					Console.WriteLine("recording {0}: {1}, {2:yyyy-MM-dd HH:mm:ss}, {3}s, {4}, file {5}, {6} bytes",
 						item.Id, item.Title, item.AddedTime, item.Duration, item.Path, file,
 						File.Exists(file) ? new FileInfo(file).Length : 0);
@@ -47,7 +48,8 @@ namespace ZALRELIN
 
 		/// <summary>
 		/// restore recordings &lt;from&gt; &lt;to&gt;: replaces the voice memos of the backup &lt;to&gt; (iOS 15
-		/// on; its database is created where missing) with the folders and recordings of &lt;from&gt;.
+		/// on; its database is created where missing) with the folders and recordings of &lt;from&gt;;
+		/// the recordings' audio files go along.
 		/// </summary>
 		static int RestoreRecordings(string from, string to)
 		{
@@ -79,11 +81,27 @@ namespace ZALRELIN
 					recording.FolderId = folderIds.TryGetValue(recording.FolderId, out folderId) ? folderId : 0;
 					if (dst.UpdateItem(recording, SyncItemAction.Add) > 0)
 						count++;
+					string file = RecordingFile(source, recording.FileName);
+					if (File.Exists(file))
+					{
+						string copy = RecordingFile(target, recording.FileName);
+						Directory.CreateDirectory(Path.GetDirectoryName(copy));
+						File.Copy(file, copy, true);
+					}
 				}
 				dst.Commit();
 				Console.WriteLine("restored {0} folders, {1} of {2} recordings", folderIds.Values.Count(id => id > 0), count, recordings.Count);
 			}
 			return 0;
+		}
+
+		/// <summary>
+		/// Where the backup keeps the audio file of a recording: MediaDomain, under Media/Recordings
+		/// before iOS 15 and Library/Recordings from 15.
+		/// </summary>
+		static string RecordingFile(IIOSBackupStorage storage, string fileName)
+		{
+			return storage.GetBackupFilePath(storage.GetBackupFileId("MediaDomain", (storage.ProductVersion.Major >= 15 ? "Library/Recordings/" : "Media/Recordings/") + fileName));
 		}
 	}
 }

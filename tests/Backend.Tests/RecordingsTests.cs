@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using Xunit;
 using ZALRELIN.Common.Data;
 using ZALRELIN.Device.Base;
@@ -23,18 +24,19 @@ namespace ZALRELIN.Tests
 		}
 
 		/// <summary>
-		/// An iOS 15 backup whose voice memo database the reader creates (CreateRecordingNewDB):
-		/// folder Work (1) and two recordings, the first filed in it, with its audio file.
+		/// An iOS 15 backup's voice memo database (MediaDomain, Library/Recordings), created by the
+		/// reader (CreateRecordingNewDB): folder Work (1) and two recordings, the first filed in it,
+		/// with its audio file beside it.
 		/// </summary>
 		static void MakeRecordings15(TestBackup backup)
 		{
-			using (new IOSRecordingDB(backup.Storage)) { }
-			string path = backup.FilePath("MediaDomain", "Media/Recordings/Recordings.db");
+			string path = backup.FilePath("MediaDomain", "Library/Recordings/CloudRecordings.db");
+			using (new IOSRecordingDB(path, new Version(15, 4))) { }
 			Exec(path, @"INSERT INTO ZFOLDER (Z_PK, Z_ENT, Z_OPT, ZRANK, ZTYPE, ZENCRYPTEDNAME, ZUUID) VALUES (1, 4, 1, 1, 0, 'Work', 'F-1');
 INSERT INTO ZCLOUDRECORDING (Z_PK, Z_ENT, Z_OPT, ZFLAGS, ZFOLDER, ZDATE, ZDURATION, ZCUSTOMLABEL, ZPATH) VALUES
  (1, 1, 4, 12, 1, " + Date.ToString(CultureInfo.InvariantCulture) + @", 12.5, 'Meeting', '/var/mobile/Library/Recordings/20211003 093000.m4a'),
  (2, 1, 2, 4, NULL, " + (Date + 60).ToString(CultureInfo.InvariantCulture) + @", 3, 'Idea', '/var/mobile/Library/Recordings/idea.m4a');");
-			File.WriteAllBytes(backup.FilePath("MediaDomain", "Media/Recordings/20211003 093000.m4a"), new byte[100]);
+			File.WriteAllBytes(backup.FilePath("MediaDomain", "Library/Recordings/20211003 093000.m4a"), Enumerable.Range(0, 100).Select(i => (byte)i).ToArray());
 		}
 
 		[Fact]
@@ -48,10 +50,12 @@ INSERT INTO ZCLOUDRECORDING (Z_PK, Z_ENT, Z_OPT, ZFLAGS, ZFOLDER, ZDATE, ZDURATI
 				var lines = output.Trim().Split('\n');
 				Assert.Equal(3, lines.Length);
 				Assert.Equal("folder 1: Work, rank 1, type 0, 1 recordings, uuid F-1", lines[0].TrimEnd());
-				string file = backup.FilePath("MediaDomain", "Media/Recordings/20211003 093000.m4a");
+				string file = backup.FilePath("MediaDomain", "Library/Recordings/20211003 093000.m4a");
 				Assert.Equal("recording 1: Meeting, " + Local(Date) + ", 12.5s, /var/mobile/Library/Recordings/20211003 093000.m4a, file " + file + ", 100 bytes", lines[1].TrimEnd());
 				Assert.StartsWith("recording 2: Idea, " + Local(Date + 60) + ", 3s, /var/mobile/Library/Recordings/idea.m4a, file ", lines[2]);
 				Assert.EndsWith(", 0 bytes", lines[2].TrimEnd());
+				using (var db = new IOSRecordingDB(backup.Storage))
+					Assert.Equal(new[] { 1, 0 }, db.GetAllRecordings().Select(r => r.FolderId));
 			}
 		}
 
@@ -80,17 +84,20 @@ INSERT INTO " + table + " (Z_PK, ZDATE, ZDURATION, ZCUSTOMLABEL, ZPATH) VALUES (
 		public void RestoreRecordingsCopiesFoldersAndRecordings()
 		{
 			using (var from = new TestBackup("15.4"))
-			using (var to = new TestBackup("15.4"))
+			using (var to = new TestBackup("16.1"))
 			{
 				MakeRecordings15(from);
+				using (new IOSRecordingDB(to.FilePath("MediaDomain", "Library/Recordings/CloudRecordings.db"), new Version(16, 1))) { }
 				string output;
 				Assert.Equal(0, TestBackup.Run(out output, "restore", "recordings", from.Dir, to.Dir));
 				Assert.Equal("restored 1 folders, 2 of 2 recordings", output.Trim());
 				Assert.Equal(0, TestBackup.Run(out output, "recordings", to.Dir));
 				var lines = output.Trim().Split('\n');
 				Assert.Equal(3, lines.Length);
-				Assert.StartsWith("folder 1: Work, rank 1, type 0, 0 recordings, uuid F-1", lines[0]);
-				Assert.StartsWith("recording 1: Meeting, " + Local(Date) + ", 12.5s, /var/mobile/Library/Recordings/20211003 093000.m4a, file ", lines[1]);
+				Assert.StartsWith("folder 1: Work, rank 1, type 0, 1 recordings, uuid F-1", lines[0]);
+				string file = to.FilePath("MediaDomain", "Library/Recordings/20211003 093000.m4a");
+				Assert.Equal("recording 1: Meeting, " + Local(Date) + ", 12.5s, /var/mobile/Library/Recordings/20211003 093000.m4a, file " + file + ", 100 bytes", lines[1].TrimEnd());
+				Assert.Equal(File.ReadAllBytes(from.FilePath("MediaDomain", "Library/Recordings/20211003 093000.m4a")), File.ReadAllBytes(file));
 				Assert.StartsWith("recording 2: Idea, " + Local(Date + 60) + ", 3s, ", lines[2]);
 			}
 		}
