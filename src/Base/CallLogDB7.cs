@@ -224,16 +224,16 @@ namespace ZALRELIN.Device.Base
                 foreach (CallLogDBItem item in this.helper.ExecuteDataReader<CallLogDBItem>(sql))
                 {
                     CallType calltype;
-                    // Bit 0 of flags separates the two directions. Duration then splits each
-                    // direction: a zero duration with bit 0 set reads as Missed, and a zero
-                    // duration with bit 0 clear reads as Refused.
+                    // Bit 0 of flags set means outgoing, as the timer triggers count it. Duration
+                    // then splits each direction: a zero duration with bit 0 set reads as Refused,
+                    // and a zero duration with bit 0 clear reads as Missed.
                     if ((item.calltype & 1) == 1)
                     {
-                        calltype = (item.duration != 0) ? CallType.Inbound : CallType.Missed;
+                        calltype = (item.duration != 0) ? CallType.Outbound : CallType.Refused;
                     }
                     else if ((item.calltype & 1) == 0)
                     {
-                        calltype = (item.duration != 0) ? CallType.Outbound : CallType.Refused;
+                        calltype = (item.duration != 0) ? CallType.Inbound : CallType.Missed;
                     }
                     else
                     {
@@ -316,29 +316,29 @@ namespace ZALRELIN.Device.Base
 
                 originalAddress = string.Empty;
 
-                // These flag values are what GetItems decodes. Inbound 1 and Missed 5 have bit 0
-                // set, while Outbound 0 and Refused 2 have it clear, so each type reads back as
-                // itself when its duration fits.
+                // These flag values are what GetItems decodes and the phone writes. Outbound and
+                // Refused 5 have bit 0 set, while Inbound and Missed 4 have it clear, so each type
+                // reads back as itself when its duration fits.
                 switch (item.CallType)
                 {
                     case CallType.Outbound:
-                        flags = 0;
-                        break;
-
-                    case CallType.Inbound:
-                        flags = 1;
-                        break;
-
-                    case CallType.Missed:
                         flags = 5;
                         break;
 
-                    case CallType.Refused:
-                        flags = 2;
+                    case CallType.Inbound:
+                        flags = 4;
                         break;
 
-                    // Any other call type leaves flags at 0, which reads back as Outbound or
-                    // Refused.
+                    case CallType.Missed:
+                        flags = 4;
+                        break;
+
+                    case CallType.Refused:
+                        flags = 5;
+                        break;
+
+                    // Any other call type leaves flags at 0, which reads back as Inbound or
+                    // Missed.
                     default:
                         break;
                 }

@@ -233,10 +233,11 @@ namespace ZALRELIN.Device.Base
                 // reassigned from item.CallType further down.
                 this.ZANSWERED = (int)((record.duration.TotalMilliseconds > 0 && (record.calltype == CallType.Incom || record.calltype == CallType.Outgo)) ? 1 : 0);
                 this.ZCALLTYPE = (int)record.extcalltype;
-                // Stores the item time as the 2001 epoch offset wrapped in a 1970-based DateTime.
-                // The helper opened with UnixEpoch format then writes the 2001-relative seconds;
-                // GetItems reverses this with DateTimeFrom2001.
-                this.ZDATE = DateTimeUtils.DateTimeFrom1970(DateTimeUtils.ToEpoch2001(item.Time));
+                // Stores the item time as the 2001 epoch offset wrapped in a 1970-based UTC
+                // DateTime, so the machine's zone does not shift it. The helper opened with
+                // UnixEpoch format then writes the 2001-relative seconds; GetItems reverses this
+                // with DateTimeFrom2001.
+                this.ZDATE = DateTimeUtils.DateTimeFromEpoch(DateTimeUtils.ToEpoch2001(item.Time), DateTimeKind.Utc);
                 this.ZADDRESS = record.number;
                 // Whole seconds only; the fraction is truncated, so 12.9 s is stored as 12.
                 this.ZDURATION = (long)record.duration.TotalSeconds;

@@ -95,21 +95,23 @@ namespace ZALRELIN
 		{
 			var source = new IOSBackupStorage(from);
 			var target = new IOSBackupStorage(to);
+			var calls = new DataItemList<IOSCallItem, ICallItem>();
 			using (var src = CallLogDB.GetDB(source, false))
-			using (var dst = CallLogDB.GetDB(target, true))
 			{
 				if (!src.Exists)
 				{
 					Console.WriteLine("restore: no call history in " + from);
 					return 1;
 				}
-				var calls = new DataItemList<IOSCallItem, ICallItem>();
 				foreach (var record in src.GetItems().ToList())
 				{
 					var call = new IOSCallItem();
 					call.Assign(new IOSCallItem(record));
 					calls.Add(call);
 				}
+			}
+			using (var dst = CallLogDB.GetDB(target, true))
+			{
 				dst.ClearAll();
 				int count = 0;
 				foreach (var call in calls)

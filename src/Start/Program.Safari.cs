@@ -80,12 +80,15 @@ namespace ZALRELIN
 			var source = new IOSBackupStorage(from);
 			var target = new IOSBackupStorage(to);
 			int restored = 0;
+			List<BaseIOSBookmarkRecord> records;
 			using (var src = new BookmarkDB(source, false))
-			using (var dst = new BookmarkDB(target, true))
 			{
 				if (!src.Exists)
 					throw new FileNotFoundException("no Safari bookmarks in the backup " + source.FullName);
-				List<BaseIOSBookmarkRecord> records = src.GetItems().ToList();
+				records = src.GetItems().ToList();
+			}
+			using (var dst = new BookmarkDB(target, true))
+			{
 				dst.BeginUpdate();
 				dst.ClearAll();
 				List<BaseIOSBookmarkRecord> kept = dst.GetItems().ToList();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using ZALRELIN.Device;
 using ZALRELIN.Device.Base;
 
@@ -23,6 +24,11 @@ namespace ZALRELIN
 			if (args.Length < 2)
 				return Usage("whatsapp <backup>");
 			var storage = new IOSBackupStorage(args[1]);
+			if (!File.Exists(storage.GetBackupFilePath(IOSBackupFileIds.WhatsAppMsgDB)))
+			{
+				Console.WriteLine("whatsapp: no WhatsApp data in " + args[1]);
+				return 1;
+			}
 			string contactDBPath;
 			using (var db = new WhatsappMsgDB(storage, false))
 			{
@@ -69,6 +75,11 @@ namespace ZALRELIN
 			var target = new IOSBackupStorage(to);
 			int messages = 0;
 			WhatsappThreadList threads;
+			if (!File.Exists(source.GetBackupFilePath(IOSBackupFileIds.WhatsAppMsgDB)))
+			{
+				Console.WriteLine("restore: no WhatsApp data in " + from);
+				return 1;
+			}
 			using (var db = new WhatsappMsgDB(source, false))
 			{
 				threads = LoadWhatsapp(db);

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Xunit;
 using ZALRELIN.Common.Data;
 using ZALRELIN.Device;
@@ -21,14 +22,14 @@ namespace ZALRELIN.Tests
 
 		/// <summary>
 		/// The call history of an iOS 7 backup, its schema made by CallLogDB7: an answered and a
-		/// missed incoming call, an answered and an unanswered outgoing one.
+		/// missed incoming call (flags 4), an answered and an unanswered outgoing one (flags 5).
 		/// </summary>
 		static string MakeCallHistory7(TestBackup backup)
 		{
 			string path = backup.FilePath("WirelessDomain", "Library/CallHistory/call_history.db");
 			using (CallLogDB.GetDB(new Version(7, 1), path, true)) { }
 			Exec(path, @"INSERT INTO call (address, date, duration, flags, read) VALUES
- ('+15550100', 1600000000, 61, 1, 1), ('+15550101', 1600000100, 0, 1, 0), ('+15550102', 1600000200, 30, 0, 1), ('+15550103', 1600000300, 0, 0, 0)");
+ ('+15550100', 1600000000, 61, 4, 1), ('+15550101', 1600000100, 0, 4, 0), ('+15550102', 1600000200, 30, 5, 1), ('+15550103', 1600000300, 0, 5, 0)");
 			return path;
 		}
 
@@ -109,6 +110,57 @@ INSERT INTO calls VALUES (1, '+15550100', 1600000000123, 42, 2, 'Anna', 0), (2, 
 				Assert.StartsWith("call 1: +15550100, name , " + Local1970(1600000000) + ", 61s, incoming, phone, ", lines[0]);
 				Assert.EndsWith(", read", lines[0].TrimEnd());
 				Assert.Contains("+15550101, name , " + Local1970(1600000100) + ", 0s, missed", lines[1]);
+			}
+		}
+
+		[Fact]
+		public void RestoreCallsIntoIOS7StoresEachDirection()
+		{
+			using (var from = new TestBackup("7.1.2"))
+			using (var to = new TestBackup("7.1.2"))
+			{
+				MakeCallHistory7(from);
+				string output;
+				Assert.Equal(0, TestBackup.Run(out output, "restore", "calls", from.Dir, to.Dir));
+				using (var db = new SqliteHelper(to.FilePath("WirelessDomain", "Library/CallHistory/call_history.db")))
+					Assert.Equal("4,4,5,5", db.ExecuteStringScalar("select group_concat(flags) from (select flags from call order by ROWID)"));
+			}
+		}
+
+		[Fact]
+		public void RestoreCallsStoresTheInstantInANonUtcZone()
+		{
+			string zone = Environment.GetEnvironmentVariable("TZ");
+			Environment.SetEnvironmentVariable("TZ", "Asia/Kolkata");
+			TimeZoneInfo.ClearCachedData();
+			try
+			{
+				using (var from = new TestBackup("7.1.2"))
+				using (var to = new TestBackup("12.4"))
+				{
+					MakeCallHistory7(from);
+					string output;
+					Assert.Equal(0, TestBackup.Run(out output, "restore", "calls", from.Dir, to.Dir));
+					using (var db = new SqliteHelper(to.FilePath("HomeDomain", "Library/CallHistoryDB/CallHistory.storedata")))
+						Assert.Equal(1600000000 - 978307200, db.ExecuteInt64Scalar("select cast(ZDATE as integer) from ZCALLRECORD order by Z_PK limit 1"));
+				}
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("TZ", zone);
+				TimeZoneInfo.ClearCachedData();
+			}
+		}
+
+		[Fact]
+		public void RestoreCallsFromABackupWithoutHistoryLeavesTheTargetAlone()
+		{
+			using (var from = new TestBackup("12.4"))
+			using (var to = new TestBackup("12.4"))
+			{
+				string output;
+				Assert.Equal(1, TestBackup.Run(out output, "restore", "calls", from.Dir, to.Dir));
+				Assert.Equal(new[] { Path.Combine(to.Dir, "Info.plist") }, Directory.GetFiles(to.Dir, "*", SearchOption.AllDirectories));
 			}
 		}
 
