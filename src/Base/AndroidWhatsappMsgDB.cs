@@ -128,13 +128,13 @@ namespace ZALRELIN.Device.Base
                 record.contactuid = this.contactuid;
                 record.contactwhatsappid = this.contactId;
                 record.lastmsgid = this.lastmsgid;
-                record.time = DateTimeUtils.DateTimeFrom1970(this.time);
+                record.time = DateTimeUtils.DateTimeFrom1970M(this.time);
 
                 // A sort_timestamp of zero means the chat has no messages yet, so the creation
                 // time is shown instead of the epoch.
                 if (this.time == 0)//no msg
                 {
-                    record.time = DateTimeUtils.DateTimeFrom1970(this.creation);
+                    record.time = DateTimeUtils.DateTimeFrom1970M(this.creation);
                 }
                 // Stored strings may carry a NUL and trailing bytes, so everything from the first
                 // '\0' onward is cut off.
@@ -246,8 +246,7 @@ namespace ZALRELIN.Device.Base
                         record.msgType = MsgType.Emotion;
                         break;
                 }
-                // The message timestamp is in milliseconds since 1970, while chat times go through
-                // the seconds-based DateTimeFrom1970.
+                // The message timestamp is in milliseconds since 1970, like the chat times.
                 record.time = DateTimeUtils.DateTimeFrom1970M((double)this.msgtime);
 
                 record.text = StringUtils.TrimAfter(this.text, '\0');

@@ -800,8 +800,8 @@ namespace ZALRELIN.Device.Base
 
         /// <summary>
         /// Each message is deleted first, together with its extra row and attachments. After that
-        /// the chat's rows are removed from the join table. The result is true whenever the
-        /// statement ran, even if no rows matched.
+        /// the chat and its extra row go, and then the chat's rows in the join table. The result is
+        /// true whenever that last statement ran, even if no rows matched.
         /// </summary>
         bool DeleteChat(int chatid)
         {
@@ -814,6 +814,8 @@ namespace ZALRELIN.Device.Base
                     DeleteMsg(id.id);
                 }
             }
+            helper.ExecuteNonQuery(KikSql.deletedKikChat, new SQLiteParameter("@chatid", chatid));
+            helper.ExecuteNonQuery(KikSql.deletedKikChatExtra, new SQLiteParameter("@chatid", chatid));
             var sql = string.Format(KikSql.deletedKikChatMsg, chatSign);
             return helper.ExecuteNonQuery(sql, new SQLiteParameter("@chatid", chatid)) >= 0;
         }

@@ -655,9 +655,9 @@ namespace ZALRELIN.Device.Base
 
                 record.time = DateTimeUtils.DateTimeFrom1970M(createTime);
 
-                // A message with no sender contact name counts as outgoing, and ZSENDSTATUS 1
-                // marks it as not sent. A message with a contact name counts as received.
-                if(string.IsNullOrEmpty(record.contactName))
+                // A message with no sender id (the owner's own, which has no ZUSER row) counts as
+                // outgoing, and ZSENDSTATUS 1 marks it as not sent. Any other counts as received.
+                if(string.IsNullOrEmpty(record.number))
                 {
                     if(record.status == 1)
                     {

@@ -57,16 +57,16 @@ namespace ZALRELIN.Device.Base
                 record.tableid = this.tableid;
                 record.localid = this.localid;
 
-                // Des 0 means received. Any other value counts as sent, which mirrors AddItem
-                // writing 1 for sent and 0 otherwise.
-                record.sendState = des == 0 ? SmsSendState.Received : SmsSendState.Sent;
+                // Des 0 means sent by the owner. Any other value counts as received, which mirrors
+                // AddItem writing 0 for sent and 1 otherwise.
+                record.sendState = des == 0 ? SmsSendState.Sent : SmsSendState.Received;
 
                 record.body = this.msg;
                 record.serverid = this.serverid;
                 record.time = DateTimeUtils.DateTimeFrom1970(this.createtime);
 
                 // The sender prefix is only split off when des is non-zero, the same case in which
-                // AddItem adds it. Example: "wxid_a:hello" gives number "wxid_a" and body "hello".
+                // AddItem adds it. Example: "wxid_a:\nhello" gives number "wxid_a" and body "hello".
                 if (isGroup && des != 0)
                 {
                     var pos = this.msg.IndexOf(":");
@@ -80,6 +80,8 @@ namespace ZALRELIN.Device.Base
                         // length is 5 - 3 = 2.
                         var body = this.msg.Length - (pos + 1);
                         record.body = this.msg.Substring(pos + 1, body);
+                        // The "\n" WeChat puts after the colon is dropped.
+                        if (record.body.StartsWith("\n")) { record.body = record.body.Substring(1); }
                     }
                 }
                 else if (des != 0)
@@ -637,18 +639,18 @@ namespace ZALRELIN.Device.Base
             var record = (BaseWeChatMsgRecord)item.Record;
             var body = record.body;
 
-            // Adds the "number:" prefix only for sent messages in a group, matching how Fill
+            // Adds the "number:\n" prefix only for received messages in a group, matching how Fill
             // strips it.
-            if (record.sendstate == SmsSendState.Sent)
+            if (record.sendstate != SmsSendState.Sent)
             {
                 if (threadId.Contains("@chatroom"))
                 {
-                    body = record.number + ":" + record.body;
+                    body = record.number + ":\n" + record.body;
                 }
             }
 
-            // Des 1 for sent and 0 for anything else, the same split Fill reads back.
-            var des = record.sendstate == SmsSendState.Sent ? 1 : 0;
+            // Des 0 for sent and 1 for anything else, the same split Fill reads back.
+            var des = record.sendstate == SmsSendState.Sent ? 0 : 1;
 
             var parameters = new SQLiteParameter[]
             {

@@ -73,6 +73,7 @@ namespace ZALRELIN.Tests
 					"insert into ZKIKATTACHMENT values(1, 2, 0, 0, 0, 0, 20.0, 'att-1')",
 					"CREATE TABLE ZKIKMESSAGEEXTRA(ZMESSAGE INTEGER)",
 					"CREATE TABLE ZKIKCHATEXTRA(ZCHAT INTEGER)",
+					"insert into ZKIKCHATEXTRA values(1), (2)",
 					"CREATE TABLE ZKIKATTACHMENTEXTRA(ZATTACHMENT INTEGER)",
 					"CREATE TABLE ZKIKPUBLICGROUPS(Z_PK INTEGER)",
 					"CREATE TABLE ZKIKATTRIBUTION(Z_PK INTEGER)",
@@ -124,11 +125,14 @@ namespace ZALRELIN.Tests
 				Assert.Equal("deleted kik chat 1", output.Trim());
 				Assert.Equal(0, code);
 				Assert.Equal(0, TestBackup.Run(out output, "kik", backup.Dir));
-				Assert.Contains("chat: 1 \"Alice\" members=alice@talk.kik.com messages=0", TestBackup.Lines(output));
+				Assert.DoesNotContain(TestBackup.Lines(output), l => l.StartsWith("chat: 1 "));
 				Assert.DoesNotContain("attachment: photo.jpg image/jpeg 2048", TestBackup.Lines(output));
 				Assert.Contains("message: " + Date(30) + " received - Carol joined", TestBackup.Lines(output));
 				using (var helper = new SqliteHelper(db))
+				{
 					Assert.Equal(1, helper.ExecuteIntScalar("select count(*) from ZKIKMESSAGE") + helper.ExecuteIntScalar("select count(*) from ZKIKATTACHMENT"));
+					Assert.Equal(2, helper.ExecuteIntScalar("select ZCHAT from ZKIKCHATEXTRA"));
+				}
 
 				Assert.Equal(1, TestBackup.Run(out output, "delete", "kik", backup.Dir, "9"));
 				Assert.Equal("delete kik: no chat 9", output.Trim());

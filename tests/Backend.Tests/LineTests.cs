@@ -18,7 +18,8 @@ namespace ZALRELIN.Tests
 
 		/// <summary>
 		/// The account property list naming mid u0 and its Line.sqlite: a one-to-one chat with
-		/// Alice (a received text and a sent image) and a group chat named by ZGROUP.
+		/// Alice (a received text and a sent image) and a group chat named by ZGROUP, where Carol,
+		/// who has no address-book name, wrote.
 		/// </summary>
 		static string WriteLine(TestBackup backup)
 		{
@@ -37,9 +38,9 @@ namespace ZALRELIN.Tests
 					"CREATE TABLE ZMESSAGEMETADATA(Z_PK INTEGER PRIMARY KEY, ZMESSAGE INTEGER)",
 					"CREATE TABLE ZCHATMETADATA(Z_PK INTEGER PRIMARY KEY, ZCHAT INTEGER)",
 					"insert into ZCHAT values(1, 0, 0, 'look', 600000000, 'u1'), (2, 2, 1, 'hello team', 600000100, 'c9')",
-					"insert into ZUSER values(1, 'u1', 'Alice', 'Alice A.')",
+					"insert into ZUSER values(1, 'u1', 'Alice', 'Alice A.'), (2, 'u2', 'Carol', NULL)",
 					"insert into ZGROUP values(1, 'c9', 'Team', 590000000)",
-					"insert into ZMESSAGE(Z_PK, ZCHAT, ZSENDER, ZCONTENTTYPE, ZSENDSTATUS, ZTIMESTAMP, ZID, ZTEXT) values(1, 1, 1, 0, 0, 1600000000000, '100', 'hi bob'), (2, 1, NULL, 1, 0, 1600000100000, '101', NULL), (3, 2, 1, 0, 0, 1600000200000, '102', 'hello team')",
+					"insert into ZMESSAGE(Z_PK, ZCHAT, ZSENDER, ZCONTENTTYPE, ZSENDSTATUS, ZTIMESTAMP, ZID, ZTEXT) values(1, 1, 1, 0, 0, 1600000000000, '100', 'hi bob'), (2, 1, NULL, 1, 0, 1600000100000, '101', NULL), (3, 2, 2, 0, 0, 1600000200000, '102', 'hello team')",
 					"insert into ZMESSAGEMETADATA values(1, 1), (2, 2), (3, 3)",
 					"insert into ZCHATMETADATA values(1, 1), (2, 2)",
 				});
@@ -60,7 +61,7 @@ namespace ZALRELIN.Tests
 				Assert.Equal(new[]
 				{
 					"chat 2 | c9 | Team | group | messages: 1",
-					"  message 3 | " + Date(1600000200000) + " | received | u1 | Alice A. | hello team",
+					"  message 3 | " + Date(1600000200000) + " | received | u2 |  | hello team",
 					"chat 1 | u1 | Alice | single | messages: 2",
 					"  message 1 | " + Date(1600000000000) + " | received | u1 | Alice A. | hi bob",
 					"  message 2 | " + Date(1600000100000) + " | sent |  |  | ",

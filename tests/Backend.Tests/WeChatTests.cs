@@ -93,12 +93,15 @@ namespace ZALRELIN.Tests
 				new SQLiteParameter("@u", user), new SQLiteParameter("@t", type), new SQLiteParameter("@r", remark), new SQLiteParameter("@c", chatroom));
 		}
 
-		/// <summary>A one-to-one chat, a group chat, the system chat "weixin", a public account's chat and the contacts.</summary>
+		/// <summary>
+		/// A one-to-one chat and a group chat with a sent (Des 0) and a received (Des 1) message each,
+		/// the system chat "weixin", a public account's chat and the contacts.
+		/// </summary>
 		static string WriteData(TestBackup backup)
 		{
 			string dir = WriteAccount(backup, "CurUsrName", "wxid_me");
 			AddChat(backup, dir, "wxid_bob", 1, 0, "hi bob", 3, 1, "<img/>");
-			AddChat(backup, dir, "123@chatroom", 1, 1, "wxid_amy:hello all");
+			AddChat(backup, dir, "123@chatroom", 1, 1, "wxid_amy:\nhello all", 1, 0, "hi all");
 			AddChat(backup, dir, "weixin", 1, 0, "welcome");
 			AddChat(backup, dir, "gh_news", 1, 0, "advert");
 			AddFriend(backup, dir, "wxid_bob", 3, Tlv(0x0a, "Bob", 0x12, "bob_id", 0x1a, "Bobby"), null);
@@ -112,11 +115,12 @@ namespace ZALRELIN.Tests
 			{
 				"account: wxid_me 13800000000 Me",
 				"chat: wxid_bob \"Bob\" messages=2",
-				"message: " + Date(1600000000) + " received - Text hi bob",
-				"message: " + Date(1600000003) + " sent wxid_bob Image <img/>",
+				"message: " + Date(1600000000) + " sent - Text hi bob",
+				"message: " + Date(1600000003) + " received wxid_bob Image <img/>",
 				"attachment: 2.pic image/jpeg Documents/" + dir + "/Img/" + Md5("wxid_bob") + "/2.pic",
-				"chat: 123@chatroom \"Friends\" messages=1",
-				"message: " + Date(1600000000) + " sent wxid_amy Text hello all",
+				"chat: 123@chatroom \"Friends\" messages=2",
+				"message: " + Date(1600000000) + " received wxid_amy Text hello all",
+				"message: " + Date(1600000003) + " sent - Text hi all",
 				"contact: wxid_bob bob_id \"Bob\" Bobby WeChatUser",
 				"contact: 123@chatroom  \"Friends\" Friends Chatroom",
 			};
@@ -165,7 +169,9 @@ namespace ZALRELIN.Tests
 
 				string output;
 				Assert.Equal(0, TestBackup.Run(out output, "restore", "wechat", from.Dir, to.Dir));
-				Assert.Equal("restored wechat: 2 chats, 3 messages, 2 contacts", output.Trim());
+				Assert.Equal("restored wechat: 2 chats, 4 messages, 2 contacts", output.Trim());
+				using (var db = new SqliteHelper(to.FilePath(Domain, "Documents/" + toDir + "/DB/MM.sqlite")))
+					Assert.Equal(new[] { "1 wxid_amy:\nhello all", "0 hi all" }, db.ExecuteList<string>("select Des || ' ' || Message from Chat_" + Md5("123@chatroom")));
 				Assert.Equal(0, TestBackup.Run(out output, "wechat", to.Dir));
 				Assert.Equal(Expected(toDir), TestBackup.Lines(output));
 			}

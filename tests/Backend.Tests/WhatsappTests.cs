@@ -132,8 +132,8 @@ namespace ZALRELIN.Tests
 		}
 
 		/// <summary>
-		/// msgstore.db of an Android phone: a one-to-one chat with a text and an image whose
-		/// thumbnail object names the media file.
+		/// msgstore.db of an Android phone, times in milliseconds: a one-to-one chat with a text and
+		/// an image whose thumbnail object names the media file, and a chat with no messages yet.
 		/// </summary>
 		static void WriteAndroid(string path)
 		{
@@ -144,7 +144,7 @@ namespace ZALRELIN.Tests
 					"CREATE TABLE chat_list(_id INTEGER PRIMARY KEY, key_remote_jid TEXT, subject TEXT, creation INTEGER, sort_timestamp INTEGER, message_table_id INTEGER, unseen_message_count INTEGER, isdeleted INTEGER)",
 					"CREATE TABLE group_participants(_id INTEGER PRIMARY KEY, gjid TEXT, jid TEXT)",
 					"CREATE TABLE messages(_id INTEGER PRIMARY KEY, key_remote_jid TEXT, key_from_me INTEGER, status INTEGER, media_wa_type INTEGER, timestamp INTEGER, send_timestamp INTEGER, remote_resource TEXT, data TEXT, media_size INTEGER, origin INTEGER, media_duration INTEGER, latitude REAL, longitude REAL, media_name TEXT, media_url TEXT, media_caption TEXT, media_mime_type TEXT, thumb_image BLOB, raw_data BLOB, isdeleted INTEGER)",
-					"insert into chat_list values(7, '15550001@s.whatsapp.net', NULL, 1500000000, 1600000100, 2, 0, 0)",
+					"insert into chat_list values(7, '15550001@s.whatsapp.net', NULL, 1500000000000, 1600000100000, 2, 0, 0), (8, '15550002@s.whatsapp.net', NULL, 1500000000000, 0, NULL, 0, 0)",
 					"insert into messages(_id, key_remote_jid, key_from_me, status, media_wa_type, timestamp, data, isdeleted) values(1, '15550001@s.whatsapp.net', 0, 0, 0, 1600000000000, 'hi bob', 0)",
 				});
 				byte[] key = { 0x4c, 0x00, 0x04, 0x70, 0x61, 0x74, 0x68, 0x71, 0x00, 0x7e, 0x00, 0x02, 0x78, 0x70, 0x74, 0x00 };
@@ -169,7 +169,10 @@ namespace ZALRELIN.Tests
 				Assert.EndsWith(" | received |  | " + MsgType.Text + " | hi bob", lines[1]);
 				Assert.EndsWith(" | sent |  | " + MsgType.Image + " | ", lines[2]);
 				Assert.Equal("    attachment  | " + MediaType.Image + " | 99 | /sdcard/WhatsApp/Media/WhatsApp Images/IMG-1.jpg | ", lines[3]);
-				Assert.Equal(4, lines.Length);
+				Assert.Equal("chat 8 | 15550002@s.whatsapp.net |  | single | members: 15550002@s.whatsapp.net | messages: 0", lines[4]);
+				Assert.Equal(5, lines.Length);
+				using (var db = new AndroidWhatsappMsgDB(path, false))
+					Assert.Equal(new[] { 1600000100L, 1500000000L }, db.GetThreads().Select(t => new DateTimeOffset(t.time).ToUnixTimeSeconds()));
 			}
 		}
 
