@@ -27,7 +27,7 @@ namespace ZALRELIN.Tests
 
 		/// <summary>
 		/// An iOS 13 backup whose store SMSDB6 creates: one SMS chat with a received text and a
-		/// sent photo whose file is in the backup.
+		/// sent photo whose file is in the backup; dates in nanoseconds since 2001, as iOS 11+ keep them.
 		/// </summary>
 		static TestBackup IOS13Backup()
 		{
@@ -38,8 +38,8 @@ namespace ZALRELIN.Tests
 				"INSERT INTO handle (ROWID, id, country, service) VALUES (1, '+15550100', 'us', 'SMS')",
 				"INSERT INTO chat (ROWID, guid, style, chat_identifier, service_name) VALUES (1, 'SMS;-;+15550100', 45, '+15550100', 'SMS')",
 				"INSERT INTO chat_handle_join VALUES (1, 1)",
-				"INSERT INTO message (ROWID, guid, text, handle_id, service, date, is_from_me, is_sent, is_read) VALUES (1, 'M1', 'Hello', 1, 'SMS', 600000000, 0, 0, 1)",
-				"INSERT INTO message (ROWID, guid, text, handle_id, service, date, is_from_me, is_sent) VALUES (2, 'M2', char(65532), 1, 'SMS', 600000060, 1, 1)",
+				"INSERT INTO message (ROWID, guid, text, handle_id, service, date, is_from_me, is_sent, is_read) VALUES (1, 'M1', 'Hello', 1, 'SMS', 600000000000000000, 0, 0, 1)",
+				"INSERT INTO message (ROWID, guid, text, handle_id, service, date, is_from_me, is_sent) VALUES (2, 'M2', char(65532), 1, 'SMS', 600000060000000000, 1, 1)",
 				"INSERT INTO chat_message_join (chat_id, message_id) VALUES (1, 1), (1, 2)",
 				"INSERT INTO attachment (ROWID, guid, original_guid, filename, mime_type, transfer_name) VALUES (1, 'A1', 'A1', '~/" + PhotoPath + "', 'image/jpeg', 'photo.jpg')",
 				"INSERT INTO message_attachment_join VALUES (2, 1)");
@@ -80,12 +80,16 @@ namespace ZALRELIN.Tests
 					"INSERT INTO msg_group (ROWID, type, unread_count) VALUES (1, 0, 0)",
 					"INSERT INTO group_member (group_id, address, country) VALUES (1, '+15550100', 'us')",
 					"INSERT INTO message (ROWID, address, date, text, flags, group_id, read, is_madrid) VALUES (1, '+15550100', 1300000000, 'Hi', 2, 1, 1, 0)",
-					"INSERT INTO message (ROWID, address, date, text, flags, group_id, read, is_madrid) VALUES (2, '+15550100', 1300000060, 'Yes', 3, 1, 1, 0)");
+					"INSERT INTO message (ROWID, address, date, text, flags, group_id, read, is_madrid) VALUES (2, '+15550100', 1300000060, 'Yes', 3, 1, 1, 0)",
+					"INSERT INTO madrid_chat (ROWID, style, chat_identifier, service_name, guid) VALUES (1, 45, 'a@example.com', 'Madrid', 'iMessage;-;a@example.com')",
+					"INSERT INTO message (ROWID, date, text, flags, group_id, read, is_madrid, madrid_handle, madrid_service, madrid_flags) VALUES (3, 330000000, 'iHi', 0, 0, 1, 1, 'a@example.com', 'Madrid', 12289)");
 				string output;
 				Assert.Equal(0, TestBackup.Run(out output, "sms", backup.Dir));
 				Assert.Equal(new[]
 				{
-					"threads 1, messages 2",
+					"threads 2, messages 3",
+					"thread 1: a@example.com, numbers a@example.com, names , chat name , messages 1",
+					"  message 3: 2011-06-17 10:40:00, received, a@example.com, iMessage: iHi",
 					"thread 1: +15550100, numbers +15550100, names , chat name , messages 2",
 					"  message 1: " + Local1970(1300000000) + ", received, +15550100, SMS: Hi",
 					"  message 2: " + Local1970(1300000060) + ", sent, +15550100, SMS: Yes",
@@ -133,6 +137,8 @@ namespace ZALRELIN.Tests
 				Assert.True(0 == TestBackup.Run(out output, "restore", "sms", source.Dir, target.Dir), output);
 				Assert.Equal("restored 1 threads, 2 messages", output.Trim());
 				AssertIOS13Messages(target);
+				using (var helper = new SqliteHelper(target.FilePath(SmsDomain, SmsDbPath)))
+					Assert.Equal("600000000000000000=600000000000000000 600000060000000000=600000060000000000", helper.ExecuteStringScalar("select group_concat(m.date || '=' || j.message_date, ' ') from message m join chat_message_join j on j.message_id = m.ROWID"));
 			}
 		}
 

@@ -165,7 +165,6 @@ namespace ZALRELIN.Device.Base.SMS
           "chat.service_name, " +
           "chat.account_id as account_id, " +
           "chat.account_login as account_login, " +
-          "chat.service_name as service_name, " +
           "chat_msg_stat.msgcount as msgcount, " +
           "chat_msg_stat.unread_count as unread_count," +
           "chat_msg_stat.lastmsgid as lastmsgid," +
@@ -173,6 +172,7 @@ namespace ZALRELIN.Device.Base.SMS
           "chat_msg_stat.subject as subject, " +
           "chat_msg_stat.date as date, " +
           "null as number, " +
+          "null as country, " +
           "1 is_madrid " +
           "from madrid_chat as chat " +
           "left outer join (select ifnull(msg.madrid_roomname,msg.madrid_handle) as chat_id, " +
@@ -535,16 +535,16 @@ namespace ZALRELIN.Device.Base.SMS
 
       
         /// <summary>
-        /// Madrid messages are fetched by chat name, and SMS messages by each msg_group ROWID in
+        /// Madrid messages are fetched by room name, and SMS messages by each msg_group ROWID in
         /// Ids. Every result gets the thread record's chat_id so all of them appear under one
         /// thread.
         /// </summary>
         public IEnumerable<IOSSmsRecord> GetItems(IBaseIOSSmsThread thread)
         {
             var threadRecord = (IOSThreadRecord)thread.Record;
-            // An empty Ids list falls back to the record's own id so that one msg_group query is
-            // still made.
-            if (threadRecord.Ids != null && threadRecord.Ids.Count == 0)
+            // An SMS thread with an empty Ids list falls back to the record's own id so that one
+            // msg_group query is still made; a madrid chat's id is no msg_group id.
+            if (threadRecord.Ids != null && threadRecord.Ids.Count == 0 && !thread.IsMadrid)
             {
                 threadRecord.Ids.Add(threadRecord.id);
             }
@@ -553,7 +553,7 @@ namespace ZALRELIN.Device.Base.SMS
             //madrid items
             if (thread.IsMadrid)
             {
-                var piArray = this.QueryMadridItems(thread.ChatName);
+                var piArray = this.QueryMadridItems(threadRecord.roomName);
                 foreach (var item in piArray)
                 {
                     var pi = new IOSSmsRecord();

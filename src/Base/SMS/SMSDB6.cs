@@ -2577,13 +2577,16 @@ namespace ZALRELIN.Device.Base.SMS
                 this.guid = record.guid;
                 this.text = record.text;
                 this.subject = record.subject;
-                this.date = (long)DateTimeUtils.ToEpoch2001(item.Time);
+                // iOS 11 and later keep the dates in nanoseconds since 2001, earlier layouts in
+                // seconds.
+                double unit = db.dbVersion.Major >= 11 ? 1e9 : 1;
+                this.date = (long)(DateTimeUtils.ToEpoch2001(item.Time) * unit);
                 if (record.read && record.readTime == DateTime.MinValue)
                 {
                     record.readTime = DateTime.Now;
                 }
-                this.date_read = (long)DateTimeUtils.ToEpoch2001(record.readTime);
-                this.date_delivered = (long)DateTimeUtils.ToEpoch2001(record.deliveredTime);
+                this.date_read = (long)(DateTimeUtils.ToEpoch2001(record.readTime) * unit);
+                this.date_delivered = (long)(DateTimeUtils.ToEpoch2001(record.deliveredTime) * unit);
                 this.version = 10;
                 // Failed, SendFaild, Unknown and Unsend are all stored as error 4.
                 // DBSmsRecord.Fill reads any non-zero error on an outgoing row as Failed, so
