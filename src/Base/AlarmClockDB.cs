@@ -731,11 +731,10 @@ namespace ZALRELIN.Device.Base
 		NSDictionary GetNotificationRecords(string applicationStatePath)
 		{
 			NSDictionary rs = null;
-            // A .db file, or any state file in binary plist form, is read through SQLite. Errors
-            // are logged and swallowed, so a read failure falls through to the empty archive
-            // below.
-            if (string.Equals(applicationStatePath.GetExtensionWithoutDot(), "db", StringComparison.OrdinalIgnoreCase)
-                || NSPropertyList.GetFileFormat(applicationStatePath) == NSPropertyListFormat.Binary)
+            // A .db file is read through SQLite; errors there are logged and swallowed, so a read
+            // failure falls through to the empty archive below. A .plist state file, binary or
+            // XML, is read as a property list.
+            if (string.Equals(applicationStatePath.GetExtensionWithoutDot(), "db", StringComparison.OrdinalIgnoreCase))
 			{
 				try
 				{

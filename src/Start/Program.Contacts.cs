@@ -153,24 +153,30 @@ namespace ZALRELIN
 						contact.id, contact.name.Full, contact.starred,
 						string.Join(" ", contact.groups.Select(g => g.groupid)),
 						contact.icondata == null ? 0 : contact.icondata.Length, contact.icon);
-					PrintContactLines("number", contact.numbers.ToJoinString());
-					PrintContactLines("email", contact.emails.ToJoinString());
-					PrintContactLines("website", contact.websites.ToJoinString());
-					PrintContactLines("address", contact.address.ToJoinString());
-					PrintContactLines("im", contact.ims.ToJoinString());
-					PrintContactLines("organization", contact.organizations.ToJoinString());
-					PrintContactLines("nickname", contact.nicknames.ToJoinString());
-					PrintContactLines("note", contact.notes.ToJoinString());
-					PrintContactLines("date", contact.dates.ToJoinString());
+					PrintContactLines("number", contact.numbers.Select(v => new[] { v }.ToJoinString()));
+					PrintContactLines("email", contact.emails.Select(v => new[] { v }.ToJoinString()));
+					PrintContactLines("website", contact.websites.Select(v => new[] { v }.ToJoinString()));
+					PrintContactLines("address", contact.address.Select(v => new[] { v }.ToJoinString()));
+					PrintContactLines("im", contact.ims.Select(v => new[] { v }.ToJoinString()));
+					PrintContactLines("organization", contact.organizations.Select(v => new[] { v }.ToJoinString()));
+					PrintContactLines("nickname", contact.nicknames.Select(v => new[] { v }.ToJoinString()));
+					PrintContactLines("note", contact.notes.Select(v => new[] { v }.ToJoinString()));
+					PrintContactLines("date", contact.dates.Select(v => new[] { v }.ToJoinString()));
 				}
 			}
 			return 0;
 		}
 
-		static void PrintContactLines(string kind, string lines)
+		static void PrintContactLines(string kind, IEnumerable<string> values)
 		{
-			foreach (string line in lines.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries))
-				Console.WriteLine("  {0} {1}", kind, line);
+			foreach (string value in values)
+			{
+				// A value keeps its own line breaks (Android's formatted address has them); its
+				// lines are joined with spaces so each value prints on one line.
+				string line = string.Join(" ", value.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries));
+				if (line.Length > 0)
+					Console.WriteLine("  {0} {1}", kind, line);
+			}
 		}
 	}
 }

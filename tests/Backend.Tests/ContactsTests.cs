@@ -175,7 +175,7 @@ INSERT INTO mimetypes VALUES (1, 'vnd.android.cursor.item/name'), (2, 'vnd.andro
 INSERT INTO data (_id, raw_contact_id, mimetype_id, is_primary, data1, data2, data3) VALUES
  (10, 5, 1, 0, NULL, 'Dana', 'Eve'), (11, 5, 2, 1, '555-0101', '2', NULL), (12, 5, 2, 0, '555-0102', '0', 'Boat'), (13, 5, 3, 0, '7', NULL, NULL), (16, 5, 7, 0, 'likes tea', NULL, NULL);
 INSERT INTO data (_id, raw_contact_id, mimetype_id, data15) VALUES (14, 5, 4, x'0A0B0C');
-INSERT INTO data (_id, raw_contact_id, mimetype_id, data1, data2, data4, data7, data9, data10) VALUES (15, 5, 5, 'Elm 2', '1', 'Elm 2', 'Oslo', '0150', 'Norway');
+INSERT INTO data (_id, raw_contact_id, mimetype_id, data1, data2, data4, data7, data9, data10) VALUES (15, 5, 5, 'Elm 2' || char(10) || '0150 Oslo', '1', 'Elm 2', 'Oslo', '0150', 'Norway');
 INSERT INTO data (_id, raw_contact_id, mimetype_id, data1, data2, data4, data5) VALUES (17, 5, 6, 'Initech', '1', 'CTO', 'IT');");
 				string output;
 				Assert.Equal(0, TestBackup.Run(out output, "android-contacts", db));
@@ -184,7 +184,8 @@ INSERT INTO data (_id, raw_contact_id, mimetype_id, data1, data2, data4, data5) 
 				Assert.Contains("  number 2-555-0101", output);
 				// A custom label takes the place of the type.
 				Assert.Contains("  number Boat-555-0102", output);
-				Assert.Contains("  address 1-Elm 2,Norway,,Oslo,,Elm 2,,0150", output);
+				// The formatted address keeps its line break; it prints on one line.
+				Assert.Contains("  address 1-Elm 2 0150 Oslo,Norway,,Oslo,,Elm 2,,0150", output);
 				Assert.Contains("  organization 1-Initech,IT,,CTO,,,", output);
 				Assert.Contains("  note likes tea", output);
 			}

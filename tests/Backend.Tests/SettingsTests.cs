@@ -112,6 +112,24 @@ INSERT INTO kvs (application_identifier, key, value) VALUES (1, 1, @value), (1, 
 		}
 
 		[Fact]
+		public void AlarmsBeforeIOS93ReadTheEnabledStateFromABinaryApplicationStatePlist()
+		{
+			using (var library = new TestBackup())
+			{
+				WriteOldAlarms(library.Dir);
+				var archive = new NSDictionary();
+				archive.AddArray("$objects", "$null", "AlarmFiredNotificationNamePrefixA1");
+				var state = new NSDictionary();
+				state.AddDict("com.apple.mobiletimer")["SBApplicationLocalNotifications"] = archive.GetBytes(NSPropertyListFormat.Binary);
+				state.Save(library.Local("FrontBoard/applicationState.plist"), NSPropertyListFormat.Binary);
+				string output;
+				Assert.Equal(0, TestBackup.Run(out output, "alarms", library.Dir, "9.2"));
+				Assert.Contains("alarm A1: 06:30 | repeat Sunday | alarm A1 | sound system:Radar | snooze no | vibrate yes | enabled yes", output);
+				Assert.Contains("alarm B2: 06:30 | repeat Sunday | alarm B2 | sound system:Radar | snooze no | vibrate yes | enabled no", output);
+			}
+		}
+
+		[Fact]
 		public void RestoreAlarmsBeforeIOS12WritesTheEnabledStateToTheApplicationState()
 		{
 			using (var from = new TestBackup())
