@@ -25,6 +25,11 @@ namespace ZALRELIN
 			if (args.Length < 2)
 				return Usage("recordings <backup>");
 			var storage = new IOSBackupStorage(args[1]);
+			if (!HasRecordings(storage))
+			{
+				Console.WriteLine("recordings: no voice memos in " + args[1]);
+				return 1;
+			}
 			using (var db = new IOSRecordingDB(storage))
 			{
 				var folders = db.GetAllRecordingFolders();
@@ -60,16 +65,22 @@ namespace ZALRELIN
 				Console.WriteLine("restore: voice memos are written back from iOS 15 on, " + to + " is iOS " + target.ProductVersion);
 				return 1;
 			}
-			using (var src = new IOSRecordingDB(source))
-			using (var dst = new IOSRecordingDB(target))
+			if (!HasRecordings(source))
 			{
-				var folders = new DataItemList<IOSRecordingFolder, IRecordingFolder>();
+				Console.WriteLine("restore: no voice memos in " + from);
+				return 1;
+			}
+			var folders = new DataItemList<IOSRecordingFolder, IRecordingFolder>();
+			var recordings = new DataItemList<IOSRecordingItem, IRecordingMedia>();
+			using (var src = new IOSRecordingDB(source))
+			{
 				foreach (var record in src.GetAllRecordingFolders() ?? Enumerable.Empty<BaseRecordingFolderRecord>())
 					folders.Add(new IOSRecordingFolder(record));
-				var recordings = new DataItemList<IOSRecordingItem, IRecordingMedia>();
 				foreach (var record in src.GetAllRecordings().ToList())
 					recordings.Add(new IOSRecordingItem(record));
-
+			}
+			using (var dst = new IOSRecordingDB(target))
+			{
 				dst.ClearAll();
 				var folderIds = new Dictionary<int, int>();
 				foreach (var folder in folders)
@@ -93,6 +104,16 @@ namespace ZALRELIN
 				Console.WriteLine("restored {0} folders, {1} of {2} recordings", folderIds.Values.Count(id => id > 0), count, recordings.Count);
 			}
 			return 0;
+		}
+
+		/// <summary>
+		/// Whether the backup holds a voice memo store under any of the names IOSRecordingDB tries;
+		/// IOSRecordingDB creates one where none is.
+		/// </summary>
+		static bool HasRecordings(IIOSBackupStorage storage)
+		{
+			return new[] { IOSBackupFileIds.Recording15DB, IOSBackupFileIds.Recording12DB, IOSBackupFileIds.RecordingDB }
+				.Any(id => File.Exists(storage.GetBackupFilePath(id)));
 		}
 
 		/// <summary>

@@ -101,5 +101,19 @@ INSERT INTO " + table + " (Z_PK, ZDATE, ZDURATION, ZCUSTOMLABEL, ZPATH) VALUES (
 				Assert.StartsWith("recording 2: Idea, " + Local(Date + 60) + ", 3s, ", lines[2]);
 			}
 		}
+
+		[Fact]
+		public void RecordingsRefuseABackupWithoutVoiceMemosAndWriteNothing()
+		{
+			using (var from = new TestBackup("16.1"))
+			using (var to = new TestBackup("16.1"))
+			{
+				string output;
+				Assert.Equal(1, TestBackup.Run(out output, "recordings", from.Dir));
+				Assert.Equal(1, TestBackup.Run(out output, "restore", "recordings", from.Dir, to.Dir));
+				Assert.Single(Directory.GetFiles(from.Dir, "*", SearchOption.AllDirectories));
+				Assert.Single(Directory.GetFiles(to.Dir, "*", SearchOption.AllDirectories));
+			}
+		}
 	}
 }
