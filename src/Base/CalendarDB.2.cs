@@ -12,7 +12,7 @@ namespace ZALRELIN.Device.Base
 {
     public class CalendarDB : ICalendarDB, IDisposable
     {
-        const string SELECT_CALENDAR_ITEM = "select a.RowId as ID,a.summary,a.description,a.start_tz,cast(a.start_date as double) as start_date,cast(a.end_date as double) as end_date,a.all_day,a.calendar_id,a.url,a.birthday_id,a.hidden,a.availability, a.has_recurrences,a.has_attendees,a.priority,cast(a.due_date as double) as due_date,a.due_all_day,cast(a.completion_date as double) as completion_date,a.birthday_id, a.orig_item_id,cast(a.orig_date as double) as orig_date, b.Title as Location,c.Frequency,c.Interval,cast(c.End_date as double) as Recurrence_End_Date,d.title as calendarName,c.count as Recurrence_Cout,c.week_start as weekStart,c.specifier as specifier,p.status as invite_status from CalendarItem a left join location b on a.ROWID=b.item_owner_id left join Recurrence c on a.ROWID=c.owner_id left join Calendar d on a.calendar_id=d.ROWID left join Participant as p on a.self_attendee_id=p.[ROWID]";
+        const string SELECT_CALENDAR_ITEM = "select a.RowId as ID,a.summary,a.description,a.start_tz,cast(a.start_date as double) as start_date,cast(a.end_date as double) as end_date,a.all_day,a.calendar_id,a.url,a.birthday_id,a.hidden,a.availability, a.has_recurrences,a.has_attendees,a.priority,cast(a.due_date as double) as due_date,a.due_all_day,cast(a.completion_date as double) as completion_date,a.birthday_id, a.orig_item_id,cast(a.orig_date as double) as orig_date, b.Title as Location,c.Frequency,c.Interval,cast(c.End_date as double) as Recurrence_End_Date,d.title as calendarName,c.count as Recurrence_Cout,c.week_start as weekStart,c.specifier as specifier,p.status as invite_status from CalendarItem a left join location b on a.ROWID=b.item_owner_id left join Recurrence c on a.ROWID=c.owner_id left join Calendar d on a.calendar_id=d.ROWID left join Participant as p on a.self_attendee_id=p.[ROWID] where a.entity_type is not 3";
         const string SELECT_ALARM = "select ROWID as ID,Trigger_Date,Trigger_interval,Type,Owner_Id,Proximity,Disabled from Alarm where Owner_Id=@Owner_id";
         const string SELECT_ALART_IOS9 = "select ROWID as ID,Trigger_Date,Trigger_interval,Type,calendaritem_owner_id as Owner_Id,Proximity,Disabled from Alarm where calendaritem_owner_id=@Owner_id";
         /// <summary>
@@ -44,9 +44,12 @@ namespace ZALRELIN.Device.Base
             // Order matters for the delete batch: change tables and child rows (alarms, items,
             // locations, recurrences, occurrences) go before calendars. Calendars whose titles
             // contain "default" or "birthday" are kept so the device keeps its built-in calendars.
+            // The store's reminders (entity_type 3) stay, with their alarms, the alarms' locations,
+            // their recurrences and their lists (supported_entity_types 8).
+            string owner = IOSVersion.Major >= 9 ? "calendaritem_owner_id" : "owner_id";
             this.CLEARALLSQLS = new string[] { "delete from AlarmChanges", "delete from CalendarItemChanges","delete from RecurrenceChanges",
-                "delete from CalendarChanges", "delete from OccurrenceCacheDays", "delete from Alarm", "delete from CalendarItem", 
-                "delete from Location", "delete from Recurrence","delete from OccurrenceCache", "delete from Calendar where title not like '%default%' and title not like '%birthday%'"};
+                "delete from CalendarChanges", "delete from OccurrenceCacheDays", "delete from Alarm where ifnull(" + owner + ",0) not in (select ROWID from CalendarItem where entity_type = 3)", "delete from CalendarItem where entity_type is not 3", 
+                "delete from Location where ROWID not in (select location_id from Alarm where location_id is not null)", "delete from Recurrence where ifnull(owner_id,0) not in (select ROWID from CalendarItem where entity_type = 3)","delete from OccurrenceCache", "delete from Calendar where title not like '%default%' and title not like '%birthday%' and supported_entity_types is not 8"};
             this.osVersion = IOSVersion;
             dbPath = calendarDBPath;
         }

@@ -36,7 +36,7 @@ namespace ZALRELIN
 				{
 					Console.WriteLine("event " + e.Id + ": " + e.Title + " | at " + e.Place + " | " + CalendarTime(e.StartTime) + " - " + CalendarTime(e.EndTime)
 						+ " | all-day " + e.AllDay + " | repeat " + e.Repeat + (e.Repeat == CalendarEventRepeatType.None ? "" : " until " + CalendarTime(e.RepeatUtilTime))
-						+ " | calendar " + e.CalendarName + " | invite " + e.InviteStatus + " | notes " + e.Notes);
+						+ " | calendar " + e.CalendarName + " | invite " + e.InviteStatus + " | notes " + e.Description);
 					foreach (var alarm in db.GetEventReminders(e.Id))
 						Console.WriteLine("  alarm " + alarm.id + ": " + alarm.minutes + " min");
 				}
@@ -110,7 +110,7 @@ namespace ZALRELIN
 		/// <summary>
 		/// restore reminders &lt;from&gt; &lt;to&gt;: clears store &lt;to&gt; (ReminderDB.ClearAll) and adds
 		/// &lt;from&gt;'s reminders to it (UpdateItem, Commit). The store written keeps reminders in
-		/// CalendarItem, as before iOS 13.
+		/// CalendarItem, as before iOS 13; an iOS 13+ reminders store is refused untouched.
 		/// </summary>
 		static int RestoreReminders(string from, string to)
 		{
@@ -121,6 +121,11 @@ namespace ZALRELIN
 					Console.WriteLine("reminders: no such file: " + path);
 					return 1;
 				}
+			}
+			if (ReminderStoreVersion(to).Major >= 13)
+			{
+				Console.WriteLine("reminders: cannot write an iOS 13+ reminders store: " + to);
+				return 1;
 			}
 			Version fromVersion = ReminderStoreVersion(from);
 			List<BaseIOSReminderRecord> records;

@@ -81,12 +81,18 @@ namespace ZALRELIN
 		/// <summary>
 		/// restore notes &lt;from&gt; &lt;to&gt;: clears the target's store (creating it where missing)
 		/// and adds each folder and note of the source as new items, numbered after the target's
-		/// highest key.
+		/// highest key. A target below iOS 9 is refused untouched: its store (NotesDB8) cannot be
+		/// written.
 		/// </summary>
 		static int RestoreNotes(string from, string to)
 		{
 			var source = new IOSBackupStorage(from);
 			var target = new IOSBackupStorage(to);
+			if (target.ProductVersion.Major < 9)
+			{
+				Console.WriteLine("notes: cannot write the Notes store of a backup below iOS 9: " + to);
+				return 1;
+			}
 			int restored = 0;
 			using (INotesDB src = OpenNotes(source, false))
 			using (INotesDB dst = OpenNotes(target, true))

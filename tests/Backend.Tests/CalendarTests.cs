@@ -1,6 +1,7 @@
 using System;
 using System.Data.SQLite;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace ZALRELIN.Tests
@@ -60,16 +61,18 @@ INSERT INTO ZREMCDOBJECT (Z_PK, ZNAME1) VALUES (1, 'Groceries');";
 			MakeStore(backup.FilePath("HomeDomain", "Library/Calendar/Calendar.sqlitedb"), string.Format(CalendarSchema, ownerColumn), rows);
 		}
 
-		// A calendar with one event: its place, an every-two-weeks recurrence, the owner's accepted
-		// invitation, a URL-encoded note and an alarm 15 minutes before.
+		// A calendar with two events, the first with its place, an every-two-weeks recurrence, the
+		// owner's accepted invitation, notes (and a URL-encoded URL) and an alarm 15 minutes before;
+		// and a reminder with its alarm in a reminders list (entity_type 3, no event).
 		const string CalendarRows = @"
-INSERT INTO Calendar (ROWID, store_id, title, flags, supported_entity_types) VALUES (1, 1, 'Work', 0, 4);
+INSERT INTO Calendar (ROWID, store_id, title, flags, supported_entity_types) VALUES (1, 1, 'Work', 0, 4), (2, 1, 'Errands', 0, 8);
 INSERT INTO Participant VALUES (1, 2);
 INSERT INTO CalendarItem (ROWID, summary, description, start_date, start_tz, end_date, all_day, calendar_id, url, self_attendee_id, entity_type)
  VALUES (1, 'Standup', 'sync', 600000000, 'Europe/Paris', 600003600, 0, 1, '50%25%20off%20%2B%20more', 1, 2);
+INSERT INTO CalendarItem (ROWID, summary, start_date, end_date, calendar_id, entity_type) VALUES (2, 'Lunch', 600010000, 600013600, 1, 2), (3, 'Call Bob', 0, 0, 2, 3);
 INSERT INTO Location (title, item_owner_id) VALUES ('Room 4', 1);
 INSERT INTO Recurrence (frequency, interval, count, end_date, owner_id) VALUES (2, 2, 0, 631152000, 1);
-INSERT INTO Alarm (trigger_interval, owner_id) VALUES (-900, 1);";
+INSERT INTO Alarm (trigger_interval, owner_id) VALUES (-900, 1), (0, 3);";
 
 		[Fact]
 		public void CalendarPrintsCalendarsEventsAndAlarmsBeforeIOS9()
@@ -80,8 +83,10 @@ INSERT INTO Alarm (trigger_interval, owner_id) VALUES (-900, 1);";
 				string output;
 				Assert.Equal(0, TestBackup.Run(out output, "calendar", backup.Dir));
 				Assert.Contains("calendar 1: Work (account Default)", output);
-				Assert.Contains("event 1: Standup | at Room 4 | 2020-01-06 10:40Z - 2020-01-06 11:40Z | all-day False | repeat EveryTwoWeeks until 2021-01-01 00:00Z | calendar Work | invite Accepted | notes 50% off + more", output);
+				Assert.Contains("event 1: Standup | at Room 4 | 2020-01-06 10:40Z - 2020-01-06 11:40Z | all-day False | repeat EveryTwoWeeks until 2021-01-01 00:00Z | calendar Work | invite Accepted | notes sync", output);
 				Assert.Contains("  alarm 1: -15 min", output);
+				Assert.Equal(2, TestBackup.Lines(output).Count(line => line.StartsWith("event ")));
+				Assert.DoesNotContain("Call Bob", output);
 			}
 		}
 
@@ -97,7 +102,8 @@ INSERT INTO Alarm (trigger_interval, owner_id) VALUES (-900, 1);";
 		}
 
 		// Into an iOS 10 store: the alarm must be written under calendaritem_owner_id (where iOS 9 on
-		// reads it), and the note URL-encoded so that it reads back as it was.
+		// reads it), the notes so that they read back as they were; the source's reminder is no
+		// event, and the target's reminder keeps its list and alarm.
 		[Fact]
 		public void RestoreCalendarCopiesIntoIOS9Store()
 		{
@@ -105,14 +111,23 @@ INSERT INTO Alarm (trigger_interval, owner_id) VALUES (-900, 1);";
 			using (var to = new TestBackup("10.3"))
 			{
 				MakeCalendarBackup(from, "owner_id", CalendarRows);
-				MakeCalendarBackup(to, "calendaritem_owner_id", "INSERT INTO Calendar (title, supported_entity_types) VALUES ('Old', 4);");
+				MakeCalendarBackup(to, "calendaritem_owner_id", @"INSERT INTO Calendar (ROWID, title, supported_entity_types) VALUES (1, 'Old', 4), (2, 'Home', 8);
+INSERT INTO CalendarItem (ROWID, summary, calendar_id, entity_type) VALUES (1, 'Old', 1, 2), (2, 'Buy milk', 2, 3);
+INSERT INTO Alarm (trigger_interval, calendaritem_owner_id) VALUES (0, 2);");
 				string output;
 				Assert.Equal(0, TestBackup.Run(out output, "restore", "calendar", from.Dir, to.Dir));
+				Assert.Contains("1 calendars, 2 events restored", output);
 				Assert.Equal(0, TestBackup.Run(out output, "calendar", to.Dir));
 				Assert.DoesNotContain("Old", output);
+				Assert.DoesNotContain("Buy milk", output);
 				Assert.Contains(": Standup | at Room 4 | 2020-01-06 10:40 - 2020-01-06 11:40 | all-day False | repeat EveryTwoWeeks", output);
-				Assert.Contains("| calendar Work | invite Unknown | notes 50% off + more", output);
+				Assert.Contains("| calendar Work | invite Unknown | notes sync", output);
 				Assert.Contains(": -15 min", output);
+				string store = to.FilePath("HomeDomain", "Library/Calendar/Calendar.sqlitedb");
+				Assert.Equal(0, TestBackup.Run(out output, "reminders", store));
+				Assert.Contains("reminder 2: Buy milk | ", output);
+				Assert.Contains("| list Home", output);
+				Assert.Equal(1L, Scalar(store, "select count(*) from Alarm where calendaritem_owner_id = 2"));
 			}
 		}
 
@@ -157,19 +172,20 @@ INSERT INTO CalendarItem (summary, calendar_id, entity_type) VALUES ('Old', 1, 3
 			}
 		}
 
-		// From iOS 13 ClearAll empties the object table (it has no CalendarItem table to clear).
+		// The write path writes only the calendar-store layout, so an iOS 13 store is refused untouched.
 		[Fact]
-		public void RestoreRemindersClearsIOS13Store()
+		public void RestoreRemindersRefusesIOS13Store()
 		{
 			using (var folder = new TestBackup())
 			{
 				string from = folder.Local("from.sqlite"), to = folder.Local("to.sqlite");
 				MakeStore(from, RemindersSchema, "");
 				MakeStore(to, RemindersSchema, "INSERT INTO ZREMCDOBJECT (Z_PK, ZTITLE1, ZLIST, ZMARKEDFORDELETION) VALUES (2, 'Milk', 1, 0);");
+				byte[] before = File.ReadAllBytes(to);
 				string output;
-				Assert.Equal(0, TestBackup.Run(out output, "restore", "reminders", from, to));
-				Assert.Equal(0, TestBackup.Run(out output, "reminders", to));
-				Assert.DoesNotContain("Milk", output);
+				Assert.Equal(1, TestBackup.Run(out output, "restore", "reminders", from, to));
+				Assert.Contains("cannot write an iOS 13+ reminders store", output);
+				Assert.Equal(before, File.ReadAllBytes(to));
 			}
 		}
 	}

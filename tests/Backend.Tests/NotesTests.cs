@@ -101,6 +101,25 @@ INSERT INTO ZNOTEBODY (Z_PK, ZOWNER, ZCONTENT) VALUES (1, 1, '<div>Hello</div><d
 			}
 		}
 
+		// NotesDB8 cannot write notes, so an iOS 8 target is refused before its store is cleared.
+		[Fact]
+		public void RestoreNotesRefusesIOS8Target()
+		{
+			using (var from = new TestBackup("12.4"))
+			using (var to = new TestBackup("8.4"))
+			{
+				MakeNotes9(from);
+				string path = to.FilePath(Notes8Domain, Notes8Path);
+				new NotesDB8(path, new Version(8, 4), true).Dispose();
+				Exec(path, "INSERT INTO ZNOTE (Z_PK, ZTITLE) VALUES (1, 'Keep');");
+				byte[] before = File.ReadAllBytes(path);
+				string output;
+				Assert.Equal(1, TestBackup.Run(out output, "restore", "notes", from.Dir, to.Dir));
+				Assert.Contains("below iOS 9", output);
+				Assert.Equal(before, File.ReadAllBytes(path));
+			}
+		}
+
 		[Fact]
 		public void MissingStoreIsAnError()
 		{
