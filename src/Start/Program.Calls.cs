@@ -34,7 +34,7 @@ namespace ZALRELIN
 				}
 				foreach (var call in db.GetItems())
 					Console.WriteLine("call {0}: {1}, name {2}, {3:yyyy-MM-dd HH:mm:ss}, {4}s, {5}, {6}, {7}{8}",
-						call.id, call.number, call.contactName, call.time, call.duration.TotalSeconds, CallTypeName(call.calltype),
+						call.id, call.number, call.contactName, call.time.ToLocalTime(), call.duration.TotalSeconds, CallTypeName(call.calltype),
 						CallServiceName(call.extcalltype), call.serviceprovider, call.read ? ", read" : string.Empty);
 				foreach (var handle in db.GetDeletedItems())
 					Console.WriteLine("deleted handle: {0}, {1}", handle.number, CallServiceName(handle.extcalltype));
