@@ -163,8 +163,8 @@ namespace ZALRELIN.Device.Base
         {
             version = backupInfo.ProductVersion;
            
-            // The backup file names are tried in order and the first one present wins. The last
-            // name is kept even if that file is missing too.
+            // The backup file names are tried in order and the first one present wins. Where none
+            // is there, the store is created under the name the backup's version keeps it by.
             dbPath = backupInfo.GetBackupFilePath(@"b39e461eaa52a8cc6117e343be5f7abc6bd9fca4");//15
             if (!File.Exists(dbPath))//12
             {
@@ -174,6 +174,8 @@ namespace ZALRELIN.Device.Base
                     dbPath = backupInfo.GetBackupFilePath(@"303e04f2a5b473c5ca2127d65365db4c3e055c05");
                 }
             }
+            if (!File.Exists(dbPath))
+                dbPath = backupInfo.GetBackupFilePath(version.Major >= 15 ? IOSBackupFileIds.Recording15DB : version.Major >= 12 ? IOSBackupFileIds.Recording12DB : IOSBackupFileIds.RecordingDB);
             helper = new SqliteHelper(dbPath, SQLiteDateFormats.UnixEpoch, DateTimeKind.Utc, SQLiteJournalModeEnum.Wal, SQLiteConnectionFlags.LogCallbackException | SQLiteConnectionFlags.LogModuleException);
             // Creates the file only when it is missing or empty.
             CreateRecordingNewDB();

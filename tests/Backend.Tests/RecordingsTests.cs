@@ -87,9 +87,9 @@ INSERT INTO " + table + " (Z_PK, ZDATE, ZDURATION, ZCUSTOMLABEL, ZPATH) VALUES (
 			using (var to = new TestBackup("16.1"))
 			{
 				MakeRecordings15(from);
-				using (new IOSRecordingDB(to.FilePath("MediaDomain", "Library/Recordings/CloudRecordings.db"), new Version(16, 1))) { }
 				string output;
 				Assert.Equal(0, TestBackup.Run(out output, "restore", "recordings", from.Dir, to.Dir));
+				Assert.True(File.Exists(to.FilePath("MediaDomain", "Library/Recordings/CloudRecordings.db")));
 				Assert.Equal("restored 1 folders, 2 of 2 recordings", output.Trim());
 				Assert.Equal(0, TestBackup.Run(out output, "recordings", to.Dir));
 				var lines = output.Trim().Split('\n');
