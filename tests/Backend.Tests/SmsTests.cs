@@ -133,6 +133,8 @@ namespace ZALRELIN.Tests
 			using (var source = IOS13Backup())
 			using (var target = new TestBackup("14.2"))
 			{
+				// The messages read this form; the chat keeps its one number.
+				Sql(source.FilePath(SmsDomain, SmsDbPath), "UPDATE handle SET uncanonicalized_id = '5550100'");
 				string output;
 				Assert.True(0 == TestBackup.Run(out output, "restore", "sms", source.Dir, target.Dir), output);
 				Assert.Equal("restored 1 threads, 2 messages", output.Trim());

@@ -1369,7 +1369,12 @@ namespace ZALRELIN.Device.Base.SMS
                     break;
                 case DataItemState.Insert:
                     {
-                        thread.AddAllSmsNumbers();
+                        // Only a thread without numbers takes its messages': a message's number
+                        // may be a listed number's uncanonicalized_id, not another party.
+                        if (thread.NumberInfos.Count == 0)
+                        {
+                            thread.AddAllSmsNumbers();
+                        }
                         //添加chat
                         var dbrecord = new ChatTable(thread, (IOSThreadRecord)thread.Record, this);
 
