@@ -107,7 +107,7 @@ namespace ZALRELIN
 
 		static string SmsTime(DateTime time)
 		{
-			return time.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+			return time.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
 		}
 
 		/// <summary>

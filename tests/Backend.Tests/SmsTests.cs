@@ -54,8 +54,8 @@ namespace ZALRELIN.Tests
 			var lines = output.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
 			Assert.Equal("threads 1, messages 2", lines[0]);
 			Assert.Matches(@"^thread \d+: \+15550100, numbers \+15550100, names , chat name , messages 2$", lines[1]);
-			Assert.Matches(@"^  message \d+: 2020-01-06 10:40:00, received, \+15550100, SMS: Hello$", lines[2]);
-			Assert.Matches(@"^  message \d+: 2020-01-06 10:41:00, sent, \+15550100, SMS: \uFFFC$", lines[3]);
+			Assert.Matches(@"^  message \d+: " + DateTimeUtils.DateTimeFrom2001(600000000).ToString("yyyy-MM-dd HH:mm:ss") + @", received, \+15550100, SMS: Hello$", lines[2]);
+			Assert.Matches(@"^  message \d+: " + DateTimeUtils.DateTimeFrom2001(600000060).ToString("yyyy-MM-dd HH:mm:ss") + @", sent, \+15550100, SMS: \uFFFC$", lines[3]);
 			string file = backup.Storage.GetBackupFilePath(backup.Storage.GetBackupFileId("MediaDomain", PhotoPath));
 			Assert.Equal("    attachment photo.jpg, image/jpeg, 5 bytes, " + file, lines[4]);
 			Assert.Equal(5, new FileInfo(file).Length);
@@ -89,7 +89,7 @@ namespace ZALRELIN.Tests
 				{
 					"threads 2, messages 3",
 					"thread 1: a@example.com, numbers a@example.com, names , chat name , messages 1",
-					"  message 3: 2011-06-17 10:40:00, received, a@example.com, iMessage: iHi",
+					"  message 3: " + DateTimeUtils.DateTimeFrom2001(330000000).ToString("yyyy-MM-dd HH:mm:ss") + ", received, a@example.com, iMessage: iHi",
 					"thread 1: +15550100, numbers +15550100, names , chat name , messages 2",
 					"  message 1: " + Local1970(1300000000) + ", received, +15550100, SMS: Hi",
 					"  message 2: " + Local1970(1300000060) + ", sent, +15550100, SMS: Yes",
