@@ -29,7 +29,7 @@ namespace ZALRELIN.Device.Base
             " VALUES(@trigger_interval,0,@owner_id,@UUID,@UUID,0,0,0)";
         const string INSERT_ALARM_IOS9 = "INSERT INTO Alarm(trigger_interval,type,calendaritem_owner_id,external_id,UUID,proximity,disabled,location_id) " +
             " VALUES(@trigger_interval,0,@owner_id,@UUID,@UUID,0,0,0)";
-        const string INSERT_EVENT = "INSERT INTO CalendarItem(summary,location_id,description,start_date,start_tz,end_date,all_day,calendar_id,orig_item_id,organizer_id,self_attendee_id, status,availability,privacy_level,url,sequence_num,birthday_id,modified_properties,external_tracking_status,unique_identifier,hidden, has_recurrences,has_attendees,UUID,entity_type,priority,due_all_day,creation_date) values(@summary,0,@description,@start_date,null,@end_date,@all_day,@calendar_id,0,0,0,0,0,0,@url,0,0,0,0,@unique_identifier,0, @has_recurrences,@has_attendees,@UUID,2,0,@due_all_day,@creation_date)";
+        const string INSERT_EVENT = "INSERT INTO CalendarItem(summary,location_id,description,start_date,start_tz,end_date,all_day,calendar_id,orig_item_id,organizer_id,self_attendee_id, status,availability,privacy_level,url,sequence_num,birthday_id,modified_properties,external_tracking_status,unique_identifier,hidden, has_recurrences,has_attendees,UUID,entity_type,priority,due_all_day,creation_date) values(@summary,0,@description,@start_date,@start_tz,@end_date,@all_day,@calendar_id,0,0,0,0,0,0,@url,0,0,0,0,@unique_identifier,0, @has_recurrences,@has_attendees,@UUID,2,0,@due_all_day,@creation_date)";
         const string INSERT_OCCURRENCE = "INSERT INTO OccurrenceCache(day,event_id,calendar_id,store_id,occurrence_date,occurrence_start_date,occurrence_end_date) " +
             " VALUES(@day,@event_id,@calendar_id,1,@occurrence_date,@occurrence_start_date,@occurrence_end_date)";
         SqliteHelper sqlHelper = null;
@@ -361,7 +361,8 @@ namespace ZALRELIN.Device.Base
 
         /// <summary>
         /// Returns the new CalendarItem row id, or 0 on failure. Times are stored as seconds since
-        /// 2001 via ToEpoch2001, matching how GetEvents reads them with DateTimeFrom2001.
+        /// 2001 as GetEvents reads them: a zoned event's UTC time as is, a floating event's (no
+        /// zone, start_tz '_float') local wall-clock time as its own seconds.
         /// </summary>
         private long UpdateCalendarEvent(long calendarId, ICalendarEvent cEvent)
         {
@@ -369,7 +370,7 @@ namespace ZALRELIN.Device.Base
             {
                 SQLiteParameter pSummary = new SQLiteParameter("@summary", cEvent.Title);
                 SQLiteParameter pDescription = new SQLiteParameter("@description", cEvent.Description);
-                SQLiteParameter pEndDate = new SQLiteParameter("@end_date", cEvent.EndTime.ToEpoch2001());
+                SQLiteParameter pEndDate = new SQLiteParameter("@end_date", DateTime.SpecifyKind(cEvent.EndTime, DateTimeKind.Utc).ToEpoch2001());
                 SQLiteParameter pAllDay = new SQLiteParameter("@all_day", cEvent.AllDay ? 1 : 0);
                 SQLiteParameter pCalendarId = new SQLiteParameter("@calendar_id", calendarId);
                 SQLiteParameter pUrl = new SQLiteParameter("@url", CalendarCommon.UrlEncode(cEvent.Notes, System.Text.Encoding.UTF8));
@@ -381,9 +382,10 @@ namespace ZALRELIN.Device.Base
                 SQLiteParameter pGuid = new SQLiteParameter("@UUID", Guid.NewGuid().ToString().ToUpper());
                 SQLiteParameter pDue = new SQLiteParameter("@due_all_day", DbType.AnsiString);
                 SQLiteParameter pCreationDate = new SQLiteParameter("@creation_date", DateTime.Now.ToEpoch2001());
-                SQLiteParameter pStartDate = new SQLiteParameter("@start_date", cEvent.StartTime.ToEpoch2001());
+                SQLiteParameter pStartDate = new SQLiteParameter("@start_date", DateTime.SpecifyKind(cEvent.StartTime, DateTimeKind.Utc).ToEpoch2001());
+                SQLiteParameter pStartTz = new SQLiteParameter("@start_tz", ((BaseCalendarEventRecord)((IDataItem)cEvent).Record).TimeZone ?? "_float");
 
-                if (SQLHelper.ExecuteNonQuery(INSERT_EVENT, pSummary, pDescription, pEndDate, pAllDay, pCalendarId, pUrl, pUniqueIdentifier, pHasRecurrences, pHasAttendees, pGuid, pDue, pCreationDate, pStartDate) > 0)
+                if (SQLHelper.ExecuteNonQuery(INSERT_EVENT, pSummary, pDescription, pEndDate, pAllDay, pCalendarId, pUrl, pUniqueIdentifier, pHasRecurrences, pHasAttendees, pGuid, pDue, pCreationDate, pStartDate, pStartTz) > 0)
                 {
                     return SQLHelper.GetLastInsertRowId();
                 }
@@ -418,7 +420,7 @@ namespace ZALRELIN.Device.Base
                     }
                     else
                     {
-                        pEndDate.Value = cEvent.RepeatUntilTime.ToEpoch2001();
+                        pEndDate.Value = DateTime.SpecifyKind(cEvent.RepeatUntilTime, DateTimeKind.Utc).ToEpoch2001();
                     }
                     SQLiteParameter pGuid = new SQLiteParameter("@UUID", Guid.NewGuid().ToString().ToUpper());
                     SQLiteParameter pOwnerId = new SQLiteParameter("@owner_id", eventId);

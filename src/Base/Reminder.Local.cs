@@ -201,7 +201,7 @@ namespace ZALRELIN.Device.Base
                             new SQLiteParameter("@modifiedtime", DateTimeUtils.ToEpoch2001(item.ModifiedTime)),
                             new SQLiteParameter("@starttime", DateTimeUtils.ToEpoch2001(item.AddedTime)),
                             new SQLiteParameter("@endtime", DateTimeUtils.ToEpoch2001(item.EndRepeatTime)),
-                            new SQLiteParameter("@duetime", DateTimeUtils.ToEpoch2001(item.DueTime)),
+                            new SQLiteParameter("@duetime", DateTimeUtils.ToEpoch2001(item.DueTime.Kind == DateTimeKind.Local ? DateTime.SpecifyKind(item.DueTime, DateTimeKind.Utc) : item.DueTime)),
                             new SQLiteParameter("@allday", false),
                             new SQLiteParameter("@uid", item.UID),
                             new SQLiteParameter("@uuid", item.UUID),

@@ -103,7 +103,8 @@ INSERT INTO Alarm (trigger_interval, owner_id) VALUES (-900, 1), (0, 3);";
 
 		// Into an iOS 10 store: the alarm must be written under calendaritem_owner_id (where iOS 9 on
 		// reads it), the notes so that they read back as they were; the source's reminder is no
-		// event, and the target's reminder keeps its list and alarm.
+		// event, and the target's reminder keeps its list and alarm; a zoned event keeps its zone, a
+		// floating one its stored seconds, whatever the machine's zone.
 		[Fact]
 		public void RestoreCalendarCopiesIntoIOS9Store()
 		{
@@ -120,7 +121,7 @@ INSERT INTO Alarm (trigger_interval, calendaritem_owner_id) VALUES (0, 2);");
 				Assert.Equal(0, TestBackup.Run(out output, "calendar", to.Dir));
 				Assert.DoesNotContain("Old", output);
 				Assert.DoesNotContain("Buy milk", output);
-				Assert.Contains(": Standup | at Room 4 | 2020-01-06 10:40 - 2020-01-06 11:40 | all-day False | repeat EveryTwoWeeks", output);
+				Assert.Contains(": Standup | at Room 4 | 2020-01-06 10:40Z - 2020-01-06 11:40Z | all-day False | repeat EveryTwoWeeks", output);
 				Assert.Contains("| calendar Work | invite Unknown | notes sync", output);
 				Assert.Contains(": -15 min", output);
 				string store = to.FilePath("HomeDomain", "Library/Calendar/Calendar.sqlitedb");
@@ -128,6 +129,7 @@ INSERT INTO Alarm (trigger_interval, calendaritem_owner_id) VALUES (0, 2);");
 				Assert.Contains("reminder 2: Buy milk | ", output);
 				Assert.Contains("| list Home", output);
 				Assert.Equal(1L, Scalar(store, "select count(*) from Alarm where calendaritem_owner_id = 2"));
+				Assert.Equal(600010000.0, Scalar(store, "select start_date from CalendarItem where summary = 'Lunch'"));
 			}
 		}
 
@@ -149,7 +151,8 @@ INSERT INTO ZREMCDOBJECT (Z_PK, ZTITLE1, ZMARKEDFORDELETION) VALUES (3, 'Gone', 
 		}
 
 		// Before iOS 13 the reminder is inserted with its priority and recurrence flag, into its list
-		// by that list's row id (a list the store lacks is added); the store's old reminders go.
+		// by that list's row id (a list the store lacks is added), its floating due time with its
+		// stored seconds, whatever the machine's zone; the store's old reminders go.
 		[Fact]
 		public void RestoreRemindersCopiesIntoCalendarStore()
 		{
@@ -158,7 +161,7 @@ INSERT INTO ZREMCDOBJECT (Z_PK, ZTITLE1, ZMARKEDFORDELETION) VALUES (3, 'Gone', 
 				string from = folder.Local("from.sqlitedb"), to = folder.Local("to.sqlitedb");
 				MakeStore(from, string.Format(CalendarSchema, "calendaritem_owner_id"), @"
 INSERT INTO Calendar (ROWID, store_id, title, supported_entity_types) VALUES (2, 1, 'Work', 8);
-INSERT INTO CalendarItem (summary, description, calendar_id, entity_type, priority, due_date, due_tz, has_recurrences) VALUES ('Call Bob', 'the trip', 2, 3, 1, 600000000, 'UTC', 1);
+INSERT INTO CalendarItem (summary, description, calendar_id, entity_type, priority, due_date, due_tz, has_recurrences, creation_date, last_modified) VALUES ('Call Bob', 'the trip', 2, 3, 1, 600000000, '_float', 1, 599990000, 599990000);
 INSERT INTO Recurrence (frequency, interval, owner_id) VALUES (2, 1, 1);");
 				MakeStore(to, string.Format(CalendarSchema, "calendaritem_owner_id"), @"
 INSERT INTO Calendar (ROWID, store_id, title, supported_entity_types) VALUES (1, 1, 'Default', 8);
