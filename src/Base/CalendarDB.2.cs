@@ -383,7 +383,7 @@ namespace ZALRELIN.Device.Base
                 SQLiteParameter pDue = new SQLiteParameter("@due_all_day", DbType.AnsiString);
                 SQLiteParameter pCreationDate = new SQLiteParameter("@creation_date", DateTime.Now.ToEpoch2001());
                 SQLiteParameter pStartDate = new SQLiteParameter("@start_date", DateTime.SpecifyKind(cEvent.StartTime, DateTimeKind.Utc).ToEpoch2001());
-                SQLiteParameter pStartTz = new SQLiteParameter("@start_tz", ((BaseCalendarEventRecord)((IDataItem)cEvent).Record).TimeZone ?? "_float");
+                SQLiteParameter pStartTz = new SQLiteParameter("@start_tz", ((cEvent as IDataItem)?.Record as BaseCalendarEventRecord)?.TimeZone ?? "_float");
 
                 if (SQLHelper.ExecuteNonQuery(INSERT_EVENT, pSummary, pDescription, pEndDate, pAllDay, pCalendarId, pUrl, pUniqueIdentifier, pHasRecurrences, pHasAttendees, pGuid, pDue, pCreationDate, pStartDate, pStartTz) > 0)
                 {
