@@ -69,20 +69,30 @@ namespace ZALRELIN.Tests
 				AssertIOS13Messages(backup);
 		}
 
+		/// <summary>
+		/// An iOS 5 backup: an SMS chat (dates in seconds since 1970, no read or delivered time)
+		/// and an iMessage chat (seconds since 2001).
+		/// </summary>
+		static TestBackup IOS5Backup()
+		{
+			var backup = new TestBackup("5.1.1");
+			string path = backup.FilePath(SmsDomain, SmsDbPath);
+			new SMSDB5(path, new Version(5, 1, 1), true).Dispose();
+			Sql(path,
+				"INSERT INTO msg_group (ROWID, type, unread_count) VALUES (1, 0, 0)",
+				"INSERT INTO group_member (group_id, address, country) VALUES (1, '+15550100', 'us')",
+				"INSERT INTO message (ROWID, address, date, text, flags, group_id, read, is_madrid) VALUES (1, '+15550100', 1300000000, 'Hi', 2, 1, 1, 0)",
+				"INSERT INTO message (ROWID, address, date, text, flags, group_id, read, is_madrid) VALUES (2, '+15550100', 1300000060, 'Yes', 3, 1, 1, 0)",
+				"INSERT INTO madrid_chat (ROWID, style, chat_identifier, service_name, guid) VALUES (1, 45, 'a@example.com', 'Madrid', 'iMessage;-;a@example.com')",
+				"INSERT INTO message (ROWID, date, text, flags, group_id, read, is_madrid, madrid_handle, madrid_service, madrid_flags) VALUES (3, 330000000, 'iHi', 0, 0, 1, 1, 'a@example.com', 'Madrid', 12289)");
+			return backup;
+		}
+
 		[Fact]
 		public void SmsReadsIOS5Store()
 		{
-			using (var backup = new TestBackup("5.1.1"))
+			using (var backup = IOS5Backup())
 			{
-				string path = backup.FilePath(SmsDomain, SmsDbPath);
-				new SMSDB5(path, new Version(5, 1, 1), true).Dispose();
-				Sql(path,
-					"INSERT INTO msg_group (ROWID, type, unread_count) VALUES (1, 0, 0)",
-					"INSERT INTO group_member (group_id, address, country) VALUES (1, '+15550100', 'us')",
-					"INSERT INTO message (ROWID, address, date, text, flags, group_id, read, is_madrid) VALUES (1, '+15550100', 1300000000, 'Hi', 2, 1, 1, 0)",
-					"INSERT INTO message (ROWID, address, date, text, flags, group_id, read, is_madrid) VALUES (2, '+15550100', 1300000060, 'Yes', 3, 1, 1, 0)",
-					"INSERT INTO madrid_chat (ROWID, style, chat_identifier, service_name, guid) VALUES (1, 45, 'a@example.com', 'Madrid', 'iMessage;-;a@example.com')",
-					"INSERT INTO message (ROWID, date, text, flags, group_id, read, is_madrid, madrid_handle, madrid_service, madrid_flags) VALUES (3, 330000000, 'iHi', 0, 0, 1, 1, 'a@example.com', 'Madrid', 12289)");
 				string output;
 				Assert.Equal(0, TestBackup.Run(out output, "sms", backup.Dir));
 				Assert.Equal(new[]
@@ -141,6 +151,54 @@ namespace ZALRELIN.Tests
 				AssertIOS13Messages(target);
 				using (var helper = new SqliteHelper(target.FilePath(SmsDomain, SmsDbPath)))
 					Assert.Equal("600000000000000000=600000000000000000 600000060000000000=600000060000000000", helper.ExecuteStringScalar("select group_concat(m.date || '=' || j.message_date, ' ') from message m join chat_message_join j on j.message_id = m.ROWID"));
+			}
+		}
+
+		/// <summary>
+		/// iOS 5 SMS have no read or delivered time; restored into iOS 11+ they are stored as
+		/// nanoseconds before 2001, which must read back as such (they threw as seconds).
+		/// </summary>
+		[Fact]
+		public void RestoreSmsFromIOS5IntoIOS11AndLaterReadsBack()
+		{
+			using (var source = IOS5Backup())
+			using (var target = new TestBackup("14.2"))
+			{
+				string output;
+				Assert.True(0 == TestBackup.Run(out output, "restore", "sms", source.Dir, target.Dir), output);
+				Assert.True(0 == TestBackup.Run(out output, "sms", target.Dir), output);
+				var lines = TestBackup.Lines(output);
+				Assert.Equal("threads 2, messages 3", lines[0]);
+				Assert.Contains(lines, l => l.EndsWith(": " + Local1970(1300000000) + ", received, +15550100, SMS: Hi"));
+				Assert.Contains(lines, l => l.EndsWith(": " + DateTimeUtils.DateTimeFrom2001(330000000).ToString("yyyy-MM-dd HH:mm:ss") + ", received, a@example.com, iMessage: iHi"));
+			}
+		}
+
+		/// <summary>
+		/// A group iMessage restored into iOS 5 is found again by its room name (its messages were
+		/// written under the chat's display name).
+		/// </summary>
+		[Fact]
+		public void RestoreSmsGroupIMessageIntoIOS5KeepsItsMessages()
+		{
+			using (var source = new TestBackup("14.2"))
+			using (var target = new TestBackup("5.1.1"))
+			{
+				string path = source.FilePath(SmsDomain, SmsDbPath);
+				new SMSDB6(path, new Version(14, 2), true).Dispose();
+				Sql(path,
+					"INSERT INTO handle (ROWID, id, service) VALUES (1, '+15550111', 'iMessage'), (2, 'c@example.com', 'iMessage')",
+					"INSERT INTO chat (ROWID, guid, style, chat_identifier, room_name, display_name, service_name) VALUES (1, 'iMessage;+;chat123456789012345', 43, 'chat123456789012345', 'chat123456789012345', 'Family', 'iMessage')",
+					"INSERT INTO chat_handle_join VALUES (1, 1), (1, 2)",
+					"INSERT INTO message (ROWID, guid, text, handle_id, service, date, is_from_me) VALUES (1, 'G1', 'Dinner?', 1, 'iMessage', 650000000000000000, 0), (2, 'G2', 'Yes', 2, 'iMessage', 650000030000000000, 0)",
+					"INSERT INTO chat_message_join VALUES (1, 1, 650000000000000000), (1, 2, 650000030000000000)");
+				string output;
+				Assert.True(0 == TestBackup.Run(out output, "restore", "sms", source.Dir, target.Dir), output);
+				Assert.True(0 == TestBackup.Run(out output, "sms", target.Dir), output);
+				var lines = TestBackup.Lines(output);
+				Assert.Equal("threads 1, messages 2", lines[0]);
+				Assert.Matches(@"^thread \d+: chat123456789012345, numbers \+15550111 c@example.com, .*messages 2$", lines[1]);
+				Assert.EndsWith(", received, c@example.com, iMessage: Yes", lines[3]);
 			}
 		}
 

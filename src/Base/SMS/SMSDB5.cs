@@ -1858,13 +1858,13 @@ namespace ZALRELIN.Device.Base.SMS
                     this.madrid_date_read = (long)record.readTime.ToEpoch2001();
                     this.madrid_date_delivered = (long)record.deliveredTime.ToEpoch2001();
                     this.madrid_error = (int)record.error;
-                    // Group chats store the room name plus the sender's number as handle.
+                    // Group chats store the chat's room name (madrid_chat.room_name) plus the sender's number as handle.
                     // One-to-one chats store the chat identifier as handle, which is how
                     // SMSMadridThreadItemsQuerySql finds the thread.
                     if (item.Thread.Numbers != null && item.Thread.Numbers.Length > 1)
                     {
                         this.madrid_type = 1;
-                        this.madrid_roomname = item.Thread.ChatName;
+                        this.madrid_roomname = ((IOSThreadRecord)item.Thread.Record).roomName;
                         this.madrid_handle = record.number;
                     }
                     else

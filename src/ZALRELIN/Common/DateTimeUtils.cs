@@ -33,10 +33,10 @@ namespace System
             return Epoch2001.AddSeconds(seconds).ToLocalTime();
         }
 
-        /// <summary>Seconds since 2001-01-01 UTC; a value too large for seconds is nanoseconds (iOS 11+ messages).</summary>
+        /// <summary>Seconds since 2001-01-01 UTC; a value too large for seconds, before or after 2001, is nanoseconds (iOS 11+ messages).</summary>
         public static DateTime DateTimeFrom2001(double seconds, DateTimeKind kind)
         {
-            if (seconds > 1e11)
+            if (Math.Abs(seconds) > 1e11)
                 seconds /= 1e9;
             return FromEpoch(Epoch2001, seconds, kind);
         }
