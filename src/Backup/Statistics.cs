@@ -102,7 +102,8 @@ namespace ZALRELIN.Device.Backup
             appDocuments.Reset();
             appdatas.Reset();
             userData.Reset();
-            // books is not reset here, so its count survives a Reset.
+            // books is reset here too, so its count does not survive a Reset.
+            books.Reset();
             picture.Reset();
         }
 

@@ -197,7 +197,7 @@ namespace ZALRELIN.Tests
 			Assert.Equal(1, stats.Loads);
 		}
 
-		// Reset forgets the counts (all but books) and bumps the version.
+		// Reset forgets every count, books too, and bumps the version.
 		[Fact]
 		public void StatisticsResetClearsCounts()
 		{
@@ -209,7 +209,7 @@ namespace ZALRELIN.Tests
 			Assert.Equal(-1, statistics.Sms.Count);
 			Assert.Equal(-1L, statistics.Sms.Size);
 			Assert.True(statistics.Sms.IsDirtied);
-			Assert.Equal(2, statistics.Books.Count);
+			Assert.Equal(-1, statistics.Books.Count);
 		}
 
 		// Nested backup mode leaves only once: the inner leave waits for the outer one, which runs
