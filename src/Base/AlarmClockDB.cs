@@ -459,8 +459,8 @@ namespace ZALRELIN.Device.Base
                 return;
             } 
 
-			// Records are loaded here when Save runs without a prior Load, for example after
-			// ClearAll and Commit. They are always cleared before the enabled alarms are written.
+			// Records are loaded here when Save runs without a prior Load, for example when
+			// Commit is called on a fresh instance. They are always cleared before the enabled alarms are written.
 			if (notificationsRecords == null)
 			{
 				notificationsRecords = LoadLoadNotificationRecords(applicationStatePath);
@@ -563,11 +563,12 @@ namespace ZALRELIN.Device.Base
 		#region IAlarmClockDB Members
 
 		/// <summary>
-		/// Only the in-memory list is cleared. The file changes when Commit runs. Because Load is
-		/// not called first, the count covers only the items already loaded.
+		/// Only the in-memory list is cleared. The file changes when Commit runs. Load is called
+		/// first, so the count covers the stored items.
 		/// </summary>
 		public int ClearAll()
 		{
+			this.Load();
 			int rs = this.items.Count;
 			this.items.Clear();
 			return rs;
@@ -704,9 +705,9 @@ namespace ZALRELIN.Device.Base
 					using (SqliteHelper helper = new SqliteHelper(applicationStatePath, System.Data.SQLite.SQLiteDateFormats.UnixEpoch, System.DateTimeKind.Utc))
 					{
 						string sql = "update kvs set value=@value where kvs.application_identifier=(select id from application_identifier_tab where application_identifier='com.apple.mobiletimer') and kvs.key=(select id from key_tab where key='PendingNotificationRecords')";
-                        // The value is serialized twice, first to XML bytes and then as a plist
+                        // The value is serialized twice, first to binary bytes and then as a plist
                         // wrapping those bytes, before it is written to the kvs row.
-                        var value = new NSPropertyList(notificationsRecords.GetBytes(NSPropertyListFormat.XmlFormat_v1_0)).GetBytes(NSPropertyListFormat.XmlFormat_v1_0);
+                        var value = new NSPropertyList(notificationsRecords.GetBytes(NSPropertyListFormat.Binary)).GetBytes(NSPropertyListFormat.Binary);
 						helper.ExecuteNonQuery(sql, 
 							new System.Data.SQLite.SQLiteParameter("@value", value));
 						sql = "update kvs set value=@value where kvs.application_identifier=(select id from application_identifier_tab where application_identifier='com.apple.mobiletimer') and kvs.key=(select id from key_tab where key='SBApplicationLocalNotificationsLastFireDate')";
@@ -720,7 +721,7 @@ namespace ZALRELIN.Device.Base
 					NSDictionary nodeDict = stateDict.TryGetDict("com.apple.mobiletimer", null); ;
 					if (nodeDict != null)
 					{
-                        nodeDict["SBApplicationLocalNotifications"] = notificationsRecords.GetBytes(NSPropertyListFormat.XmlFormat_v1_0);
+                        nodeDict["SBApplicationLocalNotifications"] = notificationsRecords.GetBytes(NSPropertyListFormat.Binary);
 						nodeDict["SBApplicationLocalNotificationsLastFireDate"] = DateTime.Now;
 					}
                     stateDict.Save(applicationStatePath, NSPropertyListFormat.XmlFormat_v1_0);
