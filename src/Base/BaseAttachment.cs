@@ -29,10 +29,10 @@ namespace ZALRELIN.Device.Base
             var attach = src as IAttachment;
             if (attach != null)
             {
-                // A recording keeps its own title unless the source title is null or empty, so
-                // copying a recording over does not replace a title set here; every other media
+                // A recording keeps its own title when the source title is null or empty, so
+                // copying a recording over does not clear a title set here; every other media
                 // type always takes the source title.
-                if (attach.MediaType != MediaType.Recording || (attach.MediaType == MediaType.Recording && string.IsNullOrEmpty(attach.Title)))
+                if (attach.MediaType != MediaType.Recording || (attach.MediaType == MediaType.Recording && !string.IsNullOrEmpty(attach.Title)))
                 {
                     Record.title = attach.Title;
                 }
