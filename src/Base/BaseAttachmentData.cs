@@ -170,7 +170,7 @@ namespace ZALRELIN.Device.Base
                 }
                 if (text != null)
                 {
-                    return text.Length;
+                    return Encoding.UTF8.GetByteCount(text);
                 }
                 return -1;
             }
