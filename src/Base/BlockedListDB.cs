@@ -234,7 +234,8 @@ namespace ZALRELIN.Device.Base
         /// <returns>实际清空数</returns>
         public int ClearAll()
         {
-            // This does not call Load. The count covers only the entries held so far.
+            // The count covers the stored entries and any held since.
+            this.Load();
             var count = this.items.Count;
             this.items.Clear();
             return count;
