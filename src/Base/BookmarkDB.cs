@@ -106,10 +106,9 @@ namespace ZALRELIN.Device.Base
             FrequentlyVisitedSites = 5
         }
         /// <summary>
-        /// This is static, so every instance shares the query that InitSqls built for the most
-        /// recently constructed one.
+        /// Each instance keeps the query that InitSqls built for its own version.
         /// </summary>
-        private static string SelectBookmarksSql = null;
+        private string SelectBookmarksSql = null;
         /// <summary>
         /// With needCheckCreateDB false, a missing file stays missing, and GetItems then yields
         /// nothing.
@@ -522,7 +521,7 @@ namespace ZALRELIN.Device.Base
             {
                 bookmarks = bookmarks + ", icon";
             }
-            BookmarkDB.SelectBookmarksSql = bookmarks + " from bookmarks where parent is not null";
+            this.SelectBookmarksSql = bookmarks + " from bookmarks where parent is not null";
         }
         /// <summary>
         /// Schema plus three seeded rows: the root (id 0, no parent, 2 children), with the
