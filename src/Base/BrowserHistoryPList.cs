@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using ZALRELIN.Common;
@@ -36,7 +37,7 @@ namespace ZALRELIN.Device.Base
                 double d;
                 // The date is stored as a string of seconds from the 2001 reference and read as
                 // UTC. A value that does not parse leaves the default DateTime.
-                if (double.TryParse(dict.TryGetString("lastVisitedDate"), out d))
+                if (double.TryParse(dict.TryGetString("lastVisitedDate"), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out d))
                 {
                     this.lastVisitedDate = DateTimeUtils.DateTimeFrom2001(d, DateTimeKind.Utc);
                 }
@@ -84,7 +85,7 @@ namespace ZALRELIN.Device.Base
                 dict.Add("D", new NSArray(new[] { this.id }));
                 dict.Add("visitCount", this.visitCount);
                 // The date is written back as a string, the same form the reader parses.
-                dict.Add("lastVisitedDate", DateTimeUtils.ToEpoch2001(this.lastVisitedDate).ToString());
+                dict.Add("lastVisitedDate", DateTimeUtils.ToEpoch2001(this.lastVisitedDate).ToString(CultureInfo.InvariantCulture));
                 if (this.redirectURLs != null && this.redirectURLs.Length > 0)
                 {
                     dict.Add("redirectURLs", new NSArray(this.redirectURLs));
@@ -105,6 +106,7 @@ namespace ZALRELIN.Device.Base
         private List<Item> items = new List<Item>();
         private int webHistoryFileVersion;
         private bool needCheckCreateDB;
+        private bool loadFailed;
 
         /// <summary>
         /// 构造函数
@@ -165,7 +167,7 @@ namespace ZALRELIN.Device.Base
         private void Load()
         {
             // A missing file starts an empty dictionary. A read error is logged, not thrown, and
-            // items then holds the entries parsed before the failure.
+            // items then holds the entries parsed before the failure, and EndUpdate does not save.
             if (File.Exists(this.dbPath))
             {
                 try
@@ -187,6 +189,7 @@ namespace ZALRELIN.Device.Base
                 catch (Exception e)
                 {
                     Loger.Write(e);
+                    this.loadFailed = true;
                 }
             }
             else
@@ -206,6 +209,10 @@ namespace ZALRELIN.Device.Base
         /// </summary>
         public void EndUpdate()
         {
+            if (this.loadFailed)
+            {
+                return;
+            }
             ((IDictionary<string, object>)this.plist).Clear();
             var data = new NSArray();
             foreach (var item in this.items)

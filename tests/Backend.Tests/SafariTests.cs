@@ -1,5 +1,7 @@
 using System;
 using System.Data.SQLite;
+using System.Globalization;
+using System.Threading;
 using ZALRELIN.Device.Base;
 using ZALRELIN.Serialization;
 using Xunit;
@@ -31,7 +33,7 @@ UPDATE bookmarks SET num_children = 1 WHERE id = 1;", connection).ExecuteNonQuer
 			entry["title"] = "Example";
 			entry["D"] = new NSArray(new[] { 3 });
 			entry["visitCount"] = 5;
-			entry["lastVisitedDate"] = "600000000";
+			entry["lastVisitedDate"] = "600000000.5";
 			var plist = new NSDictionary();
 			plist["WebHistoryFileVersion"] = 1;
 			plist["WebHistoryDates"] = new NSArray(new[] { entry });
@@ -93,18 +95,31 @@ UPDATE bookmarks SET num_children = 1 WHERE id = 1;", connection).ExecuteNonQuer
 			}
 		}
 
+		// Visit times are read and written with a dot, also in a culture that writes a comma (one
+		// read them as thousands and wrote a comma).
 		[Fact]
 		public void RestoreHistoryIntoNewBackup()
 		{
-			using (var from = new TestBackup("12.0"))
-			using (var to = new TestBackup("15.0"))
+			var saved = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			try
 			{
-				MakeHistory(from, "AppDomain-com.apple.mobilesafari");
-				string output;
-				Assert.Equal(0, TestBackup.Run(out output, "restore", "history", from.Dir, to.Dir));
-				Assert.Contains("restored 1 history entries", output);
-				Assert.Equal(0, TestBackup.Run(out output, "history", to.Dir));
-				Assert.Contains(Entry, output);
+				using (var from = new TestBackup("12.0"))
+				using (var to = new TestBackup("15.0"))
+				{
+					MakeHistory(from, "AppDomain-com.apple.mobilesafari");
+					string output;
+					Assert.Equal(0, TestBackup.Run(out output, "restore", "history", from.Dir, to.Dir));
+					Assert.Contains("restored 1 history entries", output);
+					Assert.Equal(0, TestBackup.Run(out output, "history", to.Dir));
+					Assert.Contains(Entry, output);
+					var written = (NSDictionary)((NSArray)NSDictionary.FromFile(to.FilePath("AppDomain-com.apple.mobilesafari", "Library/Safari/History.plist"))["WebHistoryDates"])[0];
+					Assert.Equal("600000000.5", written["lastVisitedDate"]);
+				}
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = saved;
 			}
 		}
 	}
