@@ -563,7 +563,10 @@ namespace ZALRELIN.Device.Base
         /// </summary>
         public void Commit()
         {
-            UpdateMaxPK(maxKey);
+            if (maxKey > 0)
+            {
+                UpdateMaxPK(maxKey);
+            }
             UpdateCallProperties(1);
         }
 
