@@ -2044,7 +2044,7 @@ namespace ZALRELIN.Device.Base.Photos
                     }
                 case MediaFolderCategory.All:
                     {
-                        return connection.ExecuteDataReader<PhotoInfo>(selectAlbumPhotosSql, new SQLiteParameter("@savedassettype", DbType.AnsiString));
+                        return connection.ExecuteDataReader<PhotoInfo>(selectPhotosSql + " where ZFILENAME is not null order by asset.ZSORTTOKEN ASC");
                     }
                 case MediaFolderCategory.RecentlyDeleted:
                     {
