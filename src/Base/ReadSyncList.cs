@@ -64,8 +64,8 @@ namespace ZALRELIN.Device.Base
 
         public virtual MobileSyncSupports SyncSupports
         {
-            // Reject is the baseline. Subclasses add to it.
-            get { return MobileSyncSupports.Reject; }
+            // Reject and Read are the baseline. Subclasses add to it.
+            get { return MobileSyncSupports.Reject | MobileSyncSupports.Read; }
         }
     }
 }
