@@ -53,8 +53,9 @@ namespace ZALRELIN.Device.Base
 
 		public IAsyncTask ClearAll(SyncCompletedHandler completed, object userState)
 		{
-			// The task is returned without being started; the caller has to start it.
-			return new AsyncTask(ClearWork, null, completed, userState);
+			AsyncTask clearTask = new AsyncTask(ClearWork, null, completed, userState);
+			clearTask.Start();
+			return clearTask;
 		}
 
 		protected virtual bool ClearWork(AsyncTask task, object userState)
