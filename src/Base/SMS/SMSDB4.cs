@@ -253,6 +253,7 @@ namespace ZALRELIN.Device.Base.SMS
 						} break;
 				}
 				flags = (int)smsFlags;
+				read = (smsFlags != SMSFlags.None);
 				version = (int)MessageVersionValue.Version_0;
 				UIFlags = (int)ZALRELIN.Device.Base.SMS.UIFlags.None;
 			}
