@@ -70,6 +70,31 @@ namespace ZALRELIN.Tests
 		}
 
 		/// <summary>
+		/// Reading a store whose chat table is damaged leaves the file as it was (it was deleted).
+		/// </summary>
+		[Fact]
+		public void SmsLeavesADamagedStoreInPlace()
+		{
+			using (var backup = IOS13Backup())
+			{
+				string path = backup.FilePath(SmsDomain, SmsDbPath);
+				int page, root;
+				using (var helper = new SqliteHelper(path))
+				{
+					page = helper.ExecuteIntScalar("pragma page_size");
+					root = helper.ExecuteIntScalar("select rootpage from sqlite_master where name = 'chat'");
+				}
+				byte[] data = File.ReadAllBytes(path);
+				for (int i = 0; i < page; i++)
+					data[(root - 1) * page + i] = 0xff;
+				File.WriteAllBytes(path, data);
+				string output;
+				TestBackup.Run(out output, "sms", backup.Dir);
+				Assert.Equal(data, File.ReadAllBytes(path));
+			}
+		}
+
+		/// <summary>
 		/// An iOS 5 backup: an SMS chat (dates in seconds since 1970, no read or delivered time)
 		/// and an iMessage chat (seconds since 2001).
 		/// </summary>

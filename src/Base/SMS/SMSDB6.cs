@@ -267,7 +267,7 @@ namespace ZALRELIN.Device.Base.SMS
         /// From major 8, only rows with item_type 0 are counted, the same filter GetItems applies.
         /// </summary>
         private const string SmsCountQueryIOS8Sql = "select count(*) from message where message.item_type = 0";
-        private const string SMSHandleQuerySql = "select * from handle where id=@id and service=@service or (id <> uncanonicalized_id and uncanonicalized_id=@id)";
+        private const string SMSHandleQuerySql = "select * from handle where (id=@id or (id <> uncanonicalized_id and uncanonicalized_id=@id)) and service=@service";
         private const string SMSCheckThreadByGuid = "select ROWID from chat where guid=@guid";
 
         private string SMSThreadsQuerySql;
@@ -301,11 +301,11 @@ namespace ZALRELIN.Device.Base.SMS
         private const string SMSItemsQueryFieldsIOS10Sql = ", message.balloon_bundle_id as balloon_bundle_id, message.payload_data, message.attributedBody as attributedBody  ";
         private const string SMSItemsQueryFromSql = "from message left outer join handle on message.handle_id=handle.ROWID left outer join chat_message_join on message.ROWID=chat_message_join.message_id";
 
-        private static string SMSItemsQuerySql;
-        private static string SMSItemsQueryIOS8Sql;
-        private static string SMSItemsQueryIOS10Sql;
-        private static string SMSThreadItemsQuerySql;
-        private static string SMSThreadItemsQueryIOS8Sql;
+        private string SMSItemsQuerySql;
+        private string SMSItemsQueryIOS8Sql;
+        private string SMSItemsQueryIOS10Sql;
+        private string SMSThreadItemsQuerySql;
+        private string SMSThreadItemsQueryIOS8Sql;
 
         /// <summary>
         /// Used from major 7. It also selects uti, transfer_name and total_bytes, which the 6 query
@@ -930,7 +930,7 @@ namespace ZALRELIN.Device.Base.SMS
                 catch (SQLiteException ex)
                 {
                     Loger.WriteLine(string.Format("Open the db {0} error: ", this.dbPath), ex);
-                    if (ex.ResultCode == SQLiteErrorCode.Corrupt)
+                    if (ex.ResultCode == SQLiteErrorCode.Corrupt && needCheckCreateDB)
                     {
                         needCreateDB = true;
                         // The connection is dropped before the delete, so no open handle keeps the
