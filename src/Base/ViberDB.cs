@@ -127,14 +127,17 @@ namespace ZALRELIN.Device.Base
           headimagepath = UnixPath.Combine("com.viber", "ViberIcons", x.contactuid + "spotlight.jpg");
         }
 
-        var localpath = backupInfo.GetBackupFilePath("AppDomainGroup-group.viber.share.container", headimagepath);
-        if(!File.Exists(localpath) && x.isicon != 0)
+        if(backupInfo != null)
         {
-          localpath = backupInfo.GetBackupFilePath("AppDomainGroup-group.viber.share.container", UnixPath.Combine("com.viber", "ContactIcons", x.contactuid + "spotlight.jpg"));
-        }
+          var localpath = backupInfo.GetBackupFilePath("AppDomainGroup-group.viber.share.container", headimagepath);
+          if(!File.Exists(localpath) && x.isicon != 0)
+          {
+            localpath = backupInfo.GetBackupFilePath("AppDomainGroup-group.viber.share.container", UnixPath.Combine("com.viber", "ContactIcons", x.contactuid + "spotlight.jpg"));
+          }
 
-        var fileProvide = new FileProvider(localpath, headimage);
-        calllog.headImage = new BaseThumbnailImage(fileProvide, null);
+          var fileProvide = new FileProvider(localpath, headimage);
+          calllog.headImage = new BaseThumbnailImage(fileProvide, null);
+        }
         yield return calllog;
       }
     }
