@@ -452,6 +452,7 @@ namespace ZALRELIN.Device.Base
         /// </summary>
         public int ClearAll()
         {
+            Load();
             int count = this.items.Count;
             this.items.Clear();
             return count;
@@ -513,11 +514,17 @@ namespace ZALRELIN.Device.Base
         }
 
         /// <summary>
-        /// Matches on path or type, returning the first in list order, which can differ from
-        /// Find(type).
+        /// Prefers a match on type via Find(type); otherwise matches on path, returning the first
+        /// in list order.
         /// </summary>
         private BaseWallpaperRecord Find(IWallpaper item)
         {
+            BaseWallpaperRecord typeItem = Find(item.Type);
+            if (typeItem != null)
+            {
+                return typeItem;
+            }
+
             foreach (BaseWallpaperRecord dbItem in this.items)
             {
                 if (dbItem.Path == item.Path || dbItem.Type == item.Type)
@@ -534,6 +541,7 @@ namespace ZALRELIN.Device.Base
         /// </summary>
         public int UpdateItem(IWallpaper item)
         {
+            Load();
             int count = 0;
             switch (item.ItemState)
             {
