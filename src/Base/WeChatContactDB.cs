@@ -106,7 +106,7 @@ namespace ZALRELIN.Device.Base
                     do
                     {
                         FriendAccount account = new FriendAccount();
-                        // Each remark entry is laid out as one tag byte, one length byte, then
+                        // Each remark entry is laid out as one tag byte, a varint length, then
                         // that many UTF-8 bytes; e.g. 0x0a 0x03 followed by three bytes yields a
                         // Name of three bytes. The first unrecognised tag stops the whole parse,
                         // so later entries are dropped.
@@ -117,11 +117,19 @@ namespace ZALRELIN.Device.Base
                             break;
                         }
                         index++;
-                        // The length is a single byte, so a value longer than 255 bytes cannot be
-                        // described here; a truncated blob makes this read or the copy below
+                        // The length is a varint of seven bits per byte; a truncated blob makes
+                        // this read or the copy below
                         // throw.
-                        len = byRemark[index];
-                        index++;
+                        len = 0;
+                        int shift = 0;
+                        byte lenByte;
+                        do
+                        {
+                            lenByte = byRemark[index];
+                            index++;
+                            len |= (lenByte & 0x7f) << shift;
+                            shift += 7;
+                        } while ((lenByte & 0x80) != 0);
                         byte[] buf = new byte[len];
                         Array.Copy(byRemark, index, buf, 0, len);
                         account.value = Encoding.UTF8.GetString(buf);
