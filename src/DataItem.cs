@@ -227,9 +227,9 @@ namespace ZALRELIN.Device
 					this.OnItemChanging(DataItemAction.Delete);
 					this.ownerList.RaiseItemChanging(this, DataItemAction.Delete);
 
-					// Moving the current record into oldRecord makes the state Deleted while the
-					// original data stays reachable.
-					this.oldRecord = this.newRecord;
+					// Clearing the current record makes the state Deleted while the original data
+					// stays reachable; an item without an original keeps its current one there.
+					this.oldRecord = this.oldRecord ?? this.newRecord;
 					this.newRecord = default(T);
 
 					this.ownerList.RaiseItemChanged(this, DataItemAction.Delete);
@@ -248,7 +248,7 @@ namespace ZALRELIN.Device
 				{
 					DataItemState srcState = this.ItemState;
 					this.OnItemChanging(DataItemAction.Delete);
-					this.oldRecord = this.newRecord;
+					this.oldRecord = this.oldRecord ?? this.newRecord;
 					this.newRecord = default(T);
 					this.OnItemChanged(DataItemAction.Delete);
 

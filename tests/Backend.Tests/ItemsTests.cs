@@ -84,7 +84,8 @@ namespace ZALRELIN.Tests
 		}
 
 		// Deleting an added item drops it at once; deleting an accepted item keeps it as Deleted
-		// until the commit removes it, and reject brings it back.
+		// until the commit removes it, and reject brings it back with its accepted data, even
+		// after an edit.
 		[Fact]
 		public void DeleteDependsOnWhetherTheItemWasAccepted()
 		{
@@ -100,6 +101,9 @@ namespace ZALRELIN.Tests
 
 			var commits = new List<DataItemState>();
 			list.ItemCommiting += (s, e) => commits.Add(e.State);
+			b.BeginEdit();
+			b.Record.Name = "edited";
+			b.EndEdit();
 			list.Remove(a);
 			list.Remove(b);
 			Assert.Equal(DataItemState.Deleted, a.ItemState);
@@ -108,6 +112,7 @@ namespace ZALRELIN.Tests
 
 			b.RejectChanges();
 			Assert.Equal(DataItemState.Unchanged, b.ItemState);
+			Assert.Equal("b", b.Record.Name);
 			list.AcceptChanges();
 			Assert.Equal(DataItemState.Deleted, Assert.Single(commits));
 			Assert.Equal(new IDataItem[] { b }, list.ToArray());
