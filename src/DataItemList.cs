@@ -203,6 +203,7 @@ namespace ZALRELIN.Device
             item.Attach(this);
             this.RaiseItemChanging(item, DataItemAction.Add);
             list.Insert(index, item);
+            OnAddItem(item);
             this.RaiseItemChanged(item, DataItemAction.Add);
         }
 
