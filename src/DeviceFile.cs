@@ -309,6 +309,8 @@ namespace ZALRELIN.Device
         /// </summary>
         public void CopyTo(IMutableFileInfo destFileInfo, bool overwrite)
         {
+            if (!overwrite && destFileInfo.Exists)
+                throw new IOException("The destination file already exists.");
             using (Stream destStream = destFileInfo.Create())
             {
                 using (Stream refStream = this.OpenRead(FileOptions.SequentialScan))
