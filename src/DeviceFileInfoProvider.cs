@@ -216,6 +216,11 @@ namespace ZALRELIN.Device
 
         public void CopyTo(IMutableFileInfo destFileInfo, bool overwrite)
         {
+            if (!overwrite && destFileInfo.Exists)
+            {
+                throw new IOException("The destination file already exists.");
+            }
+
             using (Stream wrStream = IFileConsumerHelper.Create(destFileInfo))
             using (Stream rdStream = this.OpenRead(FileOptions.SequentialScan))
             {
