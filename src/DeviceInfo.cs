@@ -312,6 +312,8 @@ namespace ZALRELIN.Device
                         BaseConfig.Instance.DeviceNames.SetDeviceName(this.IMEI, value);
                     }
 
+                    this.customName = value;
+
                     if (this.baseInfo != null)
                     {
                         this.baseInfo.FriendlyName = value;
