@@ -8,7 +8,7 @@ namespace ZALRELIN.Device
         ///<param name="sourcePath">file full path</param>
         ///<param name="destFileName">dest to name with ext</param>
         public static IDeviceAppItem Install(this IAppItemList This, string sourcePath, string destFileName, AppInstallMedia appInstallMedia, bool overwrite, SyncCompletedHandler completed, object userState, out IAsyncTask task) {
-            // Adds a list entry named after the local file, then starts putting the package into
+            // Adds a list entry named destFileName, then starts putting the package into
             // it. The entry is returned at once, and the running task comes back through the out
             // parameter.
             FileProvider sourceProvider = new FileProvider(sourcePath);
@@ -16,7 +16,7 @@ namespace ZALRELIN.Device
             AppInstallOptions options = 0;
             if (overwrite)
                 options |= AppInstallOptions.Overwrite;
-            IDeviceAppItem appItem = This.Add(sourceProvider.Name);
+            IDeviceAppItem appItem = This.Add(destFileName);
             task = appItem.Put(sourceProvider, appInstallMedia,options,completed, userState);
             return appItem;
         }
