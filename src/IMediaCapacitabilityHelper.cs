@@ -99,7 +99,7 @@ namespace ZALRELIN.Device
             list.Append(" (");
 
             StringBuilder filter = new StringBuilder();
-            foreach (string ext in This.SupportFileExtensions)
+            foreach (string ext in This.SupportFileExtensions ?? new string[0])
             {
                 if (filter.Length > 0)
                     filter.Append(";");
