@@ -142,12 +142,14 @@ namespace ZALRELIN.Device
             // load. A null This returns null.
             IAsyncTask task = null;
             if (This != null) {
-                task = GetLoadTask(This, completed, userState);
-                if (task == null) {
-                    if (!This.StatItem.IsDirtied && loadKind == SyncLoadKind.CheckMark)
-                        task = new DummyAsyncTask(true, completed, userState);
-                    else
-                        task = AddLoader(This, completed, userState);
+                lock (syncRoot) {
+                    task = GetLoadTask(This, completed, userState);
+                    if (task == null) {
+                        if (!This.StatItem.IsDirtied && loadKind == SyncLoadKind.CheckMark)
+                            task = new DummyAsyncTask(true, completed, userState);
+                        else
+                            task = AddLoader(This, completed, userState);
+                    }
                 }
             }
             return task;
