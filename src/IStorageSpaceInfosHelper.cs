@@ -58,18 +58,18 @@ namespace ZALRELIN.Device
         public static IStorageSpaceInfo GetStorage(this IStorageSpaceInfos This, StoreMedium medium) {
             // Unknown delegates to the max-available choice. Otherwise the card, external and
             // memory storages are checked in that order, and the first matching medium wins; no
-            // match gives the card. For any medium other than Unknown, the storages are read in
-            // that order without null checks.
+            // match gives the card. For any medium other than Unknown, a missing storage is
+            // skipped.
             IStorageSpaceInfo sdStorage = This.ExternalCard;
             IStorageSpaceInfo appStorage = This.Card;
             IStorageSpaceInfo internalStorage = This.Memory;
             if (medium == StoreMedium.Unknown)
                 return This.GetMaxAvailableStorage();
-            else if (medium == appStorage.StoreMedium)
+            else if (appStorage != null && medium == appStorage.StoreMedium)
                 return appStorage;
-            else if (medium == sdStorage.StoreMedium)
+            else if (sdStorage != null && medium == sdStorage.StoreMedium)
                 return sdStorage;
-            else if (medium == internalStorage.StoreMedium)
+            else if (internalStorage != null && medium == internalStorage.StoreMedium)
                 return internalStorage;
             else
                 return appStorage;
