@@ -261,6 +261,8 @@ namespace ZALRELIN.Device.Base.Photos
 
         public void CopyTo(IMutableFileInfo destFileInfo, bool overwrite)
         {
+            if (!overwrite && destFileInfo.Exists)
+                throw new IOException("The destination file already exists.");
             // SequentialScan keeps the copy from starting a full buffer. If a buffer already
             // exists, the copy reads from it.
             using (var inputFileStream = destFileInfo.Create())
