@@ -66,15 +66,15 @@ namespace ZALRELIN.Device.Base
          * BaseInfoKey: no
          * BaseInfoType: DBContactAccount
          */
-        private static string SelectAccounts;
-        private static string SelectLocalAccount;
-        private static string SelectOtherAccount;
-        private static string SelectAllAccount;
+        private string SelectAccounts;
+        private string SelectLocalAccount;
+        private string SelectOtherAccount;
+        private string SelectAllAccount;
 
-        private static string SelectAccountsEx;
-        private static string SelectLocalAccountEx;
-        private static string SelectOtherAccountEx;
-        private static string SelectAllAccountEx;
+        private string SelectAccountsEx;
+        private string SelectLocalAccountEx;
+        private string SelectOtherAccountEx;
+        private string SelectAllAccountEx;
         /* !!!Table ABGroups
          * BaseInfoKey: no
          * BaseInfoType: DBContactGroupItem
@@ -169,19 +169,11 @@ namespace ZALRELIN.Device.Base
         public static string selectStoreId = "select ROWID from ABStore where Type = 4";
         #endregion
         /// <summary>
-        /// This pre-builds the extended account queries at their version-5 form. InitSql overwrites
-        /// them for each instance's version. The SQLite function is registered under the shared
-        /// helper lock so that concurrent registration does not race.
+        /// The SQLite function is registered under the shared helper lock so that concurrent
+        /// registration does not race.
         /// </summary>
         static ContactDB()
         {
-            SelectAccountsEx =
-                  "SELECT ABStore.ROWID as Id, Name, ExternalIdentifier as exIdentify, Type, ConstraintsPath as path, ExternalModificationTag as tag, ExternalSyncTag as syncTag, ABAccount.AccountIdentifier as AccountIdentifier FROM ABStore left join ABAccount on ABStore.AccountID=ABAccount.ROWID WHERE (ABStore.ROWID in (SELECT StoreID FROM ABPerson) OR ABStore.ROWID in (SELECT StoreID FROM ABGroup))";
-            SelectLocalAccountEx = SelectAccountsEx + " AND Type = 0";
-            SelectOtherAccountEx = SelectAccountsEx + " AND Type != 0";
-            // With OR and no parentheses, local stores (Type 0) are listed even when no person or
-            // group uses them. ORDER BY Type puts the local store first.
-            SelectAllAccountEx = SelectAccountsEx + " OR Type = 0 ORDER BY Type";
             //add function "ab_update_value_from_trigger"
             // Thread safety
             lock (SqliteHelper.SyncRoot)
@@ -618,8 +610,7 @@ namespace ZALRELIN.Device.Base
             GetLocalInfo_ABPerson = GetBaseInfo_ABPerson + " WHERE b.Type = 0";
 
 
-            // The account query strings are static, so the most recently constructed instance's
-            // version decides them for every instance.
+            // Each instance keeps the account queries built for its own version.
             if (version.Major >= 5)
             {
                 SelectAccounts = "SELECT ABStore.ROWID as Id, Name, ExternalIdentifier as exIdentify, Type, ConstraintsPath as path, ExternalModificationTag as tag, ExternalSyncTag as syncTag FROM ABStore WHERE (ABStore.ROWID in (SELECT StoreID FROM ABPerson) OR ABStore.ROWID in (SELECT StoreID FROM ABGroup))";
@@ -648,6 +639,8 @@ namespace ZALRELIN.Device.Base
 
             SelectLocalAccountEx = SelectAccountsEx + " AND Type = 0";
             SelectOtherAccountEx = SelectAccountsEx + " AND Type != 0";
+            // With OR and no parentheses, local stores (Type 0) are listed even when no person or
+            // group uses them. ORDER BY Type puts the local store first.
             SelectAllAccountEx = SelectAccountsEx + " OR Type = 0 ORDER BY Type";
         }
         #endregion
