@@ -12,8 +12,8 @@ namespace ZALRELIN.Device
             // it. The entry is returned at once, and the running task comes back through the out
             // parameter.
             FileProvider sourceProvider = new FileProvider(sourcePath);
-            // Zero means no install options; overwrite adds Overwrite.
-            AppInstallOptions options = 0;
+            // Overwrite is the only option, added when overwrite is set.
+            AppInstallOptions options = AppInstallOptions.None;
             if (overwrite)
                 options |= AppInstallOptions.Overwrite;
             IDeviceAppItem appItem = This.Add(destFileName);
@@ -26,7 +26,7 @@ namespace ZALRELIN.Device
         public static IAsyncTask Write(this IDeviceAppItem This, string sourcePath, string destFileName, AppInstallMedia appInstallMedia, bool overwrite, SyncCompletedHandler completed, object userState)
         {
             // Same option mapping as Install, but for an app item that already exists.
-            AppInstallOptions options = 0;
+            AppInstallOptions options = AppInstallOptions.None;
             if (overwrite)
                 options |= AppInstallOptions.Overwrite;
             return This.Put(new FileProvider(sourcePath),appInstallMedia,options,completed, userState);

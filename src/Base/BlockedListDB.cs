@@ -178,9 +178,9 @@ namespace ZALRELIN.Device.Base
                     item.ItemType = BlockedItemType.Email;
                 }
                 o.__kCMFItemTypeKey = (int)item.ItemType;
-                // Type 0 is written as a phone entry with its country code. Every other type goes
-                // under the email key.
-                if ((int)item.ItemType == 0)
+                // A number is written as a phone entry with its country code. Every other type
+                // goes under the email key.
+                if (item.ItemType == BlockedItemType.Number)
                 {
                     o.__kCMFItemPhoneNumberUnformattedKey = item.number;
                     o.__kCMFItemPhoneNumberCountryCodeKey = item.CountryCode;

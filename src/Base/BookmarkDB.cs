@@ -129,7 +129,7 @@ namespace ZALRELIN.Device.Base
         {
             // The backup file is looked up by a fixed key. The version comes from the backup's
             // product version and decides which columns the query reads.
-            this.dbPath = backupInfo.GetBackupFilePath("d1f062e2da26192a6625d968274bfda8d07821e4");
+            this.dbPath = backupInfo.GetBackupFilePath(IOSBackupFileIds.BookmarkDB);
             this.version = backupInfo.ProductVersion;
             this.helper = new ZALRELIN.Common.Data.SqliteHelper(this.dbPath, SQLiteDateFormats.UnixEpoch, DateTimeKind.Utc, SQLiteJournalModeEnum.Wal, SQLiteConnectionFlags.LogCallbackException | SQLiteConnectionFlags.LogModuleException);
             this.InitSqls(version);

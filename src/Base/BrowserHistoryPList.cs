@@ -135,11 +135,11 @@ namespace ZALRELIN.Device.Base
             // earlier versions the second.
             if (this.version.Major >= 7)
             {
-                this.dbPath = backupInfo.GetBackupFilePath("ed50eadf14505ef0b433e0c4a380526ad6656d3a");
+                this.dbPath = backupInfo.GetBackupFilePath(IOSBackupFileIds.BrowserHistory7DB);
             }
             else
             {
-                this.dbPath = backupInfo.GetBackupFilePath("1d6740792a2b845f4c1e6220c43906d7f0afe8ab");
+                this.dbPath = backupInfo.GetBackupFilePath(IOSBackupFileIds.BrowserHistory6DB);
             }
             this.needCheckCreateDB = needCreateDB;
 

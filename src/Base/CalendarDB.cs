@@ -59,7 +59,7 @@ namespace ZALRELIN.Device.Base
         /// OS version from the backup.
         /// </summary>
         public CalendarDB(IIOSBackupStorage backupInfo)
-            : this(backupInfo.ProductVersion, backupInfo.GetBackupFilePath("2041457d5fe04d39d0ab481178355df6781e6858"))
+            : this(backupInfo.ProductVersion, backupInfo.GetBackupFilePath(IOSBackupFileIds.CalendarDB))
         { }
 
         public bool Exists

@@ -120,7 +120,7 @@ namespace ZALRELIN.Device.Base
         /// version comes from the same backup.
         /// </summary>
         public CallLogDB7(IIOSBackupStorage backupInfo, bool needCheckCreateDB)
-            : base(backupInfo.GetBackupFilePath("2b2b0084a1bc3a5ac8c27afdf14afb42c61a19ca"), backupInfo.ProductVersion)
+            : base(backupInfo.GetBackupFilePath(IOSBackupFileIds.CallHistory7DB), backupInfo.ProductVersion)
         {
             if (needCheckCreateDB)
             {

@@ -30,7 +30,7 @@ namespace ZALRELIN.Device.Base
         /// </summary>
         /// <param name="backupInfo">backup info</param>
         public CallLogDB8(IIOSBackupStorage backupInfo, bool needCheckCreateDB)
-            : base(backupInfo.GetBackupFilePath("5a4935c78a5255723f707230a451d79c540d2741"),
+            : base(backupInfo.GetBackupFilePath(IOSBackupFileIds.CallHistoryDB),
             backupInfo.ProductVersion)
         {
             if (needCheckCreateDB)

@@ -214,9 +214,9 @@ namespace ZALRELIN.Device.Base
         /// order, matching the constructor parameters.
         /// </summary>
         public ContactDB(IIOSBackupStorage backupInfo)
-            : this(backupInfo.GetBackupFilePath("943624fd13e27b800cc6d9ce1100c22356ee365c"),
-                   backupInfo.GetBackupFilePath("31bb7ba8914766d4ba40d6dfb6113c8b614be442"),
-                   backupInfo.GetBackupFilePath("cd6702cea29fe89cf280a76794405adb17f9a0ee"),
+            : this(backupInfo.GetBackupFilePath(IOSBackupFileIds.AccountsDB),
+                   backupInfo.GetBackupFilePath(IOSBackupFileIds.AddressBookDB),
+                   backupInfo.GetBackupFilePath(IOSBackupFileIds.AddressBookImagesDB),
                    backupInfo.ProductVersion)
         {
         }

@@ -67,7 +67,7 @@ namespace ZALRELIN.Device.Base
         public static string GetLineDBFileId(this IIOSBackupStorage storage, out string accountMid)
         {
             accountMid = string.Empty;
-            IMutableFileInfo sfileprefs = storage.GetBackupFile("57d414db0dcad3bdb4b651f0684b483343854064");
+            IMutableFileInfo sfileprefs = storage.GetBackupFile(IOSBackupFileIds.LineAccountPList);
             if (((IFileSystemInfoExists)sfileprefs).Exists)
             {
                 NSDictionary account_pre_ref = NSDictionary.FromFile(((IFileSystemInfo)sfileprefs).FullName);

@@ -165,13 +165,13 @@ namespace ZALRELIN.Device.Base
            
             // The backup file names are tried in order and the first one present wins. Where none
             // is there, the store is created under the name the backup's version keeps it by.
-            dbPath = backupInfo.GetBackupFilePath(@"b39e461eaa52a8cc6117e343be5f7abc6bd9fca4");//15
+            dbPath = backupInfo.GetBackupFilePath(IOSBackupFileIds.Recording15DB);//15
             if (!File.Exists(dbPath))//12
             {
-                dbPath = backupInfo.GetBackupFilePath(@"d772584b01fa324f5e88f2775869130f56a46e02");
+                dbPath = backupInfo.GetBackupFilePath(IOSBackupFileIds.Recording12DB);
                 if (!File.Exists(dbPath))//9
                 {
-                    dbPath = backupInfo.GetBackupFilePath(@"303e04f2a5b473c5ca2127d65365db4c3e055c05");
+                    dbPath = backupInfo.GetBackupFilePath(IOSBackupFileIds.RecordingDB);
                 }
             }
             if (!File.Exists(dbPath))

@@ -50,7 +50,7 @@ namespace ZALRELIN.Device.Base
         /// version is passed through to the base class.
         /// </summary>
         public NotesDB8(IIOSBackupStorage backupInfo, bool needCheckCreateDB)
-            : this(backupInfo.GetBackupFilePath("ca3bc056d4da0bbf88b5fb3be254f3b7147e639c"), backupInfo.ProductVersion, needCheckCreateDB)
+            : this(backupInfo.GetBackupFilePath(IOSBackupFileIds.NotesDB), backupInfo.ProductVersion, needCheckCreateDB)
         {
         }
 

@@ -71,7 +71,7 @@ namespace ZALRELIN.Device.Base
         /// backup's product version.
         /// </summary>
         public NotesDB9(IIOSBackupStorage backupInfo, bool needCheckCreateDB)
-            : this(backupInfo.GetBackupFilePath("4f98687d8ab0d6d1a371110e6b7300f6e465bef2"), backupInfo.ProductVersion, needCheckCreateDB)
+            : this(backupInfo.GetBackupFilePath(IOSBackupFileIds.Notes9DB), backupInfo.ProductVersion, needCheckCreateDB)
         {
 
         }

@@ -24,7 +24,7 @@ namespace ZALRELIN.Device.Base
 
 		public int SyncVersion => syncVersion;
 
-		public virtual MobileSyncSupports SyncSupports => (MobileSyncSupports)1;
+		public virtual MobileSyncSupports SyncSupports => MobileSyncSupports.Read;
 
 		protected abstract bool OnLoad(AsyncTask task, object userState);
 

@@ -28,7 +28,7 @@ namespace ZALRELIN.Device.Base
 		/// <summary>
 		/// Read support only; the read-write subclass ORs in its own flag.
 		/// </summary>
-		public virtual MobileSyncSupports SyncSupports => (MobileSyncSupports)1;
+		public virtual MobileSyncSupports SyncSupports => MobileSyncSupports.Read;
 
 		public StatItem StatItem => statItem;
 

@@ -11,11 +11,11 @@ namespace ZALRELIN.Device.Base
 		{
 			get
 			{
-				return base.SyncSupports | (MobileSyncSupports)2;
+				return base.SyncSupports | MobileSyncSupports.Write;
 			}
 		}
 
-		public virtual MobileSyncMethods SupportSyncMethods => (MobileSyncMethods)1;
+		public virtual MobileSyncMethods SupportSyncMethods => MobileSyncMethods.ItemBased;
 
 		protected abstract bool OnSave(AsyncTask task, object userState);
 

@@ -12,11 +12,11 @@ namespace ZALRELIN.Device.Base
 			get
 			{
 				// Adds the write flag to the read flag from the base class.
-				return base.SyncSupports | (MobileSyncSupports)2;
+				return base.SyncSupports | MobileSyncSupports.Write;
 			}
 		}
 
-		public virtual MobileSyncMethods SupportSyncMethods => (MobileSyncMethods)1;
+		public virtual MobileSyncMethods SupportSyncMethods => MobileSyncMethods.ItemBased;
 
 		public IAsyncTask Save(SyncCompletedHandler allCompleted, SyncItemCompletedHandler itemCompleted, object userState)
 		{

@@ -15,8 +15,8 @@ namespace ZALRELIN.Device.Base {
 
         public RingtoneDB(IIOSBackupStorage backupInfo) {
             this.backupInfo = backupInfo;
-            this.path1 = backupInfo.GetBackupFilePath("5e95bc577c6bbd26b76d23faac9233507f12fc27");
-            this.path2 = backupInfo.GetBackupFilePath("7e827c94bd01f970a963078e2f9d6f5182c2d31e");
+            this.path1 = backupInfo.GetBackupFilePath(IOSBackupFileIds.RingtonesPList);
+            this.path2 = backupInfo.GetBackupFilePath(IOSBackupFileIds.PurchasesRingtonesPList);
         }
 
         public void Dispose() {

@@ -52,8 +52,8 @@ namespace ZALRELIN.Device.Base
     {
       this.backupInfo = backupInfo;
       // These are backup file keys used as they stand to locate the two database files.
-      dbPath = backupInfo.GetBackupFilePath("83b9310399a905c7781f95580174f321cd18fd97");
-      photoDBPath = backupInfo.GetBackupFilePath("12b144c0bd44f2b3dffd9186d3f9c05b917cee25");
+      dbPath = backupInfo.GetBackupFilePath(IOSBackupFileIds.ViberMsgDB);
+      photoDBPath = backupInfo.GetBackupFilePath(IOSBackupFileIds.PhotosDB);
       this.needCheckCreateDB = needCheckCreateDB;
 
       this.helper = new SqliteHelper(dbPath, SQLiteDateFormats.UnixEpoch, DateTimeKind.Utc, SQLiteJournalModeEnum.Wal, SQLiteConnectionFlags.LogCallbackException | SQLiteConnectionFlags.LogModuleException);

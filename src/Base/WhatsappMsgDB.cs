@@ -82,9 +82,9 @@ namespace ZALRELIN.Device.Base
             }
             else
             {
-                this.dbPath = backupInfo.GetBackupFilePath("7c7fba66680ef796b916b067077cc246adacf01d");
+                this.dbPath = backupInfo.GetBackupFilePath(IOSBackupFileIds.WhatsAppMsgDB);
             }
-            this.contactDBPath = backupInfo.GetBackupFilePath("b8548dc30aa1030df0ce18ef08b882cf7ab5212f");
+            this.contactDBPath = backupInfo.GetBackupFilePath(IOSBackupFileIds.WhatsAppContactDB);
             this.version = backupInfo.ProductVersion;
 
             this.helper = new SqliteHelper(dbPath, SQLiteDateFormats.UnixEpoch,

@@ -1037,7 +1037,7 @@ namespace ZALRELIN.Device.Base.Photos
         /// product version.
         /// </summary>
         public PhotoDB5(IIOSBackupStorage backupInfo)
-            : this(backupInfo.GetBackupFilePath("12b144c0bd44f2b3dffd9186d3f9c05b917cee25"), backupInfo.ProductVersion)
+            : this(backupInfo.GetBackupFilePath(IOSBackupFileIds.PhotosDB), backupInfo.ProductVersion)
         {
 
         }
@@ -2038,9 +2038,8 @@ namespace ZALRELIN.Device.Base.Photos
             {
                 case MediaFolderCategory.PhotoLib:
                     {
-                        // 256 is AssetType.PhotoLib, so only assets saved with that type are
-                        // listed.
-                        return connection.ExecuteDataReader<PhotoInfo>(selectAlbumPhotosSql, new SQLiteParameter("@savedassettype", (int)256/*AssetType.PhotoLib*/));
+                        // Only assets saved as AssetType.PhotoLib are listed.
+                        return connection.ExecuteDataReader<PhotoInfo>(selectAlbumPhotosSql, new SQLiteParameter("@savedassettype", (int)AssetType.PhotoLib));
                     }
                 case MediaFolderCategory.All:
                     {
@@ -2307,9 +2306,8 @@ namespace ZALRELIN.Device.Base.Photos
         }
 
         /// <summary>
-        /// Dispatches by subclass. The numbers passed to QueryCameraVirtualAlbumPhotos are
-        /// ZKINDSUBTYPE values matching Kindsubtype: 10 Screenshots, 1 Panoramas, 101 SloMo, 102
-        /// TimeLapse, 2 LivePhotos.
+        /// Dispatches by subclass. The values passed to QueryCameraVirtualAlbumPhotos are the
+        /// ZKINDSUBTYPE values that Kindsubtype names.
         /// </summary>
         IEnumerable<FavoriteInfo> QueryPhotos(IBaseIOSFavoriteFolder folder)
         {
@@ -2351,7 +2349,7 @@ namespace ZALRELIN.Device.Base.Photos
 
                 case FavoriteSubClass.Screenshots:
                     {
-                        return QueryCameraVirtualAlbumPhotos(10);
+                        return QueryCameraVirtualAlbumPhotos((int)Kindsubtype.Screenshots);
                     }
                 case FavoriteSubClass.Bursts:
                     {
@@ -2370,7 +2368,7 @@ namespace ZALRELIN.Device.Base.Photos
                     }
                 case FavoriteSubClass.Panoramas:
                     {
-                        return QueryCameraVirtualAlbumPhotos(1);
+                        return QueryCameraVirtualAlbumPhotos((int)Kindsubtype.Panoramas);
                     }
 
                 case FavoriteSubClass.Videos:
@@ -2380,15 +2378,15 @@ namespace ZALRELIN.Device.Base.Photos
 
                 case FavoriteSubClass.SloMo:
                     {
-                        return QueryCameraVirtualAlbumPhotos(101);
+                        return QueryCameraVirtualAlbumPhotos((int)Kindsubtype.SloMo);
                     }
                 case FavoriteSubClass.TimeLapse:
                     {
-                        return QueryCameraVirtualAlbumPhotos(102);
+                        return QueryCameraVirtualAlbumPhotos((int)Kindsubtype.TimeLapse);
                     }
                 case FavoriteSubClass.LivePhotos:
                     {
-                        return QueryCameraVirtualAlbumPhotos(2);
+                        return QueryCameraVirtualAlbumPhotos((int)Kindsubtype.LivePhotos);
                     }
                 default:
                     {

@@ -825,7 +825,7 @@ namespace ZALRELIN.Device.Base.SMS
             // ProductVersion is only the starting point; CheckCreateDB may replace it with the
             // database's own _ClientVersion.
             dbVersion = bacukpInfo.ProductVersion;
-            dbPath = bacukpInfo.GetBackupFilePath("3d0d7e5fb2ce288813306e4d4636395e047a3d28");
+            dbPath = bacukpInfo.GetBackupFilePath(IOSBackupFileIds.SMSDB);
             this.phoneNumber = PhoneNumberUtils.stripSeparators(phoneNumber);
             helper = new SqliteHelper(dbPath, SQLiteDateFormats.ISO8601, DateTimeKind.Utc, SQLiteJournalModeEnum.Wal, SQLiteConnectionFlags.LogCallbackException | SQLiteConnectionFlags.LogModuleException);
             CheckCreateDB(needCheckCreateDB);
@@ -841,7 +841,7 @@ namespace ZALRELIN.Device.Base.SMS
         {
             ISMSDB sms = null;
             Version dbVersion = bacukpInfo.ProductVersion;
-            var dbPath = bacukpInfo.GetBackupFilePath("3d0d7e5fb2ce288813306e4d4636395e047a3d28");
+            var dbPath = bacukpInfo.GetBackupFilePath(IOSBackupFileIds.SMSDB);
             if (dbVersion.Major >= 6)
             {
                 sms = new SMSDB6(dbPath, dbVersion, false);
