@@ -1094,7 +1094,7 @@ namespace ZALRELIN.Device.Base
 			fireDateDict["$class"] = new NSUID(4 + num);
 			fireDateDict["NS.time"] = 410575500d;
 			NSDictionary itemNest1 = objects.AddDict();
-			NSArray dataClsss = (NSArray)itemNest1.CheckAddArray("$classes");
+			NSArray dataClsss = itemNest1.CheckAddArray("$classes");
 			dataClsss.Add("NSDate");
 			dataClsss.Add("NSObject");
 			itemNest1["$classname"] = "NSDate";
@@ -1119,7 +1119,7 @@ namespace ZALRELIN.Device.Base
 			itemNest["$classname"] = "NSMutableData";
 
 			NSDictionary itemNest0 = objects.AddDict();
-			NSArray nodeClsss = (NSArray)itemNest0.CheckAddArray("$classes");
+			NSArray nodeClsss = itemNest0.CheckAddArray("$classes");
 			nodeClsss.Add("NSTimeZone");
 			nodeClsss.Add("NSObject");
 			itemNest0["$classname"] = "NSTimeZone";
@@ -1139,13 +1139,13 @@ namespace ZALRELIN.Device.Base
 			localeDict["NS.identifier"] = new NSUID(13 + num);
 			objects.Add(string.Empty);
 			NSDictionary itemNest3 = objects.AddDict();
-			NSArray nestClsss = (NSArray)itemNest3.CheckAddArray("$classes");
+			NSArray nestClsss = itemNest3.CheckAddArray("$classes");
 			nestClsss.Add("NSLocale");
 			nestClsss.Add("NSObject");
 			itemNest3["$classname"] = "NSLocale";
 
 			var calendarClassDict = objects.AddDict();
-			NSArray nestClasss2 = (NSArray)calendarClassDict.CheckAddArray("$classes");
+			NSArray nestClasss2 = calendarClassDict.CheckAddArray("$classes");
 			nestClasss2.Add("NSCalendar");
 			nestClasss2.Add("NSObject");
 			calendarClassDict["$classname"] = "NSCalendar";

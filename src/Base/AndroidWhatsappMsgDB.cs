@@ -247,7 +247,7 @@ namespace ZALRELIN.Device.Base
                         break;
                 }
                 // The message timestamp is in milliseconds since 1970, like the chat times.
-                record.time = DateTimeUtils.DateTimeFrom1970M((double)this.msgtime);
+                record.time = DateTimeUtils.DateTimeFrom1970M(this.msgtime);
 
                 record.text = StringUtils.TrimAfter(this.text, '\0');
                 if (this.isfromme)

@@ -68,7 +68,7 @@ namespace ZALRELIN.Device.Base
 
             if (action != DataItemAction.None)
             {
-                T record = this.Record as T;
+                T record = this.Record;
                 if (record != null)
                 {
                     record.numberInfo.InfoInit -= OnLoadName;

@@ -34,7 +34,7 @@ namespace ZALRELIN.Device.Base
         {
             get
             {
-                return (IMsgItem)base[index];
+                return base[index];
             }
 
             set

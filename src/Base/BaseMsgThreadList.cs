@@ -45,7 +45,7 @@ namespace ZALRELIN.Device.Base
         {
             get
             {
-                return (IMsgThread)base[index];
+                return base[index];
             }
 
             set

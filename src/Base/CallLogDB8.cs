@@ -231,7 +231,7 @@ namespace ZALRELIN.Device.Base
             {
                 // First pass at the answered flag from the record's duration and type. It is
                 // reassigned from item.CallType further down.
-                this.ZANSWERED = (int)((record.duration.TotalMilliseconds > 0 && (record.calltype == CallType.Incom || record.calltype == CallType.Outgo)) ? 1 : 0);
+                this.ZANSWERED = (record.duration.TotalMilliseconds > 0 && (record.calltype == CallType.Incom || record.calltype == CallType.Outgo)) ? 1 : 0;
                 this.ZCALLTYPE = (int)record.extcalltype;
                 // Stores the item time as the 2001 epoch offset wrapped in a 1970-based UTC
                 // DateTime, so the machine's zone does not shift it. The helper opened with
@@ -249,11 +249,11 @@ namespace ZALRELIN.Device.Base
                 {
                     this.ZUNIQUE_ID = Guid.NewGuid().ToString().ToUpper();
                 }
-                this.ZREAD = (int)((item.Read) ? 1 : 0);
-                this.ZANSWERED = (int)((item.CallType == CallType.Incom) ? 1 : 0);
+                this.ZREAD = (item.Read) ? 1 : 0;
+                this.ZANSWERED = (item.CallType == CallType.Incom) ? 1 : 0;
                 // Outgoing and unanswered calls are both stored as originated. GetItems maps
                 // originated rows with zero duration back to DontAnswer.
-                this.ZORIGINATED = (int)((item.CallType == CallType.Outgo || item.CallType == CallType.DontAnswer) ? 1 : 0);
+                this.ZORIGINATED = (item.CallType == CallType.Outgo || item.CallType == CallType.DontAnswer) ? 1 : 0;
                 // Entity 2 is CallRecord in the seeded Z_PRIMARYKEY.
                 this.Z_ENT = 2;
                 this.Z_OPT = 1;

@@ -387,7 +387,7 @@ namespace ZALRELIN.Device.Base
 
                 if (isiOS93)
                 {
-                    item.encryption = this.isEncry == 1 ? true : false;
+                    item.encryption = this.isEncry == 1;
                 }
 
                 if(item.encryption)
@@ -492,8 +492,8 @@ namespace ZALRELIN.Device.Base
             {
                 int len = 0;
 
-                int noddNum = (int)(nsign % 2);
-                int addLoopCount = (int)(nsign / 2);
+                int noddNum = nsign % 2;
+                int addLoopCount = nsign / 2;
                 if (noddNum > 0)
                 {
                     // Odd nsign. For bytes read in file order as 0xC8 then 0x01, nsign = 1 and

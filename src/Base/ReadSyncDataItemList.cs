@@ -32,7 +32,7 @@ namespace ZALRELIN.Device.Base
 
 		public StatItem StatItem => statItem;
 
-		IStatItem IMobileStatistics.StatItem => (IStatItem)statItem;
+		IStatItem IMobileStatistics.StatItem => statItem;
 
 		public SyncState StatState => statItem.statState;
 

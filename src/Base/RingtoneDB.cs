@@ -32,7 +32,7 @@ namespace ZALRELIN.Device.Base {
         public int GetCount() {
             // Sums both files; a missing file or one without a "Ringtones" dictionary adds zero,
             // so the result is 0 when neither applies.
-            return 0 + GetCount(path1) + GetCount(path2);
+            return GetCount(path1) + GetCount(path2);
         }
 
         private int GetCount(string path) {

@@ -637,7 +637,7 @@ and a.[raw_contact_id]=@contact_id";
                 record.icondata = this.icondata;
 
                 // Creation and last-write times are both set from the one stored timestamp.
-                record.creationTime = record.lastWriteTime = DateTimeUtils.DateTimeFrom1970((double)this.contact_last_updated_timestamp);
+                record.creationTime = record.lastWriteTime = DateTimeUtils.DateTimeFrom1970(this.contact_last_updated_timestamp);
             }
         }
     }

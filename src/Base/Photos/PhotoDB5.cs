@@ -442,7 +442,7 @@ namespace ZALRELIN.Device.Base.Photos
                 record.uid = ValueToGuidString(this.uid);
                 record.title = this.title;
                 record.keyPhotoId = ValueToGuidString(this.keyphotouid);
-                switch ((AlbumKind)kind)
+                switch (kind)
                 {
                     case AlbumKind.Generic:
                         {
@@ -1456,7 +1456,7 @@ namespace ZALRELIN.Device.Base.Photos
                 info.Fill(record);
                 // Unnamed people are numbered in enumeration order as People1, People2 and so on;
                 // named people do not advance the count.
-                if ((FavoriteSubClass)record.subClass == FavoriteSubClass.People && string.IsNullOrEmpty(info.title))
+                if (record.subClass == FavoriteSubClass.People && string.IsNullOrEmpty(info.title))
                 {
                     virtualAlbumIndex++;
                     record.title = string.Format("People{0}", virtualAlbumIndex);
@@ -1465,11 +1465,11 @@ namespace ZALRELIN.Device.Base.Photos
                 // From 12 on these two folders get titles other than the ones set in Fill.
                 if (dbVersion.Major >= 12)
                 {
-                    if ((FavoriteSubClass)record.subClass == FavoriteSubClass.AllImport)
+                    if (record.subClass == FavoriteSubClass.AllImport)
                     {
                         record.title = ML.GetText("INF_Imports", "Imports");
                     }
-                    else if ((FavoriteSubClass)record.subClass == FavoriteSubClass.DepthEffect)
+                    else if (record.subClass == FavoriteSubClass.DepthEffect)
                     {
                         record.title = ML.GetText("INF_Portrait", "Portrait");
                     }

@@ -169,7 +169,7 @@ namespace ZALRELIN.Device.Base.SMS
 				// data.
 				if (string.IsNullOrEmpty(attach.MimeType) || attach.MediaType == MediaType.Text)
 				{
-					flags = (int)(int)MSGFlags.MMS;
+					flags = (int)MSGFlags.MMS;
 					if (!string.IsNullOrEmpty(record.title))
 					{
 						data = Encoding.UTF8.GetBytes(record.title);
@@ -363,7 +363,7 @@ namespace ZALRELIN.Device.Base.SMS
 			{
 				// The function is declared with one argument, so SQLite never calls it with fewer;
 				// this branch is only a guard.
-				if (args.Length < 1) return (int)33;
+				if (args.Length < 1) return 33;
 
 				return Convert.ToInt32(args[0]);
 			}
@@ -822,7 +822,7 @@ namespace ZALRELIN.Device.Base.SMS
 				record.msgcount = msgcount;
 				record.unreadcount = unread_count;
 				record.snippet = text;
-				record.time = DateTimeUtils.DateTimeFrom1970((double)date);
+				record.time = DateTimeUtils.DateTimeFrom1970(date);
 
 				string[] numbers = null;
 				if (!string.IsNullOrEmpty(number)) numbers = number.Split('|');
@@ -850,7 +850,7 @@ namespace ZALRELIN.Device.Base.SMS
 				record.text = text;
 				record.number = number;
 				record.read = is_read;
-				record.time = DateTimeUtils.DateTimeFrom1970((double)date);
+				record.time = DateTimeUtils.DateTimeFrom1970(date);
 
 				// Reverse of the mapping in MessageTable: 0 and 2 are received, 3 and 0x4003 sent,
 				// 33 and 35 failed, and any other value, 5 for example, counts as sent.

@@ -1453,7 +1453,7 @@ namespace ZALRELIN.Device.Base.SMS
                     {
                         var dict = new NSDictionary();
                         // The placeholder time is stored as seconds since 1970, as a double.
-                        dict.Add("CKPlaceholderTimeSince1970Property", (double)thread.Time.ToEpoch1970());
+                        dict.Add("CKPlaceholderTimeSince1970Property", thread.Time.ToEpoch1970());
                         this.properties = new NSPropertyList(dict).GetBytes(NSPropertyListFormat.Binary);
                     }
                 }
@@ -1469,7 +1469,7 @@ namespace ZALRELIN.Device.Base.SMS
                     dict.Add("CKChatPreviousAccountsDictionaryKey", previousAcconts);
                     if (thread.Time != System.DateTime.MinValue)
                     {
-                        dict.Add("CKPlaceholderTimeSince1970Property", (double)thread.Time.ToEpoch1970());
+                        dict.Add("CKPlaceholderTimeSince1970Property", thread.Time.ToEpoch1970());
                     }
                     // previousAccounts maps the service name to the account id. service_name is
                     // set only for madrid threads.
@@ -1482,7 +1482,7 @@ namespace ZALRELIN.Device.Base.SMS
                     {
                         var dict = new NSDictionary();
                         dict.Add("CKPlaceholderTimeSince1970Property",
-                                 (double)thread.Time.ToEpoch1970());
+                                 thread.Time.ToEpoch1970());
                         this.properties = new NSPropertyList(dict).GetBytes(NSPropertyListFormat.Binary);
                     }
                 }
@@ -1620,8 +1620,8 @@ namespace ZALRELIN.Device.Base.SMS
                 var record = (IOSAttachmentRecord)attach.Record;
                 this.ROWID = record.id;
                 this.attachment_guid = record.guid;
-                this.created_date = (long)((DateTime)record.createTime).ToEpoch2001();
-                this.start_date = (long)((DateTime)record.modifiedTime).ToEpoch2001();
+                this.created_date = (long)record.createTime.ToEpoch2001();
+                this.start_date = (long)record.modifiedTime.ToEpoch2001();
                 this.filename = record.path;
                 if (!string.IsNullOrEmpty(record.mimeType))
                 {
@@ -1840,7 +1840,7 @@ namespace ZALRELIN.Device.Base.SMS
                         this.madrid_account_guid = Guid.NewGuid().ToString().ToUpper();
                     }
                     this.madrid_service = "Madrid";
-                    this.is_madrid = item.SmsType == SmsType.iMessage ? true : false;
+                    this.is_madrid = item.SmsType == SmsType.iMessage;
 
                     // A missing read time defaults to the message time for received messages, and
                     // a missing delivery time does the same for sent ones.
@@ -1857,7 +1857,7 @@ namespace ZALRELIN.Device.Base.SMS
                     this.date = (long)item.Time.ToEpoch2001();
                     this.madrid_date_read = (long)record.readTime.ToEpoch2001();
                     this.madrid_date_delivered = (long)record.deliveredTime.ToEpoch2001();
-                    this.madrid_error = (int)record.error;
+                    this.madrid_error = record.error;
                     // Group chats store the chat's room name (madrid_chat.room_name) plus the sender's number as handle.
                     // One-to-one chats store the chat identifier as handle, which is how
                     // SMSMadridThreadItemsQuerySql finds the thread.

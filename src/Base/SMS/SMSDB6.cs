@@ -2329,7 +2329,7 @@ namespace ZALRELIN.Device.Base.SMS
                         if (thread.Time != DateTime.MinValue)
                         {
                             var nsdict = new NSDictionary();
-                            var v = (double)DateTimeUtils.ToEpoch1970(thread.Time);
+                            var v = DateTimeUtils.ToEpoch1970(thread.Time);
                             nsdict.Add("CKPlaceholderTimeSince1970Property", v);
                             nsdict.Add("CKChatWatermarkTime", v);
 
@@ -2363,7 +2363,7 @@ namespace ZALRELIN.Device.Base.SMS
 
                     {
                         var nsdict = new NSDictionary();
-                        var v = (double)DateTimeUtils.ToEpoch1970(thread.Time);
+                        var v = DateTimeUtils.ToEpoch1970(thread.Time);
                         if (db.dbVersion.Major >= 12)
                         {
                             nsdict.Add("numberOfTimesRespondedtoThread", 1);

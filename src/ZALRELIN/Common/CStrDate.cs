@@ -65,7 +65,7 @@ namespace ZALRELIN.Common
         public unsafe bool IsNullOrEmpty()
         {
             // A null pointer, or a string whose first byte is the NUL terminator, counts as empty.
-            return (ptr == IntPtr.Zero ? true : *(byte*)ptr == 0);
+            return ptr == IntPtr.Zero || *(byte*)ptr == 0;
         }
     }
 }
