@@ -504,10 +504,7 @@ namespace ZALRELIN.Device.Base
         {
             try
             {
-                /**
-                 * Task: Repeatable events
-                 * Events without a recurrence need no occurrence dates.
-                 */
+                // Events without a recurrence need no occurrence dates.
                 int frequency = CalendarCommon.GetCalendarEventRepeatTypeValue(cEvent.Repeat);
                 if(frequency == 0)
                 {
@@ -518,9 +515,7 @@ namespace ZALRELIN.Device.Base
                 DateTime end     = cEvent.EndTime;
                 bool success  = true;
 
-                /**
-                 * Task: The occurrence end date is the repeat until date of the event, but no later than two years from today.
-                 */
+                // The occurrence end date is the repeat until date of the event.
                 DateTime endDate = (cEvent.Repeat == CalendarEventRepeatType.None || cEvent.RepeatUntilTime == DateTime.MinValue) ? DateTime.MinValue : cEvent.RepeatUntilTime.Date;
                 DateTime occurrenceEndDate = endDate;
                 // Caps generated occurrences at two years from today so an event that repeats far
@@ -538,10 +533,7 @@ namespace ZALRELIN.Device.Base
                 // date and end date change per row.
                 SQLiteParameter pOccurrenceStartDate        = new SQLiteParameter("@occurrence_start_date", System.DBNull.Value);
 
-                /**
-                 * Task: Occurrence dates
-                 * For each calculated date we need to insert a new row.
-                 */
+                // Each calculated date gets a row of its own.
                 bool done;
                 do
                 {

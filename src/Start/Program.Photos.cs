@@ -100,7 +100,7 @@ namespace ZALRELIN
 		}
 
 		/// <summary>
-		/// delete photos &lt;backup&gt; &lt;id&gt;: deletes the photo of that uid and mends the albums
+		/// delete photos &lt;backup&gt; &lt;id&gt;: deletes the photo of that uid and updates the albums
 		/// that held it.
 		/// </summary>
 		static int DeletePhoto(string backup, string id)
