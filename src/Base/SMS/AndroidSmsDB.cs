@@ -277,7 +277,7 @@ namespace ZALRELIN.Device.Base.SMS
 			                                          new  SQLiteParameter("@thread_id",thread_id));
 		}
 
-		IEnumerable<AndroidSmsRecord.parttable> GetParts(int partid)
+		IEnumerable<AndroidSmsRecord.parttable> GetParts(int messageId)
 		{
 			// Parts with the same seq, ct and name are folded into one, keeping the smallest _data
 			// path.
@@ -288,7 +288,7 @@ namespace ZALRELIN.Device.Base.SMS
 			}
 			sql+=" group by seq,ct,name";
 			return helper.ExecuteDataReader<AndroidSmsRecord.parttable>(sql,
-			                                           new SQLiteParameter("@mid",partid));
+			                                           new SQLiteParameter("@mid",messageId));
 		}
 	}
 

@@ -186,13 +186,13 @@ namespace ZALRELIN.Device.Base.SMS
                 if (count > 0 && aItem != null)
                 {
                     Int32 mp = guids.Count;
-                    Byte multi = 36;
+                    Byte guidLength = 36;
                     if (version.Major >= 13)
-                        multi = 41;
+                        guidLength = 41;
                     // A single media part uses the fixed one-part layout, with 41 as the GUID
                     // length byte from version 13 ("at_0_" plus 36 characters) and 36 before.
                     if (count == 1 && mp == 1)
-                        return GenerateAttachmentAttributedBody(guids[0], multi);
+                        return GenerateAttachmentAttributedBody(guids[0], guidLength);
                     else
                     {
                         // A single counted part that is not media yields just its title as a plain
@@ -250,10 +250,10 @@ namespace ZALRELIN.Device.Base.SMS
 
                         // Add hidden multipart SMS text, and first multimedia part position counters
                         Int32 lbf = 0;
-                        // isLeadMedia is true when the first counted part is text, so the first
+                        // startsWithText is true when the first counted part is text, so the first
                         // attribute range covers that text rather than a single placeholder.
-                        bool isLeadMedia = aItem.MediaType == MediaType.Multiple;
-                        if (isLeadMedia)
+                        bool startsWithText = aItem.MediaType == MediaType.Multiple;
+                        if (startsWithText)
                         {
                             // Range length is the title's UTF-16 character count; a media
                             // placeholder always spans one character.
@@ -272,12 +272,12 @@ namespace ZALRELIN.Device.Base.SMS
                         });
 
                         // Add first range marker if it is a meta-SMS
-                        if (isLeadMedia)
+                        if (startsWithText)
                             retBytes.AddRange(new Byte[] { 0x01, 0x92, 0x84, 0x98, 0x98, 0x1d, 0x5f, 0x5f, 0x6b, 0x49, 0x4d, 0x4d, 0x65, 0x73, 0x73, 0x61, 0x67, 0x65, 0x50, 0x61, 0x72, 0x74, 0x41, 0x74, 0x74, 0x72, 0x69, 0x62, 0x75, 0x74, 0x65, 0x4e, 0x61, 0x6d, 0x65, 0x86, 0x92, 0x84, 0x84, 0x84, 0x08, 0x4e, 0x53, 0x4e, 0x75, 0x6d, 0x62, 0x65, 0x72, 0x00, 0x84, 0x84, 0x07, 0x4e, 0x53, 0x56, 0x61, 0x6c, 0x75, 0x65, 0x00, 0x95, 0x84, 0x01, 0x2a, 0x84, 0x9b, 0x9b, 0x00, 0x86, 0x86, 0x99, 0x02, 0x01, 0x92, 0x84, 0x9a, 0x9b });
                         else
                         {
                             retBytes.AddRange(new Byte[] { 0x02, 0x92, 0x84, 0x98, 0x98, 0x22, 0x5f, 0x5f, 0x6b, 0x49, 0x4d, 0x46, 0x69, 0x6c, 0x65, 0x54, 0x72, 0x61, 0x6e, 0x73, 0x66, 0x65, 0x72, 0x47, 0x55, 0x49, 0x44, 0x41, 0x74, 0x74, 0x72, 0x69, 0x62, 0x75, 0x74, 0x65, 0x4e, 0x61, 0x6d, 0x65, 0x86, 0x92, 0x84, signAttachment, 0x98, });
-                            retBytes.Add(multi);
+                            retBytes.Add(guidLength);
                         }
 
                         // Add last associate treemap entries:
@@ -299,18 +299,18 @@ namespace ZALRELIN.Device.Base.SMS
                                 {
                                     // ivFin counts entries written, so this branch fires only for
                                     // the first media entry after a leading text part.
-                                    if (isLeadMedia && ivFin == 0)
+                                    if (startsWithText && ivFin == 0)
                                     {
                                         retBytes.AddRange(new Byte[] { 0x02, 0x92, 0x84, 0x98, 0x98, 0x22, 0x5f, 0x5f, 0x6b, 0x49, 0x4d, 0x46, 0x69, 0x6c, 0x65, 0x54, 0x72, 0x61, 0x6e, 0x73, 0x66, 0x65, 0x72, 0x47, 0x55, 0x49, 0x44, 0x41, 0x74, 0x74, 0x72, 0x69, 0x62, 0x75, 0x74, 0x65, 0x4e, 0x61, 0x6d, 0x65, 0x86, 0x92, 0x84, signAttachment, 0x98 });
-                                        retBytes.Add(multi);
+                                        retBytes.Add(guidLength);
                                     }
                                     else if (atts > 0)
                                     {
-                                        if (isLeadMedia)
+                                        if (startsWithText)
                                             retBytes.AddRange(new Byte[] { 0x01, 0x92, 0x84, 0x9a, 0x9b, 0x02, 0x92, 0xa1, 0x92, 0x84, signAttachment, 0x98 });
                                         else
                                             retBytes.AddRange(new Byte[] { 0x01, 0x92, 0x84, 0x9a, 0x9b, 0x02, 0x92, 0x9b, 0x92, 0x84, signAttachment, 0x98 });
-                                        retBytes.Add(multi);
+                                        retBytes.Add(guidLength);
                                     }
 
                                     retBytes.AddRange(UTF8Encoding.UTF8.GetBytes(attach.Guid));
@@ -322,14 +322,14 @@ namespace ZALRELIN.Device.Base.SMS
                                     {
                                         if (isAttachment)
                                             retBytes.AddRange(new Byte[] { 0x86, 0x92, 0x9d, 0x92, 0x9e });
-                                        else if (isLeadMedia)
+                                        else if (startsWithText)
                                             retBytes.AddRange(new Byte[] { 0x86, 0x92, 0x9b, 0x92, 0x84, 0x9d, 0x9e, 0x9f, 0x9b });
                                         else
                                             retBytes.AddRange(new Byte[] { 0x86, 0x92, 0x9d, 0x92, 0x84, 0x9f, 0x9e, 0xa1, 0x9b });
                                     }
 
                                     // Attach first range (__kIMMessagePartAttributeName, NSNumber, NSValue(42))
-                                    if (!isLeadMedia && atts == 0)
+                                    if (!startsWithText && atts == 0)
                                     {
                                         retBytes.AddRange(new Byte[] { 0x86, 0x92, 0x84, 0x98, 0x98, 0x1d, 0x5f, 0x5f, 0x6b, 0x49, 0x4d, 0x4d, 0x65, 0x73, 0x73, 0x61, 0x67, 0x65, 0x50, 0x61, 0x72, 0x74, 0x41, 0x74, 0x74, 0x72, 0x69, 0x62, 0x75, 0x74, 0x65, 0x4e, 0x61, 0x6d, 0x65, 0x86, 0x92, 0x84, 0x84, 0x84, 0x08, 0x4e, 0x53, 0x4e, 0x75, 0x6d, 0x62, 0x65, 0x72, 0x00, 0x84, 0x84, 0x07, 0x4e, 0x53, 0x56, 0x61, 0x6c, 0x75, 0x65, 0x00, 0x95, 0x84, 0x01, 0x2a, 0x84, 0x9b, 0x9b });
                                         if (isAttachment)
@@ -348,7 +348,7 @@ namespace ZALRELIN.Device.Base.SMS
                                     // part and whose text is longer than 127 gets the rewritten
                                     // previous entry, because the length prefix then grows past
                                     // one byte.
-                                    if (isLeadMedia && !isPure && lm > 127)
+                                    if (startsWithText && !isPure && lm > 127)
                                     {
                                         // Removes the 14 bytes appended for the previous entry's
                                         // closing tail, then writes the longer form; the count of
@@ -361,7 +361,7 @@ namespace ZALRELIN.Device.Base.SMS
 
                                     AddStrLength(retBytes, lm);
 
-                                    if (isLeadMedia)
+                                    if (startsWithText)
                                         retBytes.AddRange(new Byte[] { 0x92, 0x84, 0x9a, 0x9b, 0x01, 0x92, 0x9b, 0x92, 0x84, 0x9d, 0x9e, 0x9f, 0x9b });
                                     else
                                         retBytes.AddRange(new Byte[] { 0x92, 0x84, 0x9a, 0x9b, 0x01, 0x92, 0x9d, 0x92, 0x84, 0x9f, 0x9e, 0xa1, 0x9b });
@@ -443,10 +443,10 @@ namespace ZALRELIN.Device.Base.SMS
         }
 
         /// <summary>
-        /// The sign byte is written as the GUID's length, so it must equal the UTF-8 byte count of
-        /// attachGuid (36 or 41 as used above).
+        /// guidLength is written as the GUID's length byte, so it must equal the UTF-8 byte count
+        /// of attachGuid (36 or 41 as used above).
         /// </summary>
-        public static Byte[] GenerateAttachmentAttributedBody(String attachGuid, Byte sign)
+        public static Byte[] GenerateAttachmentAttributedBody(String attachGuid, Byte guidLength)
         {
             // The initial capacity is only a sizing hint; the list grows if needed.
             List<Byte> retBytes = new List<Byte>(308);
@@ -469,7 +469,7 @@ namespace ZALRELIN.Device.Base.SMS
             };
             retBytes.AddRange(m0);
 
-            retBytes.Add(sign);
+            retBytes.Add(guidLength);
             retBytes.AddRange(UTF8Encoding.UTF8.GetBytes(attachGuid));
 
             Byte[] m1 = new Byte[]

@@ -668,7 +668,7 @@ namespace ZALRELIN.Device.Base.SMS
             // to fill the result.
             if (smsItem.Body != null && attachmentRecords != null && attachmentRecords.Count > 0)
             {
-                int textAttachmentIndex = 0;
+                int placeholderIndex = 0;
                 StringBuilder sb = new StringBuilder();
                 string message = smsItem.Body;
                 for (int i = 0; i < message.Length; i++)
@@ -694,14 +694,14 @@ namespace ZALRELIN.Device.Base.SMS
                         }
                         // Placeholders beyond the number of records are skipped. The index still
                         // advances, so later placeholders do not shift onto earlier records.
-                        if (attachmentRecords != null && attachmentRecords.Count - 1 >= textAttachmentIndex)
+                        if (attachmentRecords != null && attachmentRecords.Count - 1 >= placeholderIndex)
                         {
-                            var dbAttach = attachmentRecords[textAttachmentIndex];
+                            var dbAttach = attachmentRecords[placeholderIndex];
                             var attachment = new IOSAttachmentRecord();
                             dbAttach.Fill(smsItem, attachment, smsRootPath, useHashFileName);
                             attachmentResults.Add(attachment);
                         }
-                        textAttachmentIndex++;
+                        placeholderIndex++;
                     }
                     else
                     {
@@ -1018,8 +1018,8 @@ namespace ZALRELIN.Device.Base.SMS
         public int GetThreadCount()
         {
             var smsThreadCount = this.helper.ExecuteIntScalar("select count(*) from msg_group");
-            var mmsThreadCount = this.helper.ExecuteIntScalar("select count(*) from madrid_chat");
-            return smsThreadCount + mmsThreadCount;
+            var madridThreadCount = this.helper.ExecuteIntScalar("select count(*) from madrid_chat");
+            return smsThreadCount + madridThreadCount;
         }
 
         /// <summary>
@@ -1055,9 +1055,9 @@ namespace ZALRELIN.Device.Base.SMS
             return helper.ExecuteDataReader<DBSmsRecord>(SMSThreadItemsQuerySql, new SQLiteParameter("@chat_id", threadId));
         }
 
-        private IEnumerable<DBAttachmentRecord> QueryAttachments(string msgItemId)
+        private IEnumerable<DBAttachmentRecord> QueryAttachments(string attachmentGuid)
         {
-            return helper.ExecuteDataReader<DBAttachmentRecord>(SMSMessageAttachmentQuerySql, new SQLiteParameter("@msg_id", msgItemId));
+            return helper.ExecuteDataReader<DBAttachmentRecord>(SMSMessageAttachmentQuerySql, new SQLiteParameter("@msg_id", attachmentGuid));
         }
 
         private IEnumerable<DBSmsPiecesRecord> QueryMMSAttachments(int messageId)

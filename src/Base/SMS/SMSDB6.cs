@@ -1077,10 +1077,10 @@ namespace ZALRELIN.Device.Base.SMS
 
             foreach (var threadRecord in QueryThreads())
             {
-                var threadId = (threadRecord.room_name ?? string.Empty) + threadRecord.service_name;
+                var mergeKey = (threadRecord.room_name ?? string.Empty) + threadRecord.service_name;
                 IOSThreadRecord dictThread = null;
 
-                if (singleNumberThreadDict.TryGetValue(threadId, out dictThread)
+                if (singleNumberThreadDict.TryGetValue(mergeKey, out dictThread)
                     && dictThread != null
                     && string.Equals(threadRecord.service_name, dictThread.servicename, StringComparison.CurrentCultureIgnoreCase))
                 {
@@ -1094,7 +1094,7 @@ namespace ZALRELIN.Device.Base.SMS
 
                 if (thread.numberInfos.Count == 1)
                 {
-                    singleNumberThreadDict.Add(threadId, thread);
+                    singleNumberThreadDict.Add(mergeKey, thread);
                 }
 
                 yield return thread;
@@ -1410,8 +1410,8 @@ namespace ZALRELIN.Device.Base.SMS
                         var country = thread.TwoLetterRegionName;
                         foreach (var number in thread.NumberInfos)
                         {
-                            string orgCountry, unCanonNumber, canonNumber;
-                            ((MsgNumber)number).GetAll(country, out unCanonNumber, out canonNumber, out orgCountry);
+                            string orgCountry, canonicalNumber, enteredNumber;
+                            ((MsgNumber)number).GetAll(country, out canonicalNumber, out enteredNumber, out orgCountry);
 
                             thread.TwoLetterRegionName = orgCountry;
 
@@ -1419,7 +1419,7 @@ namespace ZALRELIN.Device.Base.SMS
                             // The first out value of GetAll is tried as handle.id and, failing
                             // that, the second; a new handle stores them as id and
                             // uncanonicalized_id. UpdateMsg uses the same order.
-                            var query = this.QueryHandle(unCanonNumber, canonNumber, dbrecord.service_name);
+                            var query = this.QueryHandle(canonicalNumber, enteredNumber, dbrecord.service_name);
 
                             if (query != null && query.Count > 0)
                             {
@@ -1429,10 +1429,10 @@ namespace ZALRELIN.Device.Base.SMS
                             {
                                 handle = new HandleTable();
                                 handle.ROWID = 0;
-                                handle.id = unCanonNumber;
+                                handle.id = canonicalNumber;
                                 handle.service = dbrecord.service_name;
                                 handle.country = orgCountry;
-                                handle.uncanonicalized_id = canonNumber;
+                                handle.uncanonicalized_id = enteredNumber;
                                 // person_centric_id is set only on 13+ layouts, and only for
                                 // service exactly "iMessage" (case-sensitive).
                                 if (dbVersion.Major >= 13 && string.Equals(handle.service, "iMessage"))
@@ -1524,14 +1524,14 @@ namespace ZALRELIN.Device.Base.SMS
                         }
 
                         var number = new MsgNumber(strippedNumber, strippedNumber, country);
-                        string orgCountry, unCanonNumber, canonNumber;
-                        number.GetAll(country, out unCanonNumber, out canonNumber, out orgCountry);
+                        string orgCountry, canonicalNumber, enteredNumber;
+                        number.GetAll(country, out canonicalNumber, out enteredNumber, out orgCountry);
 
                         // In a one-number thread with a ChatIdentifier, the handle id is that
                         // identifier, so the message and the chat name the same handle.
                         if (item.Thread.Numbers.Length == 1 && !string.IsNullOrEmpty(item.Thread.ChatIdentifier))
                         {
-                            unCanonNumber = item.Thread.ChatIdentifier;
+                            canonicalNumber = item.Thread.ChatIdentifier;
                         }
 
                         //增加HandleTable项
@@ -1539,9 +1539,9 @@ namespace ZALRELIN.Device.Base.SMS
                         var service = item.SmsType == SmsType.iMessage ? "iMessage" : "SMS";
                         // No number means no handle, and handle_id keeps the value MessageTable
                         // took from the record.
-                        if (!string.IsNullOrEmpty(unCanonNumber))
+                        if (!string.IsNullOrEmpty(canonicalNumber))
                         {
-                            var query = this.QueryHandle(unCanonNumber, canonNumber, service);
+                            var query = this.QueryHandle(canonicalNumber, enteredNumber, service);
                             if (query != null && query.Count > 0)
                             {
                                 handle = query[0];
@@ -1550,10 +1550,10 @@ namespace ZALRELIN.Device.Base.SMS
                             {
                                 handle = new HandleTable();
                                 handle.ROWID = 0;
-                                handle.id = unCanonNumber;
+                                handle.id = canonicalNumber;
                                 handle.service = service;
                                 handle.country = country;
-                                handle.uncanonicalized_id = canonNumber;
+                                handle.uncanonicalized_id = enteredNumber;
                                 //添加handle 所有object字段都为null，但slqite规则，null在后面，所以没问题。
                                 if (helper.UpdateTableByDataItem("handle", DataItemState.Insert, handle) > 0)
                                 {
@@ -1731,12 +1731,12 @@ namespace ZALRELIN.Device.Base.SMS
         /// </summary>
         IList<HandleTable> QueryHandle(string id, string uncanonicalizedId, string service)
         {
-            var threads = this.QueryHandle(id, service);
-            if (threads == null || threads.Count == 0)
+            var handles = this.QueryHandle(id, service);
+            if (handles == null || handles.Count == 0)
             {
-                threads = this.QueryHandle(uncanonicalizedId, service);
+                handles = this.QueryHandle(uncanonicalizedId, service);
             }
-            return threads;
+            return handles;
         }
         /// <summary>
         /// A cache hit returns that single handle. A miss queries the database and caches every row
@@ -2633,11 +2633,11 @@ namespace ZALRELIN.Device.Base.SMS
                     if (text == null || (text.IndexOf(AttachmentSignChar) < 0))
                     {
                         hasAttach = false;
-                        var isAloginAttach = false;
+                        var isTextFileAttachment = false;
                         var strBuilder = new StringBuilder();
                         foreach (IBaseIOSAttachment att in item.Attachments)
                         {
-                            isAloginAttach = false;
+                            isTextFileAttachment = false;
                             if (att.MediaType != MediaType.OTHER)
                             {
                                 if ((int)att.MediaType == BalloonMediaType)
@@ -2656,7 +2656,7 @@ namespace ZALRELIN.Device.Base.SMS
                             {
                                 if (att.FileName != null && att.FileName.StartsWith("text") && att.FileName.EndsWith(".txt"))
                                 {
-                                    isAloginAttach = true;
+                                    isTextFileAttachment = true;
                                 }
                                 else
                                 {
@@ -2665,7 +2665,7 @@ namespace ZALRELIN.Device.Base.SMS
                                 }
                             }
 
-                            if (!isAloginAttach)
+                            if (!isTextFileAttachment)
                             {
                                 strBuilder.Append(AttachmentSignChar);
                             }
