@@ -78,7 +78,7 @@ namespace ZALRELIN.Device.Base
             /// </summary>
             /// <param name="flag"></param>
             /// <returns></returns>
-            private AccountType GetFiledType(byte flag) => (flag) switch
+            private AccountType GetAccountType(byte flag) => (flag) switch
             {
                 0x12 => AccountType.WeChatId,
                 0x22 => AccountType.AliasFirst,
@@ -111,15 +111,14 @@ namespace ZALRELIN.Device.Base
                         // Name of three bytes. The first unrecognised tag stops the whole parse,
                         // so later entries are dropped.
                         byte type = byRemark[index];
-                        account.type = this.GetFiledType(type);
+                        account.type = this.GetAccountType(type);
                         if (account.type == AccountType.Unknown)
                         {
                             break;
                         }
                         index++;
                         // The length is a varint of seven bits per byte; a truncated blob makes
-                        // this read or the copy below
-                        // throw.
+                        // this read or the copy below throw.
                         len = 0;
                         int shift = 0;
                         byte lenByte;

@@ -17,7 +17,7 @@ namespace ZALRELIN.Device.Base
     public class WeChatMsgDB : IWeChatMsgDB, IDisposable
     {
         /// <summary>
-        /// Filled in place by GetCurrentWeChatId, and GetCurrentAccount returns this same instance,
+        /// Filled in place by ReadCurrentAccount, and GetCurrentAccount returns this same instance,
         /// so callers see later changes to it.
         /// </summary>
         private WeChatAccountRecord account = new WeChatAccountRecord();
@@ -78,8 +78,8 @@ namespace ZALRELIN.Device.Base
 
                         // The length of everything after the colon. For "ab:cd", pos is 2, so the
                         // length is 5 - 3 = 2.
-                        var body = this.msg.Length - (pos + 1);
-                        record.body = this.msg.Substring(pos + 1, body);
+                        var bodyLength = this.msg.Length - (pos + 1);
+                        record.body = this.msg.Substring(pos + 1, bodyLength);
                         // The "\n" WeChat puts after the colon is dropped.
                         if (record.body.StartsWith("\n")) { record.body = record.body.Substring(1); }
                     }
@@ -207,7 +207,7 @@ namespace ZALRELIN.Device.Base
 
         /// <summary>
         /// Resolves all paths from the backup. backupInfo must be set before ParseCurrentAccount
-        /// runs, because GetCurrentWeChatId reads from it.
+        /// runs, because ReadCurrentAccount reads from it.
         /// </summary>
         public WeChatMsgDB(IIOSBackupStorage backupInfo, bool needCheckCreateDB)
         {
@@ -244,7 +244,7 @@ namespace ZALRELIN.Device.Base
         {
             bool result = false;
 
-            this.account = this.GetCurrentWeChatId();
+            this.account = this.ReadCurrentAccount();
             var wechatid = this.account.id;
 
             // Returns false and leaves every path unset when no id was found.
@@ -266,12 +266,12 @@ namespace ZALRELIN.Device.Base
         /// Reads the account info plist from the backup. If the file is missing or cannot be
         /// decoded, the account fields stay as they were.
         /// </summary>
-        private WeChatAccountRecord GetCurrentWeChatId()
+        private WeChatAccountRecord ReadCurrentAccount()
         {
             var localinfofilepath = this.backupInfo.GetBackupFilePath("4cdbfaba117c3a12ae120d4cb37b969f50299c56");
             if (File.Exists(localinfofilepath))
             {
-                var localinfo = NSCorderHelper.DecodeObject<CLocalInfo>(NSKeyedArchiver.FromFile(localinfofilepath), "root");
+                var localinfo = NSCoderHelper.DecodeObject<CLocalInfo>(NSKeyedArchiver.FromFile(localinfofilepath), "root");
                 if (localinfo != null)
                 {
                     this.account.id = localinfo.CurUsrName;
@@ -404,46 +404,46 @@ namespace ZALRELIN.Device.Base
             {
                 while (session.MoveNext())
                 {
-                    var msgInfo = session.Current;
+                    var chatInfo = session.Current;
 
                     // Leaves out system and public-platform sessions.
-                    if (string.Equals(msgInfo.username, "weixin", StringComparison.OrdinalIgnoreCase) // 微信不作为聊天
-                      || string.Equals(msgInfo.username, "newsapp", StringComparison.OrdinalIgnoreCase) // 微信公众平台不作为聊天
-                      || msgInfo.username.StartsWith("gh_")) // 公众账号跳过
+                    if (string.Equals(chatInfo.username, "weixin", StringComparison.OrdinalIgnoreCase) // 微信不作为聊天
+                      || string.Equals(chatInfo.username, "newsapp", StringComparison.OrdinalIgnoreCase) // 微信公众平台不作为聊天
+                      || chatInfo.username.StartsWith("gh_")) // 公众账号跳过
                     {
                         continue;
                     }
 
-                    var contact = new BaseWeChatChatRecord();
-                    msgInfo.Fill(contact);
+                    var chat = new BaseWeChatChatRecord();
+                    chatInfo.Fill(chat);
 
                     // Name, images and members come from the contact database. When there is no
                     // contact entry, these stay empty.
-                    var chatinfo = this.contactDB.GetContactInfo(msgInfo.username);
-                    if (chatinfo != null)
+                    var contactInfo = this.contactDB.GetContactInfo(chatInfo.username);
+                    if (contactInfo != null)
                     {
-                        contact.chatName = chatinfo.name;
-                        contact.chatImage = chatinfo.headimages;
-                        contact.numberInfos = chatinfo.names;
+                        chat.chatName = contactInfo.name;
+                        chat.chatImage = contactInfo.headimages;
+                        chat.numberInfos = contactInfo.names;
                         // Each head image that parses as an absolute URI replaces the previous
                         // one, so the last valid one becomes the icon.
-                        foreach (var temp in chatinfo.headimages)
+                        foreach (var temp in contactInfo.headimages)
                         {
                             Uri uri;
                             if (Uri.TryCreate(temp, UriKind.Absolute, out uri))
                             {
-                                contact.chatIcon = new BaseThumbnailImage(uri);
+                                chat.chatIcon = new BaseThumbnailImage(uri);
                             }
                         }
                     }
                     // Looks up the last message once per session, so listing sessions costs one
                     // extra query each.
-                    var lastitem = this.GetLastItem(contact);
+                    var lastitem = this.GetLastItem(chat);
                     if (lastitem != null)
                     {
-                        contact.snippet = lastitem.body;
+                        chat.snippet = lastitem.body;
                     }
-                    yield return contact;
+                    yield return chat;
                 }
             }
         }

@@ -124,8 +124,8 @@ namespace ZALRELIN.Tests
 		{
 			string path = Path.Combine(dir, "LocalInfo.data");
 			Archive("CLocalInfo").Save(path, NSPropertyListFormat.Xml);
-			var fromXml = NSCorderHelper.DecodeObject<CLocalInfo>(NSKeyedArchiver.FromFile(path), "root");
-			var fromBinary = NSCorderHelper.DecodeObject<CLocalInfo>(NSKeyedArchiver.FromData(Archive("CLocalInfo").GetBytes(NSPropertyListFormat.Binary)), "root");
+			var fromXml = NSCoderHelper.DecodeObject<CLocalInfo>(NSKeyedArchiver.FromFile(path), "root");
+			var fromBinary = NSCoderHelper.DecodeObject<CLocalInfo>(NSKeyedArchiver.FromData(Archive("CLocalInfo").GetBytes(NSPropertyListFormat.Binary)), "root");
 
 			foreach (var info in new[] { fromXml, fromBinary })
 			{
@@ -136,8 +136,8 @@ namespace ZALRELIN.Tests
 			}
 
 			// An archived object of another class is not decoded.
-			Assert.Null(NSCorderHelper.DecodeObject<CLocalInfo>(NSKeyedArchiver.FromData(Archive("CUsrInfo").GetBytes(NSPropertyListFormat.Binary)), "root"));
-			Assert.Null(NSCorderHelper.DecodeObject<CLocalInfo>(NSKeyedArchiver.FromFile(Path.Combine(dir, "missing")), "root"));
+			Assert.Null(NSCoderHelper.DecodeObject<CLocalInfo>(NSKeyedArchiver.FromData(Archive("CUsrInfo").GetBytes(NSPropertyListFormat.Binary)), "root"));
+			Assert.Null(NSCoderHelper.DecodeObject<CLocalInfo>(NSKeyedArchiver.FromFile(Path.Combine(dir, "missing")), "root"));
 		}
 
 		[Fact]

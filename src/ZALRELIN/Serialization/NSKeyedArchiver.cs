@@ -163,7 +163,7 @@ namespace ZALRELIN.Serialization
 		}
 	}
 
-	public static class NSCorderHelper
+	public static class NSCoderHelper
 	{
 		/// <summary>
 		/// The object stored under key, decoded into a new T; default(T) when there is no archive,
