@@ -192,7 +192,7 @@ namespace ZALRELIN.Device.Base
 
 		#endregion
 
-		static readonly string[] keyNames2 = new string[]
+		static readonly string[] notificationKeyNames = new string[]
 		{
 			"AppNotificationMessage",
 			"RequestDate",
@@ -231,7 +231,7 @@ namespace ZALRELIN.Device.Base
 			"TriggerRepeatInterval",
 		};
 
-		static readonly string[] keyNames50 = new string[]
+		static readonly string[] alarmInfoKeyNames = new string[]
 		{
 			"minute", "hour", "revision", "alarmId", "isSleepAlarm", "soundType", "repeatDay", "lastModified"
 		};
@@ -350,7 +350,7 @@ namespace ZALRELIN.Device.Base
                     var plistContent = plistTool.LoadPList<AlarmPlistContent>(this.dbPath);
 					if (plistContent != null && plistContent.Alarms != null)
 					{
-						notificationsRecords = LoadLoadNotificationRecords(applicationStatePath);
+						notificationsRecords = LoadNotificationRecords(applicationStatePath);
 						foreach (var alarmItem in plistContent.Alarms)
 						{
 							BaseAlarmClockRecord record = new BaseAlarmClockRecord();
@@ -463,7 +463,7 @@ namespace ZALRELIN.Device.Base
 			// Commit is called on a fresh instance. They are always cleared before the enabled alarms are written.
 			if (notificationsRecords == null)
 			{
-				notificationsRecords = LoadLoadNotificationRecords(applicationStatePath);
+				notificationsRecords = LoadNotificationRecords(applicationStatePath);
 			}
 			ClearNotificationRecords(notificationsRecords);
 
@@ -679,7 +679,7 @@ namespace ZALRELIN.Device.Base
 		/// 读取闹钟状态
 		/// </summary>
 		/// <param name="applicationStatePath">保些闹钟状态的的文件</param>
-		NSDictionary LoadLoadNotificationRecords(string applicationStatePath)
+		NSDictionary LoadNotificationRecords(string applicationStatePath)
 		{
 			NSDictionary rs = null;
 			if (File.Exists(applicationStatePath))
@@ -852,13 +852,13 @@ namespace ZALRELIN.Device.Base
 			if (plistData != null && !string.IsNullOrEmpty(alarmId))
 			{
 				NSArray objects = plistData.TryGetArray("$objects", null);
-				bool exits = false;
+				bool exists = false;
 				foreach (object val in objects)
 				{
 					string objValue = val as string;
 					if (!string.IsNullOrEmpty(objValue) && objValue.Contains(alarmId))
 					{
-						exits = true;
+						exists = true;
 						break;
 					}
 				}
@@ -866,7 +866,7 @@ namespace ZALRELIN.Device.Base
 				// Two objects are required, "$null" and the array record at index 1, before a
 				// notification can be appended. An alarm whose id already appears in any string
 				// object is skipped, which prevents duplicate records.
-				if (!exits && count >= 2)
+				if (!exists && count >= 2)
 				{
 					if (this.version >= new Version(9, 3))
 					{
@@ -915,10 +915,10 @@ namespace ZALRELIN.Device.Base
 
 			// This skips the slot of newDict1 itself, which was appended just above.
 			startupid++;
-			for (int i = 0; i < keyNames2.Length; i++)
+			for (int i = 0; i < notificationKeyNames.Length; i++)
 			{
 				newArray.AddUID(startupid++);
-				objects.Add(keyNames2[i]);
+				objects.Add(notificationKeyNames[i]);
 			}
 			newArray2.AddUID(startupid++);
 			objects.Add("Alarm");
@@ -967,10 +967,10 @@ namespace ZALRELIN.Device.Base
 			NSArray nestArray = dictNest.AddArray("NS.keys");
 			NSArray nestArray2 = dictNest.AddArray("NS.objects");
 
-			for (int i = 0; i < keyNames50.Length; i++)
+			for (int i = 0; i < alarmInfoKeyNames.Length; i++)
 			{
 				nestArray.AddUID(startupid++);
-				objects.Add(keyNames50[i]);
+				objects.Add(alarmInfoKeyNames[i]);
 			}
 
 			nestArray2.AddUID(startupid++);
@@ -1094,9 +1094,9 @@ namespace ZALRELIN.Device.Base
 			fireDateDict["$class"] = new NSUID(4 + num);
 			fireDateDict["NS.time"] = 410575500d;
 			NSDictionary itemNest1 = objects.AddDict();
-			NSArray dataClsss = itemNest1.CheckAddArray("$classes");
-			dataClsss.Add("NSDate");
-			dataClsss.Add("NSObject");
+			NSArray dateClasses = itemNest1.CheckAddArray("$classes");
+			dateClasses.Add("NSDate");
+			dateClasses.Add("NSObject");
 			itemNest1["$classname"] = "NSDate";
 
 			var timeZoneDict = objects.AddDict();
@@ -1119,9 +1119,9 @@ namespace ZALRELIN.Device.Base
 			itemNest["$classname"] = "NSMutableData";
 
 			NSDictionary itemNest0 = objects.AddDict();
-			NSArray nodeClsss = itemNest0.CheckAddArray("$classes");
-			nodeClsss.Add("NSTimeZone");
-			nodeClsss.Add("NSObject");
+			NSArray timeZoneClasses = itemNest0.CheckAddArray("$classes");
+			timeZoneClasses.Add("NSTimeZone");
+			timeZoneClasses.Add("NSObject");
 			itemNest0["$classname"] = "NSTimeZone";
 
 			var calendarDict = objects.AddDict();
@@ -1139,15 +1139,15 @@ namespace ZALRELIN.Device.Base
 			localeDict["NS.identifier"] = new NSUID(13 + num);
 			objects.Add(string.Empty);
 			NSDictionary itemNest3 = objects.AddDict();
-			NSArray nestClsss = itemNest3.CheckAddArray("$classes");
-			nestClsss.Add("NSLocale");
-			nestClsss.Add("NSObject");
+			NSArray localeClasses = itemNest3.CheckAddArray("$classes");
+			localeClasses.Add("NSLocale");
+			localeClasses.Add("NSObject");
 			itemNest3["$classname"] = "NSLocale";
 
 			var calendarClassDict = objects.AddDict();
-			NSArray nestClasss2 = calendarClassDict.CheckAddArray("$classes");
-			nestClasss2.Add("NSCalendar");
-			nestClasss2.Add("NSObject");
+			NSArray calendarClasses = calendarClassDict.CheckAddArray("$classes");
+			calendarClasses.Add("NSCalendar");
+			calendarClasses.Add("NSObject");
 			calendarClassDict["$classname"] = "NSCalendar";
 
 			if (!string.IsNullOrEmpty(item.label))
@@ -1169,11 +1169,11 @@ namespace ZALRELIN.Device.Base
 			objects.Add(string.Format("AlarmSnoozedNotificationNamePrefix{0}", alarmId));
 
 			var notificationClassDict = objects.AddDict();
-			NSArray subClsss = new NSArray();
-			notificationClassDict["$classes"] = subClsss;
-			subClsss.Add("UIConcreteLocalNotification");
-			subClsss.Add("UILocalNotification");
-			subClsss.Add("NSObject");
+			NSArray notificationClasses = new NSArray();
+			notificationClassDict["$classes"] = notificationClasses;
+			notificationClasses.Add("UIConcreteLocalNotification");
+			notificationClasses.Add("UILocalNotification");
+			notificationClasses.Add("NSObject");
 			notificationClassDict["$classname"] = "UIConcreteLocalNotification";
 		}
 

@@ -108,20 +108,21 @@ namespace ZALRELIN.Device.Base
                     this.storeRevision = content.__kCMFBlockListStoreTopLevelKey.__kCMFBlockListStoreRevisionKey;
                     foreach (var item in content.__kCMFBlockListStoreTopLevelKey.__kCMFBlockListStoreArrayKey)
                     {
-                        string s, c;
-                        // A phone entry is keyed by its unformatted number, and c takes the parsed
-                        // form. The country code from ParseNumber is discarded in favour of the
-                        // stored one. An email entry has no such form, so c is empty.
+                        string number, nationalNumber;
+                        // A phone entry is keyed by its unformatted number, and nationalNumber
+                        // takes the parsed form. The country code from ParseNumber is discarded in
+                        // favour of the stored one. An email entry has no such form, so
+                        // nationalNumber is empty.
                         if (!string.IsNullOrEmpty(item.__kCMFItemPhoneNumberUnformattedKey))
                         {
-                            s = item.__kCMFItemPhoneNumberUnformattedKey;
-                            string cc;
-                            PhoneNumberUtils.ParseNumber(s, out cc, out c);
+                            number = item.__kCMFItemPhoneNumberUnformattedKey;
+                            string countryCode;
+                            PhoneNumberUtils.ParseNumber(number, out countryCode, out nationalNumber);
                         }
                         else
                         {
-                            s = item.__kCMFItemEmailUnformattedKey;
-                            c = string.Empty;
+                            number = item.__kCMFItemEmailUnformattedKey;
+                            nationalNumber = string.Empty;
                         }
                         var record = new IOSBlockedCallItemRecord();
                         record.CountryCode = item.__kCMFItemPhoneNumberCountryCodeKey;
@@ -129,8 +130,8 @@ namespace ZALRELIN.Device.Base
                         record.ItemVersion = item.__kCMFItemVersionKey;
                         // An entry with neither a phone number nor an email is keyed by an empty
                         // string. Several such entries collapse into one.
-                        record.number = s ?? string.Empty;
-                        record.unCanonNumber = c;
+                        record.number = number ?? string.Empty;
+                        record.unCanonNumber = nationalNumber;
 
                         this.items[record.number] = record;
                     }
@@ -164,12 +165,12 @@ namespace ZALRELIN.Device.Base
             var list = new List<kCMFBlockListItem>();
             foreach (var item in items.Values)
             {
-                var o = new kCMFBlockListItem();
-                o.__kCMFItemVersionKey = item.ItemVersion;
+                var plistItem = new kCMFBlockListItem();
+                plistItem.__kCMFItemVersionKey = item.ItemVersion;
                 // A version of 0 is written as 1.
-                if (o.__kCMFItemVersionKey == 0)
+                if (plistItem.__kCMFItemVersionKey == 0)
                 {
-                    o.__kCMFItemVersionKey = 1;
+                    plistItem.__kCMFItemVersionKey = 1;
                 }
                 // Any number containing "@" is saved as an email whatever its stored type. The
                 // record's ItemType is changed in place as well.
@@ -177,19 +178,19 @@ namespace ZALRELIN.Device.Base
                 {
                     item.ItemType = BlockedItemType.Email;
                 }
-                o.__kCMFItemTypeKey = (int)item.ItemType;
+                plistItem.__kCMFItemTypeKey = (int)item.ItemType;
                 // A number is written as a phone entry with its country code. Every other type
                 // goes under the email key.
                 if (item.ItemType == BlockedItemType.Number)
                 {
-                    o.__kCMFItemPhoneNumberUnformattedKey = item.number;
-                    o.__kCMFItemPhoneNumberCountryCodeKey = item.CountryCode;
+                    plistItem.__kCMFItemPhoneNumberUnformattedKey = item.number;
+                    plistItem.__kCMFItemPhoneNumberCountryCodeKey = item.CountryCode;
                 }
                 else
                 {
-                    o.__kCMFItemEmailUnformattedKey = item.number;
+                    plistItem.__kCMFItemEmailUnformattedKey = item.number;
                 }
-                list.Add(o);
+                list.Add(plistItem);
             }
             content.__kCMFBlockListStoreTopLevelKey.__kCMFBlockListStoreArrayKey = list.ToArray();
 

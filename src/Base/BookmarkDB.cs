@@ -294,10 +294,10 @@ namespace ZALRELIN.Device.Base
                 }
             }
 
-            var devletParameters = new SQLiteParameter[]{
+            var deleteParameters = new SQLiteParameter[]{
                 new SQLiteParameter("@id", item.Id)
             };
-            result += helper.ExecuteNonQuery(DeleteBookmarsSql, devletParameters);
+            result += helper.ExecuteNonQuery(DeleteBookmarsSql, deleteParameters);
 
             return result;
         }

@@ -270,9 +270,9 @@ namespace ZALRELIN.Device.Base
             {
                 // A negative result is treated as failure; any exception also returns false. The
                 // connection is closed on success only.
-                int nEffectint = SQLHelper.ExecuteNonQuery(CLEARALLSQLS);
+                int affectedRows = SQLHelper.ExecuteNonQuery(CLEARALLSQLS);
                 this.SQLHelper.Close();
-                return (nEffectint > -1);
+                return (affectedRows > -1);
             }
             catch
             {
@@ -467,7 +467,7 @@ namespace ZALRELIN.Device.Base
         {
             try
             {
-                bool b = true;
+                bool allInserted = true;
                 if (cEvent.Reminders != null && cEvent.Reminders.Count > 0)
                 {
                     foreach (ICalendarReminderItem reminder in cEvent.Reminders)
@@ -478,14 +478,14 @@ namespace ZALRELIN.Device.Base
                         SQLiteParameter pOwnerId = new SQLiteParameter("@owner_id", eventId);
                         SQLiteParameter pGuid = new SQLiteParameter("@UUID", Guid.NewGuid().ToString().ToUpper());
                         // From iOS 9 the alarm's owner is calendaritem_owner_id, as GetEventReminders reads it.
-                        int nTempcount = SQLHelper.ExecuteNonQuery(osVersion.Major >= 9 ? INSERT_ALARM_IOS9 : INSERT_ALARM, pTrigger, pOwnerId, pGuid);
+                        int insertedRows = SQLHelper.ExecuteNonQuery(osVersion.Major >= 9 ? INSERT_ALARM_IOS9 : INSERT_ALARM, pTrigger, pOwnerId, pGuid);
                         // Keeps inserting the remaining reminders after one fails but reports
                         // false overall. Null or empty reminder lists succeed with no rows.
-                        b = b && (nTempcount > 0);
+                        allInserted = allInserted && (insertedRows > 0);
                     }
                 }
 
-                return b;
+                return allInserted;
             }
             catch
             {

@@ -1142,7 +1142,7 @@ namespace ZALRELIN.Device.Base
             }
         }
 
-        private int DeleteCallItem(INoteItem noteItem)
+        private int DeleteNoteItem(INoteItem noteItem)
         {
             int nret = 0;
             return nret;

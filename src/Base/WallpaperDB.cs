@@ -88,10 +88,10 @@ namespace ZALRELIN.Device.Base
                 if (!OSUtils.IsAndroid)
                 {
                     string oldLockPath = lockPath;
-                    string cpbitmapPath = Path.ChangeExtension(lockPath, "png");
-                    if (CPBitmap.ConvertTo(lockPath, cpbitmapPath, ImageFormat.Png))
+                    string pngPath = Path.ChangeExtension(lockPath, "png");
+                    if (CPBitmap.ConvertTo(lockPath, pngPath, ImageFormat.Png))
                     {
-                        lockPath = cpbitmapPath;
+                        lockPath = pngPath;
                     }
 
                     // When home shares the lock file, reuse the converted lock path instead of
@@ -102,10 +102,10 @@ namespace ZALRELIN.Device.Base
                     }
                     else
                     {
-                        cpbitmapPath = Path.ChangeExtension(homePath, "png");
-                        if (CPBitmap.ConvertTo(homePath, cpbitmapPath, ImageFormat.Png))
+                        pngPath = Path.ChangeExtension(homePath, "png");
+                        if (CPBitmap.ConvertTo(homePath, pngPath, ImageFormat.Png))
                         {
-                            homePath = cpbitmapPath;
+                            homePath = pngPath;
                         }
                     }
                 }
@@ -479,7 +479,7 @@ namespace ZALRELIN.Device.Base
         /// Removes every item that matches by path or by screen type, so deleting one screen
         /// removes all entries of that type.
         /// </summary>
-        public int DeleteCallItem(IWallpaper item)
+        public int DeleteItem(IWallpaper item)
         {
             Load();
             int count = 0;
@@ -546,7 +546,7 @@ namespace ZALRELIN.Device.Base
             switch (item.ItemState)
             {
                 case DataItemState.Deleted:
-                    count = this.DeleteCallItem(item);
+                    count = this.DeleteItem(item);
                     break;
 
                 case DataItemState.Updated:

@@ -46,9 +46,9 @@ namespace ZALRELIN.Device.Base
 
         public WhatsappMsgDB(string dbpath, string contactDBPath, Version version, bool needCheckCreateDB)
         {
-            // GetDomain reads isWAB. In this constructor the field still has its default of false
+            // InitDomain reads isWAB. In this constructor the field still has its default of false
             // here, so the regular app's domain is always chosen.
-            this.GetDomain();
+            this.InitDomain();
             this.dbPath = dbpath;
             this.contactDBPath = contactDBPath;
             this.version = version;
@@ -69,9 +69,9 @@ namespace ZALRELIN.Device.Base
         public WhatsappMsgDB(IIOSBackupStorage backupInfo, bool needCheckCreateDB, bool isWAB = false)
         {
             this.isWAB = isWAB;
-            // isWAB must be set before this call, because GetDomain chooses the backup domain from
-            // it, and GetChatIcon and GetAttachmentFiledId use that domain later.
-            this.GetDomain();
+            // isWAB must be set before this call, because InitDomain chooses the backup domain from
+            // it, and GetChatIcon and GetAttachmentFileId use that domain later.
+            this.InitDomain();
             this.backupInfo = backupInfo;
             
             // The message database file is looked up by a fixed backup file id, and the id differs
@@ -98,7 +98,7 @@ namespace ZALRELIN.Device.Base
             this.CheckCreateDB(needCheckCreateDB);
         }
 
-        void GetDomain()
+        void InitDomain()
         {
             if (isWAB)
             {
@@ -1037,11 +1037,11 @@ namespace ZALRELIN.Device.Base
                     {
                         if (!string.IsNullOrEmpty(attachment.attachmentpath))
                         {
-                            result.localpath = this.backupInfo.GetBackupFilePath(this.GetAttachmentFiledId(attachment.attachmentpath));
+                            result.localpath = this.backupInfo.GetBackupFilePath(this.GetAttachmentFileId(attachment.attachmentpath));
                         }
                         if (!string.IsNullOrEmpty(attachment.thumbpath))
                         {
-                            result.localthumb = this.backupInfo.GetBackupFilePath(this.GetAttachmentFiledId(attachment.thumbpath));
+                            result.localthumb = this.backupInfo.GetBackupFilePath(this.GetAttachmentFileId(attachment.thumbpath));
                         }
                     }
 
@@ -1056,19 +1056,19 @@ namespace ZALRELIN.Device.Base
         /// bare "Media/" prefix is moved under "Message/", so "/Media/a.jpg" becomes
         /// "Message/Media/a.jpg". Any path outside "Message/Media/" gives an empty id.
         /// </summary>
-        string GetAttachmentFiledId(string path)
+        string GetAttachmentFileId(string path)
         {
             string fileid = string.Empty;
 
             if (this.backupInfo != null && !string.IsNullOrEmpty(path))
             {
-                var lowerpath = path;
-                if (path.StartsWith("/")) lowerpath = path.Substring(1);
-                if (lowerpath.StartsWith("Media/")) lowerpath = UnixPath.Combine("Message", lowerpath);
+                var relativePath = path;
+                if (path.StartsWith("/")) relativePath = path.Substring(1);
+                if (relativePath.StartsWith("Media/")) relativePath = UnixPath.Combine("Message", relativePath);
 
-                if (lowerpath.StartsWith("Message/Media/"))
+                if (relativePath.StartsWith("Message/Media/"))
                 {
-                    fileid = this.backupInfo.GetBackupFileId(this.domain, lowerpath);
+                    fileid = this.backupInfo.GetBackupFileId(this.domain, relativePath);
                 }
             }
 
@@ -1083,8 +1083,8 @@ namespace ZALRELIN.Device.Base
         {
             if (this.contactHelper != null)
             {
-                const string selectChatMembers = "select Z_PK as id, ZFULLNAME as name, ZPHONENUMBER as number from ZWAADDRESSBOOKCONTACT as a where a.ZIDENTIFIER=@contactId";
-                return this.contactHelper.ExecuteDataItem<WhatsappMember>(selectChatMembers, new SQLiteParameter("@contactId", contactId));
+                const string selectContact = "select Z_PK as id, ZFULLNAME as name, ZPHONENUMBER as number from ZWAADDRESSBOOKCONTACT as a where a.ZIDENTIFIER=@contactId";
+                return this.contactHelper.ExecuteDataItem<WhatsappMember>(selectContact, new SQLiteParameter("@contactId", contactId));
             }
 
             return null;
