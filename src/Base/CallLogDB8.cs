@@ -135,21 +135,21 @@ namespace ZALRELIN.Device.Base
                     // Core Data store metadata layout, so the framework version, model hashes and
                     // identifiers must match the schema created above.
                     NSDictionary metadata = new NSDictionary();
-                    int version;
+                    int frameworkVersion;
                     // Framework version per major version, for example 10 gives 754 and 11 gives
                     // 849. These breakpoints are finer than the three schema branches, so 10 and
                     // 11 share a schema but carry different values here.
                     if (this.version.Major >= 12)
-                        version = 865;
+                        frameworkVersion = 865;
                     else if (this.version.Major >= 11)
-                        version = 849;
+                        frameworkVersion = 849;
                     else if (this.version.Major >= 10)
-                        version = 754;
+                        frameworkVersion = 754;
                     else if (this.version.Major >= 9)
-                        version = 641;
+                        frameworkVersion = 641;
                     else
-                        version = 519;
-                    metadata.Add("NSPersistenceFrameworkVersion", version);
+                        frameworkVersion = 519;
+                    metadata.Add("NSPersistenceFrameworkVersion", frameworkVersion);
                     metadata.Add("_NSAutoVacuumLevel", 2);
                     metadata.Add("NSStoreModelVersionHashesVersion", 3);
                     metadata.Add("NSStoreType", "SQLite");

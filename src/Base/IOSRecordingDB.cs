@@ -370,7 +370,7 @@ namespace ZALRELIN.Device.Base
                         res = DeleteFolder(folder);
                         break;
                     case DataItemState.Modify:
-                        res = ModifyNoteFolder(folder);
+                        res = ModifyFolder(folder);
                         break;
                     case DataItemState.New:
                         res = AddFolder(folder);
@@ -385,7 +385,7 @@ namespace ZALRELIN.Device.Base
         /// Only Delete and New items are applied. res is overwritten per item, so only the last
         /// handled item's result is returned, and 0 for null or empty Items.
         /// </summary>
-        private int ModifyNoteFolder(IRecordingFolder folder)
+        private int ModifyFolder(IRecordingFolder folder)
         {
             var res = 0;
             if (folder.Items != null && folder.Items.Count > 0)

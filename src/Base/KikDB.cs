@@ -334,8 +334,8 @@ namespace ZALRELIN.Device.Base
         /// These are backup file ids of the two preference plists. They are looked up through
         /// backupInfo, so they only apply to the backup-based constructor.
         /// </summary>
-        private const string GroupKikPlistName = "43b56e105817676afa778cf3bf17bb611d02c728";
-        private const string KikPlistName = "2210c77048cee3a939ad5f281f4754e7caafea9e";
+        private const string GroupKikPlistFileId = "43b56e105817676afa778cf3bf17bb611d02c728";
+        private const string KikPlistFileId = "2210c77048cee3a939ad5f281f4754e7caafea9e";
         private const string KikDBName = "kik.sqlite";
 
         /// <summary>
@@ -369,9 +369,9 @@ namespace ZALRELIN.Device.Base
         public string GetKikDBFileId()
         {
             // The group plist holds per-account keys. The app plist names the last signed-in user.
-            var KikArchivePlistPath = backupInfo.GetBackupFilePath(GroupKikPlistName);
-            var userPlistPath = backupInfo.GetBackupFilePath(KikPlistName);
-            if (GetKikAccount(KikArchivePlistPath, userPlistPath))
+            var groupPlistPath = backupInfo.GetBackupFilePath(GroupKikPlistFileId);
+            var userPlistPath = backupInfo.GetBackupFilePath(KikPlistFileId);
+            if (GetKikAccount(groupPlistPath, userPlistPath))
             {
                 var domain = "AppDomainGroup-group.com.kik.chat";
                 // The database lives under a folder named by accountKey, so accountKey must be set

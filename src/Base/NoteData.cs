@@ -44,22 +44,22 @@ namespace ZALRELIN.Device.Base
         /// <param name="contextstrlen">备忘录字符长度</param>
         /// <param name="attachments">备忘录附件列表</param>
         /// <returns></returns>
-        public byte[] CreateEncryNoteData(bool bHaveText, int folderid, byte[] byContext, int contextstrlen, ICollection<BaseIOSNoteAttachmentRecord> attachments)
+        public byte[] CreateCompressedNoteData(bool bHaveText, int folderid, byte[] byContext, int contextstrlen, ICollection<BaseIOSNoteAttachmentRecord> attachments)
         {
             // The output here is only gzip-compressed; nothing else is applied after the body is
             // built.
             byte[] notedata = CreateNoteData(bHaveText, folderid, byContext, contextstrlen, attachments);
 
-            notedata = CompressWULGZipLib(notedata);
+            notedata = CompressGZip(notedata);
             return notedata;
         }
 
         /// <summary>
-        /// 使用WULGZipLib压缩
+        /// 使用GZip压缩
         /// </summary>
         /// <param name="data"></param>
         /// <returns></returns>
-        private byte[] CompressWULGZipLib(byte[] data)
+        private byte[] CompressGZip(byte[] data)
         {
             using (MemoryStream outms = new MemoryStream())
             {

@@ -383,7 +383,7 @@ namespace ZALRELIN.Device.Base
                 // Any nonzero ZMARKEDFORDELETION marks the note as recovered.
                 item.IsRecovered = this.deletion > 0;
 
-                item.content = this.DeEncryContent(this.gzipcontent);
+                item.content = this.DecodeContent(this.gzipcontent);
 
                 if (isiOS93)
                 {
@@ -415,7 +415,7 @@ namespace ZALRELIN.Device.Base
             /// Null data gives an empty string. Any error while unpacking or reading is logged and
             /// also gives an empty string, so callers never see an exception from here.
             /// </summary>
-            private string DeEncryContent(byte[] gzipcontent)
+            private string DecodeContent(byte[] gzipcontent)
             {
                 string content = string.Empty;
                 try
@@ -425,13 +425,13 @@ namespace ZALRELIN.Device.Base
                         byte[] desccontent = this.GetZipContent(gzipcontent);
                         if (desccontent != null)
                         {
-                            content = this.ReadDeErcryContent(desccontent);
+                            content = this.ReadContentText(desccontent);
                         }
                     }
                 }
                 catch (Exception ex)
                 {
-                    Loger.WriteLine("DeEncryContent failed: " + ex.Message, LogLevel.Error);
+                    Loger.WriteLine("DecodeContent failed: " + ex.Message, LogLevel.Error);
                     content = string.Empty;
                 }
 
@@ -442,9 +442,9 @@ namespace ZALRELIN.Device.Base
             /// <summary>
             /// Copies exactly contentlen bytes from the start index and decodes them as UTF-8. A
             /// length of zero or less gives an empty string. A length that runs past the end of the
-            /// data makes Array.Copy throw, which DeEncryContent turns into an empty body.
+            /// data makes Array.Copy throw, which DecodeContent turns into an empty body.
             /// </summary>
-            private string ReadDeErcryContent(byte[] bycontent)
+            private string ReadContentText(byte[] bycontent)
             {
                 string content = string.Empty;
                 int startindex = 0;
@@ -465,7 +465,7 @@ namespace ZALRELIN.Device.Base
             /// <summary>
             /// 0x1f 0x8b begins a gzip stream and 0x08 marks deflate, so such data goes to the gzip
             /// reader and anything else to DeZipCompress. Input shorter than three bytes throws
-            /// here, and DeEncryContent returns an empty body for it.
+            /// here, and DecodeContent returns an empty body for it.
             /// </summary>
             private byte[] GetZipContent(byte[] input)
             {
@@ -555,7 +555,7 @@ namespace ZALRELIN.Device.Base
             private int GetContentLen(byte[] byContent, out int nStartIndex)
             {
                 // Returns the body length and sets nStartIndex to the first body byte. Both are -1
-                // when the payload is 13 bytes or shorter, and ReadDeErcryContent turns that into
+                // when the payload is 13 bytes or shorter, and ReadContentText turns that into
                 // an empty string.
                 int contentlen = 0;
                 nStartIndex = -1;
@@ -575,7 +575,7 @@ namespace ZALRELIN.Device.Base
                         startpos = index + 4;
                         // Stops on the first 0x12 after the marker, and the length bytes begin
                         // right after it. If no 0x12 follows, startpos reaches the end of the
-                        // array and the read below throws. DeEncryContent catches that and returns
+                        // array and the read below throws. DecodeContent catches that and returns
                         // an empty body.
                         for (; startpos < byContent.Length; startpos++)
                         {
@@ -986,7 +986,7 @@ namespace ZALRELIN.Device.Base
                     GetFields += NoteSql.GetNotesiOS93Fields;
                 }
 
-                string jcl = null;
+                string sql = null;
 
                 // From 11 on a note points at its folder through ZFOLDER. Before that the link is
                 // the Z_nNOTES join table.
@@ -996,11 +996,11 @@ namespace ZALRELIN.Device.Base
                     // folder.
                     if (folder.Category == MediaFolderCategory.ContainerRootNotesLocal && folder.ParentId == 0)
                     {
-                        jcl = GetFields + NoteSql.GetNotesiOS9From + NoteSql.GetNotesiOS9Where + NoteSql.SelectLoclRootNoteRecordsWhereiOS11 + WhereExist + NoteSql.GetNoteiOS9Order;
+                        sql = GetFields + NoteSql.GetNotesiOS9From + NoteSql.GetNotesiOS9Where + NoteSql.SelectLoclRootNoteRecordsWhereiOS11 + WhereExist + NoteSql.GetNoteiOS9Order;
                     }
                     else
                     {
-                        jcl = GetFields + NoteSql.GetNotesiOS9From + NoteSql.GetNotesiOS9Where + NoteSql.SelectFolderNoteRecordsWhereiOS11 + WhereExist + NoteSql.GetNoteiOS9Order;
+                        sql = GetFields + NoteSql.GetNotesiOS9From + NoteSql.GetNotesiOS9Where + NoteSql.SelectFolderNoteRecordsWhereiOS11 + WhereExist + NoteSql.GetNoteiOS9Order;
                     }
                 }
                 else
@@ -1014,11 +1014,11 @@ namespace ZALRELIN.Device.Base
                     // The join table is added as a plain comma join after the left joins.
                     // GetNotesiOS9Where then opens the WHERE clause, which is why the folder
                     // filter begins with 'and'.
-                    jcl = GetFields + NoteSql.GetNotesiOS9From + selectFrom + NoteSql.GetNotesiOS9Where + selectWhere + WhereExist + NoteSql.GetNoteiOS9Order;
+                    sql = GetFields + NoteSql.GetNotesiOS9From + selectFrom + NoteSql.GetNotesiOS9Where + selectWhere + WhereExist + NoteSql.GetNoteiOS9Order;
 
                 }
 
-                foreach (NoteDB9Item tmpitem in this.helper.ExecuteDataReader<NoteDB9Item>(jcl, new SQLiteParameter("@folderid", folder.Id)))
+                foreach (NoteDB9Item tmpitem in this.helper.ExecuteDataReader<NoteDB9Item>(sql, new SQLiteParameter("@folderid", folder.Id)))
                 {
                     BaseNoteRecord item = new BaseNoteRecord();
                     tmpitem.Fill(item, bios93);
@@ -1076,13 +1076,13 @@ namespace ZALRELIN.Device.Base
         public IEnumerable<BaseIOSNoteFolderRecord> GetFolders()
         {
             this.DicFoldersNames.Clear();
-            string jcl = NoteSql.GetRootFolders;
+            string sql = NoteSql.GetRootFolders;
             if (this.version.Major >= 15)
             {
-                jcl = NoteSql.GetRootFoldersIOS15;
+                sql = NoteSql.GetRootFoldersIOS15;
             }
 
-            foreach (FolderItem tmpitem in this.helper.ExecuteDataReader<FolderItem>(jcl, new SQLiteParameter("@accountType", this.accountFolderKey)))
+            foreach (FolderItem tmpitem in this.helper.ExecuteDataReader<FolderItem>(sql, new SQLiteParameter("@accountType", this.accountFolderKey)))
             {
                 BaseIOSNoteFolderRecord rootfolder = new BaseIOSNoteFolderRecord();
                 tmpitem.Fill(rootfolder);
@@ -1431,8 +1431,8 @@ namespace ZALRELIN.Device.Base
         }
         private bool IsFolderIdExist(int folderid)
         {
-            string jcl = "select count(*) from ZICCLOUDSYNCINGOBJECT where Z_PK = @folderid";
-            int ccount = this.helper.ExecuteIntScalar(jcl, new SQLiteParameter("@folderid", folderid));
+            string sql = "select count(*) from ZICCLOUDSYNCINGOBJECT where Z_PK = @folderid";
+            int ccount = this.helper.ExecuteIntScalar(sql, new SQLiteParameter("@folderid", folderid));
             return ccount > 0;
         }
         /// <summary>
@@ -1486,14 +1486,14 @@ namespace ZALRELIN.Device.Base
         private int GetFolderRealId(INoteFolder folder)
         {
             int folderdbid = 0;
-            string jcl = "select Z_PK from ZICCLOUDSYNCINGOBJECT where  ZACCOUNTNAMEFORACCOUNTLISTSORTING like '%iPhone' and (ZNESTEDTITLEFORSORTING = @foldername or ZTITLE2 = @foldername)";
+            string sql = "select Z_PK from ZICCLOUDSYNCINGOBJECT where  ZACCOUNTNAMEFORACCOUNTLISTSORTING like '%iPhone' and (ZNESTEDTITLEFORSORTING = @foldername or ZTITLE2 = @foldername)";
             if (folder.Category == MediaFolderCategory.ContainerRootNotesIcloud && this.GetiCloudRootFolderId() > 0)
             {
-                jcl = "select Z_PK from ZICCLOUDSYNCINGOBJECT where  ZACCOUNTNAMEFORACCOUNTLISTSORTING like '%iCloud' and (ZNESTEDTITLEFORSORTING = @foldername or ZTITLE2 = @foldername)";
+                sql = "select Z_PK from ZICCLOUDSYNCINGOBJECT where  ZACCOUNTNAMEFORACCOUNTLISTSORTING like '%iCloud' and (ZNESTEDTITLEFORSORTING = @foldername or ZTITLE2 = @foldername)";
             }
             // Only one value comes back. When several folders share the title, there is no ORDER
             // BY, so which key is taken is not fixed.
-            folderdbid = this.helper.ExecuteIntScalar(jcl, new SQLiteParameter("@foldername", folder.Title));
+            folderdbid = this.helper.ExecuteIntScalar(sql, new SQLiteParameter("@foldername", folder.Title));
 
             if (folderdbid <= 0)
             {
@@ -1563,20 +1563,20 @@ namespace ZALRELIN.Device.Base
 
                 ++this.maxCloud;
 
-                string jcl = NoteSql.InsertFolderSelectAccountId;
+                string sql = NoteSql.InsertFolderSelectAccountId;
                 if (this.version.Major >= 15)
                 {
-                    jcl = NoteSql.InsertFolderSelectiOS15AccountId;
+                    sql = NoteSql.InsertFolderSelectiOS15AccountId;
 
                 }
                 else if (this.version.Major >= 13)
                 {
-                    jcl = NoteSql.InsertFolderSelectiOS13AccountId;
+                    sql = NoteSql.InsertFolderSelectiOS13AccountId;
                 }
 
                 // The account id is taken from a row already owned by the parent account, using
                 // the folder account column for this version.
-                int userid = this.helper.ExecuteIntScalar(jcl, new SQLiteParameter("@parentid", realparentid));
+                int userid = this.helper.ExecuteIntScalar(sql, new SQLiteParameter("@parentid", realparentid));
 
                 folderid = this.maxObject;
                 this.InsertUserFolder(this.maxCloud, folderid, 2, 0, 0, dtTime, realparentid, userid, guidvalue, folder.Title, accountname, 1, iscloud);
@@ -1682,7 +1682,7 @@ namespace ZALRELIN.Device.Base
 
             byte[] buffer = System.Text.Encoding.UTF8.GetBytes(item.Content);
 
-            string jcl = NoteSql.InsertTextSelectAccountId;
+            string sql = NoteSql.InsertTextSelectAccountId;
             string insertTextNote = NoteSql.InsertTextNoteObjectTable;
             // The note insert and the account lookup change together by version, because each note
             // account column sits one below the folder column it is read from.
@@ -1691,11 +1691,11 @@ namespace ZALRELIN.Device.Base
                 insertTextNote = NoteSql.InsertTextiOS13NoteObjectTable;
                 if(this.version.Major >= 15 )
                 {
-                    jcl = NoteSql.InsertTextSelectiOS15AccountId;
+                    sql = NoteSql.InsertTextSelectiOS15AccountId;
                 }
                 else
                 {
-                    jcl = NoteSql.InsertTextSelectiOS13AccountId;
+                    sql = NoteSql.InsertTextSelectiOS13AccountId;
                 }
             }
 
@@ -1709,7 +1709,7 @@ namespace ZALRELIN.Device.Base
             {
                 insertTextNote = NoteSql.InsertTextiOS14NoteObjectTable;
             }
-            int userid = this.helper.ExecuteIntScalar(jcl, new SQLiteParameter("@folderid", folderid));
+            int userid = this.helper.ExecuteIntScalar(sql, new SQLiteParameter("@folderid", folderid));
             // A folder with no account id falls back to 3, the same fallback InsertUserFolder
             // uses.
             if (userid == 0)
@@ -1766,7 +1766,7 @@ namespace ZALRELIN.Device.Base
             bool hasContent = !string.IsNullOrEmpty(item.Content);
             NoteData noteData = new NoteData();
             // attachrecords is always empty here, so only the text body is packed.
-            byte[] byData = noteData.CreateEncryNoteData(hasContent, folderid, buffer, item.Content.Length, attachrecords);
+            byte[] byData = noteData.CreateCompressedNoteData(hasContent, folderid, buffer, item.Content.Length, attachrecords);
 
             this.helper.ExecuteNonQuery(NoteSql.InsertNoteDataTable, 
                  new SQLiteParameter("@notedataid", this.maxNoteData), 

@@ -34,7 +34,7 @@ namespace ZALRELIN.Tests
 
 		static byte[] Body(string text)
 		{
-			return new NoteData().CreateEncryNoteData(true, 2, Encoding.UTF8.GetBytes(text), text.Length, new List<BaseIOSNoteAttachmentRecord>());
+			return new NoteData().CreateCompressedNoteData(true, 2, Encoding.UTF8.GetBytes(text), text.Length, new List<BaseIOSNoteAttachmentRecord>());
 		}
 
 		// An iOS 12 store made by NotesDB9: the local account, folder "Work", a note whose body NoteData
@@ -160,7 +160,7 @@ INSERT INTO ZNOTEBODY (Z_PK, ZOWNER, ZCONTENT) VALUES (1, 1, '<div>Hello</div><d
 			var attachment = new BaseIOSNoteAttachmentRecord { uid = "U", utitype = "public.jpeg" };
 			for (int n = 60; n < 330; n++)
 			{
-				byte[] packed = new NoteData().CreateEncryNoteData(true, 2, new byte[n], n, new List<BaseIOSNoteAttachmentRecord> { attachment });
+				byte[] packed = new NoteData().CreateCompressedNoteData(true, 2, new byte[n], n, new List<BaseIOSNoteAttachmentRecord> { attachment });
 				var body = new MemoryStream();
 				using (var gzip = new GZipStream(new MemoryStream(packed), CompressionMode.Decompress))
 					gzip.CopyTo(body);
