@@ -73,19 +73,19 @@ namespace ZALRELIN.Device
 			get { 
                 string name = string.Empty;
                 if (string.IsNullOrEmpty(name)) {
-                    string lowerFormatExtension = UnixPath.GetExtensionWithoutDot(this.sourceMedia.Title);
-                    string targetFormatExtension= sourceMedia.Extension;
+                    string titleExtension = UnixPath.GetExtensionWithoutDot(this.sourceMedia.Title);
+                    string mediaExtension= sourceMedia.Extension;
                     // The comparison is case-sensitive, so "MP3" in the title does not match an
                     // Extension of "mp3".
-                    if (string.IsNullOrEmpty(lowerFormatExtension) || !string.Equals(lowerFormatExtension, targetFormatExtension) )
+                    if (string.IsNullOrEmpty(titleExtension) || !string.Equals(titleExtension, mediaExtension) )
                     {
                        string ext = Common.MimeTypes.ExtensionByMimeType(sourceMedia.MimeType);
-                       if (!string.IsNullOrEmpty(ext) && string.IsNullOrEmpty(targetFormatExtension) )
+                       if (!string.IsNullOrEmpty(ext) && string.IsNullOrEmpty(mediaExtension) )
                        {
                            name = this.PathUtils.CombineExtension(this.PathUtils.ReplaceFileNameInvalidChars(sourceMedia.Title, ' '), ext);
                        }
                        else {
-                           name = this.PathUtils.CombineExtension(this.PathUtils.ReplaceFileNameInvalidChars(sourceMedia.Title, ' '), targetFormatExtension);
+                           name = this.PathUtils.CombineExtension(this.PathUtils.ReplaceFileNameInvalidChars(sourceMedia.Title, ' '), mediaExtension);
                        }
                     }
                     else
@@ -211,15 +211,6 @@ namespace ZALRELIN.Device
                         if (!this.buffered
                             || (options & (FileOptions.WriteThrough | FileOptions.SequentialScan)) != 0)
                         {
-                            long length;
-                            try
-                            {
-                                length = stream.Length;
-                            }
-                            catch (Exception)
-                            {
-                                length = this.sourceMedia.Size;
-                            }
                             if ((options & (FileOptions.WriteThrough | FileOptions.SequentialScan)) == 0)
                                 return new System.IO.BufferedStream(stream);
                             else

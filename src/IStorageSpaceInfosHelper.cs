@@ -23,15 +23,6 @@ namespace ZALRELIN.Device
                 if ((appStorage == null || sdStorage.Available > appStorage.Available) &&
                     (internalStorage == null || sdStorage.Available > internalStorage.Available)) return sdStorage;
             }
-            if (appStorage != null)
-            {
-                if (internalStorage != null)
-                {
-                    var axisLength = (ulong)appStorage.Available;
-                    var optLength = (ulong)internalStorage.Available;
-                }
-                return appStorage;
-            }
             return appStorage;
         }
 

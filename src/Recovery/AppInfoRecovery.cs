@@ -51,20 +51,20 @@ namespace ZALRELIN.Device.Recovery
                                                  ref IScanCallback pcallback,
                                                  Boolean scanDeleted,
                                                  ScanDBType dbType);
-        public static ScanResult Scan<T>(String path, ScanItemCallBack<T> incallback, ScanType scanType, ScanDBType dbType)
+        public static ScanResult Scan<T>(String path, ScanItemCallBack<T> itemCallback, ScanType scanType, ScanDBType dbType)
         {
             // Exceptions from the caller's handler are logged and swallowed so they never cross
             // back into native code. Cancellation is checked after each item.
-            IScanCallback.ScanDataCallBack inscallback = delegate(int progress, IntPtr pData)
+            IScanCallback.ScanDataCallBack scanDataCallback = delegate(int progress, IntPtr pData)
             {
                 try
                 {
-                    if (incallback != null)
+                    if (itemCallback != null)
                     {
                         // pData is copied into T at once, so it must point to a layout that
                         // matches T and is valid only during the callback.
                         T data = ((T)Marshal.PtrToStructure(pData, typeof(T)));
-                        incallback(data, progress);
+                        itemCallback(data, progress);
                     }
                 }
                 catch (Exception exception)
@@ -77,7 +77,7 @@ namespace ZALRELIN.Device.Recovery
                 return state;
             };
 
-            IScanCallback callBackInterface = new IScanCallback(dbType, inscallback);
+            IScanCallback callBackInterface = new IScanCallback(dbType, scanDataCallback);
             // Deleted records are requested only when the Deleted flag is set. Exist alone still
             // scans live data.
             return IOSAPPScan(path, ref callBackInterface, ((scanType&ScanType.Deleted) == ScanType.Deleted), dbType & ScanDBType.ALL);
@@ -385,7 +385,7 @@ namespace ZALRELIN.Device.Recovery
             List<SmsContactName> items = new List<SmsContactName>();
             foreach (DRAppContactName nameObj in This)
             {
-                items.Add(new SmsContactName(SpecicalId.None, nameObj.Number, nameObj.Name));
+                items.Add(new SmsContactName(SpecialId.None, nameObj.Number, nameObj.Name));
             }
             return items.ToArray();
         }
@@ -409,7 +409,7 @@ namespace ZALRELIN.Device.Recovery
             numberInfos.Clear();
             foreach (DRAppContactName nameObj in This)
             {
-                MsgNumber numberInfo = new MsgNumber(SpecicalId.None, nameObj.Number, nameObj.Name);
+                MsgNumber numberInfo = new MsgNumber(SpecialId.None, nameObj.Number, nameObj.Name);
                 if (nameObj.Picture != null)
                     numberInfo.HeadImage = (*nameObj.Picture).ToThumbnailImage();
                 numberInfos.Add(numberInfo);

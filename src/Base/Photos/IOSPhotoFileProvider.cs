@@ -265,9 +265,9 @@ namespace ZALRELIN.Device.Base.Photos
                 throw new IOException("The destination file already exists.");
             // SequentialScan keeps the copy from starting a full buffer. If a buffer already
             // exists, the copy reads from it.
-            using (var inputFileStream = destFileInfo.Create())
-            using (var outputFileStream = this.OpenRead(FileOptions.SequentialScan))
-                StreamHelper.CopyTo(outputFileStream, inputFileStream);
+            using (var destStream = destFileInfo.Create())
+            using (var sourceStream = this.OpenRead(FileOptions.SequentialScan))
+                StreamHelper.CopyTo(sourceStream, destStream);
         }
         #endregion
     }

@@ -5,7 +5,7 @@ namespace ZALRELIN.Device.Recovery
     /// <summary>
     /// Ids that stand for no stored record, for numbers and names the scanner found.
     /// </summary>
-    static class SpecicalId
+    static class SpecialId
     {
         public const Int32 None = 0;
     }
