@@ -135,8 +135,7 @@ namespace ZALRELIN.Device
             if (fileInfo.Exists)
             {
                 ImageFormat thumbnailImageFormat;
-                MediaType mt = mediaType;
-                switch (mt)
+                switch (mediaType)
                 {
                     case MediaType.Audio:
                     case MediaType.Video:

@@ -26,8 +26,7 @@ namespace ZALRELIN.Device.Base
 
         public BaseAttachmentData(IAttachmentData source)
         {
-            AttachmentDataType type = source.DataType;
-            switch (type)
+            switch (source.DataType)
             {
                 case AttachmentDataType.Text:
                     text = source.Text;

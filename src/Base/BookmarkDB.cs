@@ -375,8 +375,7 @@ namespace ZALRELIN.Device.Base
         private static string[] ClearAllSql = new string[] { "DELETE FROM bookmark_title_words", "DELETE FROM bookmarks where id <> 0 and deletable <> 0", "DELETE FROM folder_ancestors" };
         public int ClearAll()
         {
-            int result = helper.ExecuteNonQuery(ClearAllSql);
-            return result;
+            return helper.ExecuteNonQuery(ClearAllSql);
         }
 
         /// <summary>

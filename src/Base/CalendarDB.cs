@@ -130,8 +130,7 @@ namespace ZALRELIN.Device.Base
 
         public IEnumerable<BaseCalendarRecord> GetCalendars()
         {
-            var list = this.SQLHelper.ExecuteDataReader<BaseCalendarRecord>(SELECT_CALENDAR);
-            return list;
+            return this.SQLHelper.ExecuteDataReader<BaseCalendarRecord>(SELECT_CALENDAR);
         }
 
         public IEnumerable<BaseCalendarEventRecord> GetEvents()

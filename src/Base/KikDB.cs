@@ -775,14 +775,12 @@ namespace ZALRELIN.Device.Base
 
         IEnumerable<KikChat> GetChats()
         {
-            var result = helper.ExecuteDataReader<KikChat>(KikSql.selectKikChats);
-            return result;
+            return helper.ExecuteDataReader<KikChat>(KikSql.selectKikChats);
         }
 
         IEnumerable<KikContact> GetContacts()
         {
-            var result = helper.ExecuteDataReader<KikContact>(KikSql.selectKikContacts);
-            return result;
+            return helper.ExecuteDataReader<KikContact>(KikSql.selectKikContacts);
         }
 
         List<KikId> GetChatMsgIds(int chatid)

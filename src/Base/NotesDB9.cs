@@ -1144,13 +1144,11 @@ namespace ZALRELIN.Device.Base
 
         private int DeleteNoteItem(INoteItem noteItem)
         {
-            int nret = 0;
-            return nret;
+            return 0;
         }
         private int GetLastInsertRowId()
         {
-            int rowid = (int)this.helper.GetLastInsertRowId();
-            return rowid;
+            return (int)this.helper.GetLastInsertRowId();
         }
         /// <summary>
         /// Only Add and Delete change the file, and any other state returns 0. Added notes go to
@@ -1858,8 +1856,7 @@ namespace ZALRELIN.Device.Base
 
         public int UpdateAttachment(BaseIOSNoteAttachment<BaseIOSNoteAttachmentRecord> attachment)
         {
-            int fRet = -1;
-            return fRet;
+            return -1;
         }
 
         /// <summary>

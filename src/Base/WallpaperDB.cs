@@ -345,8 +345,7 @@ namespace ZALRELIN.Device.Base
         {
             if (screenSize.Width > 0 && screenSize.Height > 0)
             {
-                Size size = new Size(width, (int)Math.Round(width * (double)screenSize.Height / screenSize.Width));
-                return size;
+                return new Size(width, (int)Math.Round(width * (double)screenSize.Height / screenSize.Width));
             }
             else
             {

@@ -1742,8 +1742,7 @@ namespace ZALRELIN.Device.Base.Photos
                 }
                 var selectBurtsSql = string.Format(selectCameraBurstsAlbums, zassettype);
 
-                var info = connection.ExecuteDataItem<AlbumInfo>(selectBurtsSql);
-                return info;
+                return connection.ExecuteDataItem<AlbumInfo>(selectBurtsSql);
             }
             return null;
         }
@@ -1760,8 +1759,7 @@ namespace ZALRELIN.Device.Base.Photos
                 }
                 var selectGifAnimatedSql = string.Format(selectGifAnimatedAlbums, zassettype);
 
-                var info = connection.ExecuteDataItem<AlbumInfo>(selectGifAnimatedSql);
-                return info;
+                return connection.ExecuteDataItem<AlbumInfo>(selectGifAnimatedSql);
             }
             return null;
         }
@@ -1776,8 +1774,7 @@ namespace ZALRELIN.Device.Base.Photos
                 }
                 var selectVideoSql = string.Format(selectCameraVideosAlbums, zassettype);
 
-                var info = connection.ExecuteDataItem<AlbumInfo>(selectVideoSql);
-                return info;
+                return connection.ExecuteDataItem<AlbumInfo>(selectVideoSql);
             }
             return null;
         }
@@ -1795,8 +1792,7 @@ namespace ZALRELIN.Device.Base.Photos
                 }
                 var selectFavoritSql = string.Format(selectFavoritesAlbum, zassettype);
 
-                var info = connection.ExecuteDataItem<AlbumInfo>(selectFavoritSql);
-                return info;
+                return connection.ExecuteDataItem<AlbumInfo>(selectFavoritSql);
             }
             return null;
         }
@@ -1813,8 +1809,7 @@ namespace ZALRELIN.Device.Base.Photos
                 }
                 var selectSelfeSql = string.Format(selectSelfiesAlbum, zassettype);
 
-                var info = connection.ExecuteDataItem<AlbumInfo>(selectSelfeSql);
-                return info;
+                return connection.ExecuteDataItem<AlbumInfo>(selectSelfeSql);
             }
             return null;
         }
@@ -1870,8 +1865,7 @@ namespace ZALRELIN.Device.Base.Photos
                 }
                 var selectSql = string.Format(sql, zassettype);
 
-                var info = connection.ExecuteDataItem<AlbumInfo>(selectSql);
-                return info;
+                return connection.ExecuteDataItem<AlbumInfo>(selectSql);
             }
             return null;
         }
@@ -1887,8 +1881,7 @@ namespace ZALRELIN.Device.Base.Photos
                 }
                 var selectCameraPlacesSql = string.Format(selectPlaceAlbum, zassettype);
 
-                var info = connection.ExecuteDataItem<AlbumInfo>(selectCameraPlacesSql);
-                return info;
+                return connection.ExecuteDataItem<AlbumInfo>(selectCameraPlacesSql);
             }
             return null;
         }
@@ -1904,8 +1897,7 @@ namespace ZALRELIN.Device.Base.Photos
                     zassettype = "ZASSET";
                 }
                 var selectRecentlyDeletedSql = string.Format(selectRecentlyDeletedAlbum, zassettype);
-                var info = connection.ExecuteDataItem<AlbumInfo>(selectRecentlyDeletedSql);
-                return info;
+                return connection.ExecuteDataItem<AlbumInfo>(selectRecentlyDeletedSql);
             }
             return null;
         }
@@ -1920,8 +1912,7 @@ namespace ZALRELIN.Device.Base.Photos
                     zassettype = "ZASSET";
                 }
                 var selectHiddenSql = string.Format(selectHiddenAlbum, zassettype);
-                var info = connection.ExecuteDataItem<AlbumInfo>(selectHiddenSql);
-                return info;
+                return connection.ExecuteDataItem<AlbumInfo>(selectHiddenSql);
             }
             return null;
         }
@@ -1945,18 +1936,15 @@ namespace ZALRELIN.Device.Base.Photos
                     }
                     var selectAllImportSql = string.Format(selectCameraAllImportAlbums_12, zassettype);
 
-                    var info = connection.ExecuteDataItem<AlbumInfo>(selectAllImportSql);
-                    return info;
+                    return connection.ExecuteDataItem<AlbumInfo>(selectAllImportSql);
                 }
                 else if (dbVersion.Major >= 8)
                 {
-                    var info = connection.ExecuteDataItem<AlbumInfo>(selectCameraAllImportAlbums_8);
-                    return info;
+                    return connection.ExecuteDataItem<AlbumInfo>(selectCameraAllImportAlbums_8);
                 }
                 else
                 {
-                    var info = connection.ExecuteDataItem<AlbumInfo>(selectCameraAllImportAlbums);
-                    return info;
+                    return connection.ExecuteDataItem<AlbumInfo>(selectCameraAllImportAlbums);
                 }
             }
             catch (Exception ex)
@@ -1996,13 +1984,11 @@ namespace ZALRELIN.Device.Base.Photos
                 }
                 var selectAlbumsSql = string.Format(selectIOS8AlbumsSql, zassettype);
 
-                var albums = connection.ExecuteDataReader<AlbumInfo>(selectAlbumsSql);
-                return albums;
+                return connection.ExecuteDataReader<AlbumInfo>(selectAlbumsSql);
             }
             else
             {
-                var albums = connection.ExecuteDataReader<AlbumInfo>(selectAlbumsSql);
-                return albums;
+                return connection.ExecuteDataReader<AlbumInfo>(selectAlbumsSql);
             }
         }
 
