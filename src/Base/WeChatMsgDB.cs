@@ -102,10 +102,10 @@ namespace ZALRELIN.Device.Base
                 WeChatMsgType wechattype = (WeChatMsgType)type;
                 switch (type)
                 {
-                case 49:
+                case (int)WeChatMsgType.Link:
                     wechattype = GetMsgTypeByText(msg);
                     break;
-                case 50:
+                case (int)WeChatMsgType.VideoCall:
                     // Type 50 is a call. An invite type of 0 in the XML marks a video call, and
                     // anything else counts as audio.
                     if (msg.Contains("<invitetype>0</invitetype>")) { wechattype = WeChatMsgType.VideoCall; }

@@ -1435,8 +1435,8 @@ namespace ZALRELIN.Device.Base.Photos
             }
             else if (cameraRecord == null)
             {
-                photoLibRecord = new IOSPhotoFolderRecord(-2, CameraAlbumGUID, ML.GetText("INF_PhotoCameraRoll", "Camera Roll"), MediaFolderCategory.Camera, AlbumType.Real);
-                result.Insert(0, photoLibRecord);
+                cameraRecord = new IOSPhotoFolderRecord(-2, CameraAlbumGUID, ML.GetText("INF_PhotoCameraRoll", "Camera Roll"), MediaFolderCategory.Camera, AlbumType.Real);
+                result.Insert(0, cameraRecord);
             }
             return result;
         }

@@ -153,7 +153,7 @@ namespace ZALRELIN.Device.Base.SMS
 
             List<String> guids = new List<String>();
             Int32 count = 0;
-            IBaseIOSAttachment aItem = null;
+            IBaseIOSAttachment firstPart = null;
             try
             {
                 foreach (IBaseIOSAttachment attach in attachs)
@@ -178,20 +178,20 @@ namespace ZALRELIN.Device.Base.SMS
                             isAttachment = false;
 
                         count++;
-                        if (aItem == null)
-                            aItem = attach;
+                        if (firstPart == null)
+                            firstPart = attach;
                     }
                 }
 
-                if (count > 0 && aItem != null)
+                if (count > 0 && firstPart != null)
                 {
-                    Int32 mp = guids.Count;
+                    Int32 mediaCount = guids.Count;
                     Byte guidLength = 36;
                     if (version.Major >= 13)
                         guidLength = 41;
                     // A single media part uses the fixed one-part layout, with 41 as the GUID
                     // length byte from version 13 ("at_0_" plus 36 characters) and 36 before.
-                    if (count == 1 && mp == 1)
+                    if (count == 1 && mediaCount == 1)
                         return GenerateAttachmentAttributedBody(guids[0], guidLength);
                     else
                     {
@@ -199,7 +199,7 @@ namespace ZALRELIN.Device.Base.SMS
                         // archived string, or null if there is no title.
                         if (count == 1)
                         {
-                            String a = aItem.Title;
+                            String a = firstPart.Title;
                             if (!String.IsNullOrEmpty(a))
                             {
                                 NSArchiver archiver = new NSArchiver();
@@ -252,13 +252,13 @@ namespace ZALRELIN.Device.Base.SMS
                         Int32 lbf = 0;
                         // startsWithText is true when the first counted part is text, so the first
                         // attribute range covers that text rather than a single placeholder.
-                        bool startsWithText = aItem.MediaType == MediaType.Multiple;
+                        bool startsWithText = firstPart.MediaType == MediaType.Multiple;
                         if (startsWithText)
                         {
                             // Range length is the title's UTF-16 character count; a media
                             // placeholder always spans one character.
-                            if (aItem.Title != null)
-                                lbf = aItem.Title.Length;
+                            if (firstPart.Title != null)
+                                lbf = firstPart.Title.Length;
                         }
                         else
                             lbf = 1;
