@@ -67,18 +67,17 @@ namespace ZALRELIN.Device.Base
         public static string GetLineDBFileId(this IIOSBackupStorage storage, out string accountMid)
         {
             accountMid = string.Empty;
-            IMutableFileInfo sfileprefs = storage.GetBackupFile(IOSBackupFileIds.LineAccountPList);
-            if (((IFileSystemInfoExists)sfileprefs).Exists)
+            IMutableFileInfo linePrefsFile = storage.GetBackupFile(IOSBackupFileIds.LineAccountPList);
+            if (((IFileSystemInfoExists)linePrefsFile).Exists)
             {
-                NSDictionary account_pre_ref = NSDictionary.FromFile(((IFileSystemInfo)sfileprefs).FullName);
-                if (account_pre_ref != null)
+                NSDictionary linePrefs = NSDictionary.FromFile(((IFileSystemInfo)linePrefsFile).FullName);
+                if (linePrefs != null)
                 {
-                    accountMid = account_pre_ref.TryGetString("mid");
+                    accountMid = linePrefs.TryGetString("mid");
                     if (!string.IsNullOrEmpty(accountMid))
                     {
-                        string line_file_id = UnixPath.Combine(@"Library/Application Support/PrivateStore", string.Format("P_{0}", accountMid), "Messages", "Line.sqlite");
-                        line_file_id = storage.GetBackupFileId("AppDomainGroup-group.com.linecorp.line", line_file_id);
-                        return line_file_id;
+                        string relativePath = UnixPath.Combine(@"Library/Application Support/PrivateStore", string.Format("P_{0}", accountMid), "Messages", "Line.sqlite");
+                        return storage.GetBackupFileId("AppDomainGroup-group.com.linecorp.line", relativePath);
                     }
                 }
             }

@@ -135,10 +135,10 @@ namespace ZALRELIN.Device.Base
                 {
                     // The path is relative to the app domain: the PrivateStore folder, the account
                     // folder, then the chat's ThreadUID folder, then the file name.
-                    string fileName = UnixPath.Combine("Library/Application Support/PrivateStore", "P_" + this.accountMid, "Message Attachments", item.ThreadUID, record.fileName);
+                    string relativePath = UnixPath.Combine("Library/Application Support/PrivateStore", "P_" + this.accountMid, "Message Attachments", item.ThreadUID, record.fileName);
 
-                    record.path = fileName;
-                    record.localpath = IIOSBackupStorageHelper.GetBackupFilePath(backupInfo, "AppDomain-jp.naver.line", fileName);
+                    record.path = relativePath;
+                    record.localpath = IIOSBackupStorageHelper.GetBackupFilePath(backupInfo, "AppDomain-jp.naver.line", relativePath);
                 }
 
                 yield return record;
@@ -500,16 +500,15 @@ namespace ZALRELIN.Device.Base
 
                         if(objects.Count > 0)
                         {
-                            bool b = false;
-                            List<string> fileList = new List<string>();
+                            bool fileNameKeySeen = false;
                             foreach (object obj in objects)
                             {
                                 if (obj is string && obj.ToString().Equals("FILE_NAME", StringComparison.InvariantCultureIgnoreCase))
                                 {
-                                    b = true;
+                                    fileNameKeySeen = true;
                                 }
 
-                                if (b && !obj.ToString().ToUpper().Contains("FILE_"))
+                                if (fileNameKeySeen && !obj.ToString().ToUpper().Contains("FILE_"))
                                 {
                                     name = msg.attachmentid + "_" + obj.ToString();
                                     break;

@@ -59,8 +59,8 @@ namespace ZALRELIN.Device.Base
             FileInfo fileInfo = new FileInfo(this.dbPath);
             // A missing or zero-length file counts as needing a fresh schema. Only an existing,
             // non-empty file is probed.
-            bool flag = !fileInfo.Exists || fileInfo.Length == 0L;
-            if (!flag && this.helper.Connection.State != ConnectionState.Open)
+            bool needCreate = !fileInfo.Exists || fileInfo.Length == 0L;
+            if (!needCreate && this.helper.Connection.State != ConnectionState.Open)
             {
                 try
                 {
@@ -74,7 +74,7 @@ namespace ZALRELIN.Device.Base
                     Loger.WriteLine(string.Format("Open the db {0} error: ", this.dbPath), ex);
                     if (ex.ResultCode == SQLiteErrorCode.Corrupt)
                     {
-                        flag = true;
+                        needCreate = true;
                         // Disconnecting first releases the handle on the file, so the delete that
                         // follows can succeed.
                         this.helper.DisConnect();
@@ -82,7 +82,7 @@ namespace ZALRELIN.Device.Base
                     }
                 }
             }
-            if (flag)
+            if (needCreate)
             {
                 try
                 {
@@ -96,9 +96,9 @@ namespace ZALRELIN.Device.Base
                     SQLiteConnection.CreateFile(this.dbPath);
                     this.helper.ExecuteNonQuery(NotesDB8.createDBSqls, new SQLiteParameter[0]);
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
-                    Loger.Write(ex2);
+                    Loger.Write(ex);
                 }
             }
         }
@@ -205,9 +205,9 @@ namespace ZALRELIN.Device.Base
         public int ClearAll()
         {
             int num = 0;
-            num += this.helper.ExecuteNonQuery(NotesDB8.NoteSql.Clear1);
-            num += this.helper.ExecuteNonQuery(NotesDB8.NoteSql.Clear2);
-            num += this.helper.ExecuteNonQuery(NotesDB8.NoteSql.Clear3);
+            num += this.helper.ExecuteNonQuery(NotesDB8.NoteSql.ClearNotes);
+            num += this.helper.ExecuteNonQuery(NotesDB8.NoteSql.ClearNoteBodies);
+            num += this.helper.ExecuteNonQuery(NotesDB8.NoteSql.ClearNoteChanges);
             SQLiteParameter[] parameters = new SQLiteParameter[]
             {
                 new SQLiteParameter("@max", (object)0)
@@ -238,11 +238,11 @@ namespace ZALRELIN.Device.Base
 
             public static string DeleteNoteBody = "DELETE FROM ZNOTEBODY WHERE ZOWNER = @id";
 
-            public static string Clear1 = "DELETE FROM ZNOTE";
+            public static string ClearNotes = "DELETE FROM ZNOTE";
 
-            public static string Clear2 = "DELETE FROM ZNOTEBODY";
+            public static string ClearNoteBodies = "DELETE FROM ZNOTEBODY";
 
-            public static string Clear3 = "DELETE FROM ZNOTECHANGE";
+            public static string ClearNoteChanges = "DELETE FROM ZNOTECHANGE";
 
             public static string UpdateId_PrimaryKey = "UPDATE Z_PRIMARYKEY SET Z_MAX = @max WHERE Z_NAME = \"Note\"";
 

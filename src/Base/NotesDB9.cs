@@ -52,7 +52,7 @@ namespace ZALRELIN.Device.Base
         /// Maps folder id to folder record. GetFolders or InitDicFolders fill it, and IsExistFolder
         /// adds to it.
         /// </summary>
-        private Dictionary<int, BaseIOSNoteFolderRecord> DicFoldersNames = null;
+        private Dictionary<int, BaseIOSNoteFolderRecord> foldersById = null;
         public NotesDB9(string dbPath, Version version, bool needCheckCreateDB)
             : base(dbPath, version)
         {
@@ -63,7 +63,7 @@ namespace ZALRELIN.Device.Base
             // Runs after CheckCreateDB, so a newly created file already holds the seeded
             // Z_PRIMARYKEY rows that the entity numbers are read from.
             this.InitFolderKeys();
-            this.DicFoldersNames = new Dictionary<int, BaseIOSNoteFolderRecord>();
+            this.foldersById = new Dictionary<int, BaseIOSNoteFolderRecord>();
         }
 
         /// <summary>
@@ -564,9 +564,9 @@ namespace ZALRELIN.Device.Base
                 if (byContent != null && byContent.Length > 13)
                 {
                     //文档里 8 0 16 0标识；
-                    byte[] byteflay = new byte[4] { 0x08, 0x00, 0x10, 0x00 };
+                    byte[] marker = new byte[4] { 0x08, 0x00, 0x10, 0x00 };
                     //查找8 0 16 0标识
-                    int index = this.FindIndex(byContent, byteflay, 0);
+                    int index = this.FindIndex(byContent, marker, 0);
                     // When the marker is not found, startpos stays 0, so the length bytes are read
                     // from byte 1 onward.
                     int startpos = 0;
@@ -962,10 +962,10 @@ namespace ZALRELIN.Device.Base
         {
             if (this.Exists)
             {
-                string GetFields = NoteSql.GetNotesiOS9Fields;
-                // WhereExist stays empty, so rows marked for deletion are not filtered out here,
+                string fields = NoteSql.GetNotesiOS9Fields;
+                // whereExist stays empty, so rows marked for deletion are not filtered out here,
                 // and GetNotesiOS9Where already admits them.
-                string WhereExist = string.Empty;
+                string whereExist = string.Empty;
 
 
                 // bios93 is true for every version from 9.3 on, and it is passed to Fill even when
@@ -975,15 +975,15 @@ namespace ZALRELIN.Device.Base
                 // ZCREATIONDATE1, while the 9 list reads it from ZCREATIONDATE.
                 if (this.version >= new Version(15, 0))
                 {
-                    GetFields = NoteSql.GetNotesiOS15Fields;
+                    fields = NoteSql.GetNotesiOS15Fields;
                 }
                 else if (this.version >= new Version(10, 0))
                 {
-                    GetFields = NoteSql.GetNotesiOS10Fields;
+                    fields = NoteSql.GetNotesiOS10Fields;
                 }
                 else if (bios93)
                 {
-                    GetFields += NoteSql.GetNotesiOS93Fields;
+                    fields += NoteSql.GetNotesiOS93Fields;
                 }
 
                 string sql = null;
@@ -996,11 +996,11 @@ namespace ZALRELIN.Device.Base
                     // folder.
                     if (folder.Category == MediaFolderCategory.ContainerRootNotesLocal && folder.ParentId == 0)
                     {
-                        sql = GetFields + NoteSql.GetNotesiOS9From + NoteSql.GetNotesiOS9Where + NoteSql.SelectLoclRootNoteRecordsWhereiOS11 + WhereExist + NoteSql.GetNoteiOS9Order;
+                        sql = fields + NoteSql.GetNotesiOS9From + NoteSql.GetNotesiOS9Where + NoteSql.SelectLoclRootNoteRecordsWhereiOS11 + whereExist + NoteSql.GetNoteiOS9Order;
                     }
                     else
                     {
-                        sql = GetFields + NoteSql.GetNotesiOS9From + NoteSql.GetNotesiOS9Where + NoteSql.SelectFolderNoteRecordsWhereiOS11 + WhereExist + NoteSql.GetNoteiOS9Order;
+                        sql = fields + NoteSql.GetNotesiOS9From + NoteSql.GetNotesiOS9Where + NoteSql.SelectFolderNoteRecordsWhereiOS11 + whereExist + NoteSql.GetNoteiOS9Order;
                     }
                 }
                 else
@@ -1014,7 +1014,7 @@ namespace ZALRELIN.Device.Base
                     // The join table is added as a plain comma join after the left joins.
                     // GetNotesiOS9Where then opens the WHERE clause, which is why the folder
                     // filter begins with 'and'.
-                    sql = GetFields + NoteSql.GetNotesiOS9From + selectFrom + NoteSql.GetNotesiOS9Where + selectWhere + WhereExist + NoteSql.GetNoteiOS9Order;
+                    sql = fields + NoteSql.GetNotesiOS9From + selectFrom + NoteSql.GetNotesiOS9Where + selectWhere + whereExist + NoteSql.GetNoteiOS9Order;
 
                 }
 
@@ -1062,9 +1062,9 @@ namespace ZALRELIN.Device.Base
         private void SetFolderDic(BaseIOSNoteFolderRecord folder)
         {
             BaseIOSNoteFolderRecord value = null;
-            if (!this.DicFoldersNames.TryGetValue(folder.id, out value))
+            if (!this.foldersById.TryGetValue(folder.id, out value))
             {
-                this.DicFoldersNames.Add(folder.id, folder);
+                this.foldersById.Add(folder.id, folder);
             }
         }
         /// <summary>
@@ -1075,7 +1075,7 @@ namespace ZALRELIN.Device.Base
         /// </summary>
         public IEnumerable<BaseIOSNoteFolderRecord> GetFolders()
         {
-            this.DicFoldersNames.Clear();
+            this.foldersById.Clear();
             string sql = NoteSql.GetRootFolders;
             if (this.version.Major >= 15)
             {
@@ -1118,7 +1118,7 @@ namespace ZALRELIN.Device.Base
         /// </summary>
         private void InitDicFolders()
         {
-            if (this.DicFoldersNames.Count <= 0)
+            if (this.foldersById.Count <= 0)
             {
                 foreach (FolderItem tmpitem in this.helper.ExecuteDataReader<FolderItem>(NoteSql.GetRootFolders, new SQLiteParameter("@accountType", this.accountFolderKey)))
                 {
@@ -1178,7 +1178,7 @@ namespace ZALRELIN.Device.Base
             isdelete = false;
             this.InitDicFolders();
             BaseIOSNoteFolderRecord item = null;
-            bool bret = this.DicFoldersNames.TryGetValue(folder.Id, out item);
+            bool bret = this.foldersById.TryGetValue(folder.Id, out item);
             if (bret)
             {
                 isdelete = item.isdelete;
@@ -1233,12 +1233,12 @@ namespace ZALRELIN.Device.Base
         /// folder's rows in the join table. Rows not listed in Item.Items are not touched. Always
         /// returns 1.
         /// </summary>
-        private int DeleteFolder(INoteFolder Item)
+        private int DeleteFolder(INoteFolder folder)
         {
             string deletesql = "delete from  ZICCLOUDSYNCINGOBJECT where Z_PK = @id";
             string deletestate = "delete from  ZICCLOUDSTATE where ZCLOUDSYNCINGOBJECT = @id";
             string deletenote = "delete from ZICNOTEDATA where ZNOTE = @id";
-            foreach (INoteItem item in Item.Items)
+            foreach (INoteItem item in folder.Items)
             {
                 foreach (INoteAttachment attach in item.Attachments)
                 {
@@ -1249,15 +1249,15 @@ namespace ZALRELIN.Device.Base
                 this.helper.ExecuteNonQuery(deletestate, new SQLiteParameter("@id", item.Id));
                 this.helper.ExecuteNonQuery(deletenote, new SQLiteParameter("@id", item.Id));
             }
-            this.helper.ExecuteNonQuery(deletesql, new SQLiteParameter("@id", Item.Id));
-            this.helper.ExecuteNonQuery(deletestate, new SQLiteParameter("@id", Item.Id));
+            this.helper.ExecuteNonQuery(deletesql, new SQLiteParameter("@id", folder.Id));
+            this.helper.ExecuteNonQuery(deletestate, new SQLiteParameter("@id", folder.Id));
 
             if (this.version.Major >= 9)
             {
                 this.InitFolderKeys();
                 // The join table name is built from the ICFolder entity number, as in Z_11NOTES.
                 string deleteNotesql = string.Format("delete from  Z_{0}NOTES  where Z_{0}FOLDERS = @id", this.userFolderKey);
-                this.helper.ExecuteNonQuery(deleteNotesql, new SQLiteParameter("@id", Item.Id));
+                this.helper.ExecuteNonQuery(deleteNotesql, new SQLiteParameter("@id", folder.Id));
             }
 
             return 1;
@@ -1574,10 +1574,10 @@ namespace ZALRELIN.Device.Base
 
                 // The account id is taken from a row already owned by the parent account, using
                 // the folder account column for this version.
-                int userid = this.helper.ExecuteIntScalar(sql, new SQLiteParameter("@parentid", realparentid));
+                int accountId = this.helper.ExecuteIntScalar(sql, new SQLiteParameter("@parentid", realparentid));
 
                 folderid = this.maxObject;
-                this.InsertUserFolder(this.maxCloud, folderid, 2, 0, 0, dtTime, realparentid, userid, guidvalue, folder.Title, accountname, 1, iscloud);
+                this.InsertUserFolder(this.maxCloud, folderid, 2, 0, 0, dtTime, realparentid, accountId, guidvalue, folder.Title, accountname, 1, iscloud);
                 this.helper.ExecuteNonQuery(NoteSql.UpdateCloudStateMax, new SQLiteParameter("@maxcloud", this.maxCloud));
                 this.helper.ExecuteNonQuery(NoteSql.UpdateNoteDataMax, new SQLiteParameter("@notedataid", this.maxNoteData));
                 this.helper.ExecuteNonQuery(NoteSql.UpdateObjectMax, new SQLiteParameter("@maxnote", this.maxObject));
@@ -1707,12 +1707,12 @@ namespace ZALRELIN.Device.Base
             {
                 insertTextNote = NoteSql.InsertTextiOS14NoteObjectTable;
             }
-            int userid = this.helper.ExecuteIntScalar(sql, new SQLiteParameter("@folderid", folderid));
+            int accountId = this.helper.ExecuteIntScalar(sql, new SQLiteParameter("@folderid", folderid));
             // A folder with no account id falls back to 3, the same fallback InsertUserFolder
             // uses.
-            if (userid == 0)
+            if (accountId == 0)
             {
-                userid = 3;
+                accountId = 3;
             }
             // Only the 14 and later inserts have a @snippet placeholder, so the parameter lists
             // differ by that one entry.
@@ -1722,7 +1722,7 @@ namespace ZALRELIN.Device.Base
                     new SQLiteParameter("@noteid", noteid),
                     new SQLiteParameter("@notekey", this.noteKey),
                     new SQLiteParameter("@cloudstateid", this.maxCloud),
-                    new SQLiteParameter("@accountid", userid),
+                    new SQLiteParameter("@accountid", accountId),
                     new SQLiteParameter("@notedataid", this.maxNoteData),
                     new SQLiteParameter("@doublecreatetime", addTime),
                     new SQLiteParameter("@lastviewtime", DateTime.MinValue),
@@ -1739,7 +1739,7 @@ namespace ZALRELIN.Device.Base
                     new SQLiteParameter("@noteid", noteid),
                     new SQLiteParameter("@notekey", this.noteKey),
                     new SQLiteParameter("@cloudstateid", this.maxCloud),
-                    new SQLiteParameter("@accountid", userid),
+                    new SQLiteParameter("@accountid", accountId),
                     new SQLiteParameter("@notedataid", this.maxNoteData),
                     new SQLiteParameter("@doublecreatetime", addTime),
                     new SQLiteParameter("@lastviewtime", DateTime.MinValue),

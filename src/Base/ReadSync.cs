@@ -47,8 +47,8 @@ namespace ZALRELIN.Device.Base
 
 		private bool OnLoadWork(AsyncTask task, MobileResLoadWay loadWay)
 		{
-			bool flag = OnLoad(task, loadWay);
-			if (flag)
+			bool succeeded = OnLoad(task, loadWay);
+			if (succeeded)
 			{
 				syncState = SyncState.Completed;
 			}
@@ -58,7 +58,7 @@ namespace ZALRELIN.Device.Base
 			}
 			// The version goes up after every load, whether it succeeded or failed.
 			syncVersion++;
-			return flag;
+			return succeeded;
 		}
 
 		public bool SyncLoad(AsyncTask parentTask)

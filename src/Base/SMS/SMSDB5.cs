@@ -480,23 +480,23 @@ namespace ZALRELIN.Device.Base.SMS
         {
             var threadPreParses = new List<IOSThreadRecord>();
             var threadDbRecords = QueryThreads();
-            Dictionary<string, IOSThreadRecord> tmpRecords = new Dictionary<string, IOSThreadRecord>();
+            Dictionary<string, IOSThreadRecord> singleNumberThreads = new Dictionary<string, IOSThreadRecord>();
             foreach (var threadDbItem in threadDbRecords)
             {
                 // A null room name is keyed as an empty string, so all such single-number rows
                 // share one key.
-                var telephone = threadDbItem.room_name != null ? threadDbItem.room_name : string.Empty;
-                IOSThreadRecord tmpPreParse;
-                if (tmpRecords.TryGetValue(telephone, out tmpPreParse))
+                var roomName = threadDbItem.room_name != null ? threadDbItem.room_name : string.Empty;
+                IOSThreadRecord singleNumberThread;
+                if (singleNumberThreads.TryGetValue(roomName, out singleNumberThread))
                 {
                     // An SMS row takes over the thread id and adds its msg_group ROWID to Ids. A
                     // madrid row only sets ismadrid, since its messages are found by chat name.
                     if (!threadDbItem.is_madrid)
                     {
-                        tmpPreParse.id = threadDbItem.id;
-                        tmpPreParse.Ids.Add(threadDbItem.id);
+                        singleNumberThread.id = threadDbItem.id;
+                        singleNumberThread.Ids.Add(threadDbItem.id);
                     }
-                    tmpPreParse.ismadrid |= threadDbItem.is_madrid;
+                    singleNumberThread.ismadrid |= threadDbItem.is_madrid;
                 }
                 else
                 {
@@ -511,7 +511,7 @@ namespace ZALRELIN.Device.Base.SMS
                         }
                         if (threadPreParse.numberInfos.Count == 1)
                         {
-                            tmpRecords.Add(telephone, threadPreParse);
+                            singleNumberThreads.Add(roomName, threadPreParse);
                         }
                     }
                 }
@@ -548,38 +548,38 @@ namespace ZALRELIN.Device.Base.SMS
             {
                 threadRecord.Ids.Add(threadRecord.id);
             }
-            var piList = new List<IOSSmsRecord>();
+            var records = new List<IOSSmsRecord>();
       
             //madrid items
             if (thread.IsMadrid)
             {
-                var piArray = this.QueryMadridItems(threadRecord.roomName);
-                foreach (var item in piArray)
+                var rows = this.QueryMadridItems(threadRecord.roomName);
+                foreach (var item in rows)
                 {
-                    var pi = new IOSSmsRecord();
-                    item.Fill(pi);
-                    pi.chat_id = threadRecord.id;
-                    piList.Add(pi);
+                    var record = new IOSSmsRecord();
+                    item.Fill(record);
+                    record.chat_id = threadRecord.id;
+                    records.Add(record);
                 }
             }
             foreach (var threadId in threadRecord.Ids)
             {
-                var piArray = this.QueryItems(threadId);
-                foreach (var item in piArray)
+                var rows = this.QueryItems(threadId);
+                foreach (var item in rows)
                 {
-                    var pi = new IOSSmsRecord();
-                    item.Fill(pi);
-                    pi.chat_id = threadRecord.id;
-                    piList.Add(pi);
+                    var record = new IOSSmsRecord();
+                    item.Fill(record);
+                    record.chat_id = threadRecord.id;
+                    records.Add(record);
                 }
             }
             // Items from a single id query keep the database order. With more than one id, the
             // lists are merged by time.
             if (threadRecord.Ids.Count > 1)
             {
-                piList.Sort(CompareSmsItem);
+                records.Sort(CompareSmsItem);
             }
-            return piList;
+            return records;
         }
 
         /// <summary>
@@ -677,7 +677,7 @@ namespace ZALRELIN.Device.Base.SMS
                     // The placeholder character marks where each non-text attachment sits in the
                     // body. MessageTable writes one per non-text attachment, so the n-th
                     // placeholder is matched to the n-th record from the database.
-                    if (ch == '￼')
+                    if (ch == IOSSMSDBGeneral.SMSAttachmentPlaceHolderChar)
                     {
                         // Text gathered since the previous placeholder becomes its own text
                         // attachment, which keeps the original order of text and files. Example:
@@ -1897,7 +1897,7 @@ namespace ZALRELIN.Device.Base.SMS
                         // attachments add their titles and every other attachment adds one
                         // placeholder, so ConvertAttachments can split it back. Text that already
                         // holds a placeholder is kept as is.
-                        if (text == null || text.IndexOf('￼') < 0)
+                        if (text == null || text.IndexOf(IOSSMSDBGeneral.SMSAttachmentPlaceHolderChar) < 0)
                         {
                             var sb = new StringBuilder();
                             foreach (IBaseIOSAttachment att in item.Attachments)
@@ -1908,7 +1908,7 @@ namespace ZALRELIN.Device.Base.SMS
                                 }
                                 else
                                 {
-                                    sb.Append('￼');
+                                    sb.Append(IOSSMSDBGeneral.SMSAttachmentPlaceHolderChar);
                                 }
                             }
                             text = sb.ToString();
