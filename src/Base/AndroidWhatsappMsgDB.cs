@@ -365,8 +365,8 @@ namespace ZALRELIN.Device.Base
                     // thumb_image holds a serialized Java object that may carry the media's
                     // relative path. When that path is found, it overrides the media_name path set
                     // above and is rooted under /sdcard/WhatsApp.
-                    var ms = new JavaObjectStream(this.thumb_image);
-                    var filePath = ms.GetPath();
+                    var javaStream = new JavaObjectStream(this.thumb_image);
+                    var filePath = javaStream.GetPath();
                     if (!string.IsNullOrEmpty(filePath))
                     {
                         record.path = UnixPath.Combine("/sdcard/WhatsApp", filePath);

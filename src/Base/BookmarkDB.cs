@@ -235,11 +235,11 @@ namespace ZALRELIN.Device.Base
         {
             if (Exists)
             {
-                var ds = helper.ExecuteDataReader<BookmarkDBItem>(SelectBookmarksSql);
-                foreach (var i in ds)
+                var rows = helper.ExecuteDataReader<BookmarkDBItem>(SelectBookmarksSql);
+                foreach (var row in rows)
                 {
                     BaseIOSBookmarkRecord item = new BaseIOSBookmarkRecord();
-                    i.Fill(item);
+                    row.Fill(item);
                     yield return item;
                 }
             }

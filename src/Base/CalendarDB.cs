@@ -14,7 +14,7 @@ namespace ZALRELIN.Device.Base
     {
         const string SELECT_CALENDAR_ITEM = "select a.RowId as ID,a.summary,a.description,a.start_tz,cast(a.start_date as double) as start_date,cast(a.end_date as double) as end_date,a.all_day,a.calendar_id,a.url,a.birthday_id,a.hidden,a.availability, a.has_recurrences,a.has_attendees,a.priority,cast(a.due_date as double) as due_date,a.due_all_day,cast(a.completion_date as double) as completion_date,a.birthday_id, a.orig_item_id,cast(a.orig_date as double) as orig_date, b.Title as Location,c.Frequency,c.Interval,cast(c.End_date as double) as Recurrence_End_Date,d.title as calendarName,c.count as Recurrence_Cout,c.week_start as weekStart,c.specifier as specifier,p.status as invite_status from CalendarItem a left join location b on a.ROWID=b.item_owner_id left join Recurrence c on a.ROWID=c.owner_id left join Calendar d on a.calendar_id=d.ROWID left join Participant as p on a.self_attendee_id=p.[ROWID] where a.entity_type is not 3";
         const string SELECT_ALARM = "select ROWID as ID,Trigger_Date,Trigger_interval,Type,Owner_Id,Proximity,Disabled from Alarm where Owner_Id=@Owner_id";
-        const string SELECT_ALART_IOS9 = "select ROWID as ID,Trigger_Date,Trigger_interval,Type,calendaritem_owner_id as Owner_Id,Proximity,Disabled from Alarm where calendaritem_owner_id=@Owner_id";
+        const string SELECT_ALARM_IOS9 = "select ROWID as ID,Trigger_Date,Trigger_interval,Type,calendaritem_owner_id as Owner_Id,Proximity,Disabled from Alarm where calendaritem_owner_id=@Owner_id";
         /// <summary>
         /// Only calendars whose supported entity type is 4 or 0 are listed; 4 is also the value
         /// INSERT_CALENDAR writes.
@@ -201,21 +201,21 @@ namespace ZALRELIN.Device.Base
         private DateTime GetRepeatUtilTime(DateTime start, CalendarEventRepeatType type, int count)
         {
             DateTime date = start;
-            long seconds = 24 * 60 * 60;
+            long secondsPerDay = 24 * 60 * 60;
             switch (type)
             {
                 case CalendarEventRepeatType.Daily:
                 case CalendarEventRepeatType.Weekdays:
-                    date = date.AddSeconds(seconds * count);
+                    date = date.AddSeconds(secondsPerDay * count);
                     break;
                 case CalendarEventRepeatType.Weekly:
-                    date = date.AddSeconds(seconds * 7 * count);
+                    date = date.AddSeconds(secondsPerDay * 7 * count);
                     break;
                 case CalendarEventRepeatType.Monthly:
-                    date = date.AddSeconds(seconds * 31 * count);
+                    date = date.AddSeconds(secondsPerDay * 31 * count);
                     break;
                 case CalendarEventRepeatType.Yearly:
-                    date = date.AddSeconds(seconds * 365 * count);
+                    date = date.AddSeconds(secondsPerDay * 365 * count);
                     break;
                 default:
                     break;
@@ -243,7 +243,7 @@ namespace ZALRELIN.Device.Base
             // owner_id, so the query must match the device version or the lookup fails.
             if (osVersion.Major >= 9)
             {
-                sql = SELECT_ALART_IOS9;
+                sql = SELECT_ALARM_IOS9;
             }
             else
             {

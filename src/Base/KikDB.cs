@@ -575,18 +575,18 @@ namespace ZALRELIN.Device.Base
             // Rows come back in table order, and an id with no attachments yields nothing.
             using (var reader = helper.ExecuteDataReader<KikAttachment>(KikSql.selectKikMsgAttachmentFromMsgId, new SQLiteParameter("@msgid", item.Id)))
             {
-                foreach (var ri in reader)
+                foreach (var row in reader)
                 {
                     var record = new BaseKikMsgAttachmentRecord();
-                    ri.Fill(record);
+                    row.Fill(record);
                     if(backupInfo != null)
                     {
                         // The file under "attachments" holds metadata and a preview. The content
                         // itself is expected under content_manager/data_cache with the same file
                         // name. Both paths are used.
-                        var path = UnixPath.Combine("cores", "private", accountKey, "attachments", ri.filename);
+                        var path = UnixPath.Combine("cores", "private", accountKey, "attachments", row.filename);
                         ParseAttachmentInfo(record, backupInfo.GetBackupFilePath("AppDomainGroup-group.com.kik.chat", path));
-                        path = UnixPath.Combine("cores", "private", accountKey, "content_manager", "data_cache", ri.filename);
+                        path = UnixPath.Combine("cores", "private", accountKey, "content_manager", "data_cache", row.filename);
                         record.path = path;
                         record.localpath = backupInfo.GetBackupFilePath("AppDomainGroup-group.com.kik.chat", path);
                     }

@@ -37,9 +37,9 @@ namespace ZALRELIN.Device.Base
 
 		private bool SaveWork(AsyncTask task, object userState)
 		{
-			bool flag = OnSave(task, userState);
+			bool saved = OnSave(task, userState);
 			// A failed save counts as Cancel rather than Fail when the task was cancelled.
-			SyncResult syncResult = flag ? SyncResult.Success : (task.IsCancelled ? SyncResult.Cancel : SyncResult.Fail);
+			SyncResult syncResult = saved ? SyncResult.Success : (task.IsCancelled ? SyncResult.Cancel : SyncResult.Fail);
 			// Per-item reports are made only when userState carries a SyncItemCompletedHandler;
 			// every item then gets the overall result, not a result of its own.
 			if (userState is SyncItemCompletedHandler syncItemCompletedHandler)
@@ -48,11 +48,11 @@ namespace ZALRELIN.Device.Base
 				{
 					while (enumerator.MoveNext())
 					{
-						T val = (T)enumerator.Current;
+						T item = (T)enumerator.Current;
 						SyncItemAction syncItemAction;
 						// The action is taken from the item state after OnSave ran, so an OnSave
 						// that resets item states changes what is reported.
-						switch (val.ItemState)
+						switch (item.ItemState)
 						{
 						case DataItemState.Created:
 							syncItemAction = SyncItemAction.Create;
@@ -67,13 +67,13 @@ namespace ZALRELIN.Device.Base
 							syncItemAction = SyncItemAction.None;
 							break;
 						}
-						SyncItemCompletedEventArgs e = new SyncItemCompletedEventArgs(userState, val, syncResult, task.ErrorCode, task.ErrorText, syncItemAction);
+						SyncItemCompletedEventArgs e = new SyncItemCompletedEventArgs(userState, item, syncResult, task.ErrorCode, task.ErrorText, syncItemAction);
 						syncItemCompletedHandler(task, e);
 					}
-					return flag;
+					return saved;
 				}
 			}
-			return flag;
+			return saved;
 		}
 
 		protected virtual bool OnSave(AsyncTask task, object userState)

@@ -281,10 +281,10 @@ namespace ZALRELIN.Device.Base
             // will belong to that other insert.
             if (num > 0 && dataItem.ItemState == DataItemState.Add)
             {
-                IRWIntIdKeyDataItem rWIntIdKeyDataItem = dataItem as IRWIntIdKeyDataItem;
-                if (rWIntIdKeyDataItem != null)
+                IRWIntIdKeyDataItem idItem = dataItem as IRWIntIdKeyDataItem;
+                if (idItem != null)
                 {
-                    rWIntIdKeyDataItem.Id = this.GetLastInsertRowId();
+                    idItem.Id = this.GetLastInsertRowId();
                 }
             }
             return num;
@@ -371,10 +371,10 @@ namespace ZALRELIN.Device.Base
                                 string[] Os = suffix.Split(',');
                                 foreach (string by in Os)
                                 {
-                                    int by1 = 0;
-                                    if (Int32.TryParse(by, NumberStyles.Number, CultureInfo.InvariantCulture, out by1))
+                                    int number = 0;
+                                    if (Int32.TryParse(by, NumberStyles.Number, CultureInfo.InvariantCulture, out number))
                                     {
-                                        repeatDays.Add(by1);
+                                        repeatDays.Add(number);
                                     }
                                 }
                                 break;
@@ -382,10 +382,10 @@ namespace ZALRELIN.Device.Base
                                 string[] Ms = suffix.Split(',');
                                 foreach (string m in Ms)
                                 {
-                                    int by1 = 0;
-                                    if (Int32.TryParse(m, NumberStyles.Number, CultureInfo.InvariantCulture, out by1))
+                                    int number = 0;
+                                    if (Int32.TryParse(m, NumberStyles.Number, CultureInfo.InvariantCulture, out number))
                                     {
-                                        repeatDays.Add(by1);
+                                        repeatDays.Add(number);
                                     }
                                 }
                                 break;
@@ -759,21 +759,21 @@ namespace ZALRELIN.Device.Base
                                 if (alarmevent.interval > 0)
                                     reminder.interval = alarmevent.interval;
 
-                                ReminderAddress addr2 = GetReminderAddress(alarmevent.alarmid);
+                                ReminderAddress location = GetReminderAddress(alarmevent.alarmid);
                                 // A location row with an address replaces all three coordinates,
                                 // even when its own coordinates are 0.
-                                if (addr2 != null && !String.IsNullOrEmpty(addr2.address))
+                                if (location != null && !String.IsNullOrEmpty(location.address))
                                 {
-                                    if (!String.IsNullOrEmpty(addr2.addresstitle))
-                                        reminder.addresstitle = addr2.addresstitle;
+                                    if (!String.IsNullOrEmpty(location.addresstitle))
+                                        reminder.addresstitle = location.addresstitle;
 
-                                    if (!String.IsNullOrEmpty(addr2.address))
+                                    if (!String.IsNullOrEmpty(location.address))
                                     {
-                                        reminder.address = addr2.address;
+                                        reminder.address = location.address;
 
-                                        reminder.latitude = addr2.latitude;
-                                        reminder.longitude = addr2.longitude;
-                                        reminder.radius = addr2.radius;
+                                        reminder.latitude = location.latitude;
+                                        reminder.longitude = location.longitude;
+                                        reminder.radius = location.radius;
 
                                     }
                                 } 

@@ -241,10 +241,10 @@ namespace ZALRELIN.Device.Base
                                 // Members are stored as one semicolon-separated string; an empty
                                 // piece, for example from a trailing semicolon, is still added as
                                 // a member.
-                                string[] ctts = str.Split(';');
-                                for (int i = 0; i < ctts.Length; i++)
+                                string[] members = str.Split(';');
+                                for (int i = 0; i < members.Length; i++)
                                 {
-                                    participants.Add(ctts[i]);
+                                    participants.Add(members[i]);
                                 }
                             }
                         }
@@ -330,12 +330,12 @@ namespace ZALRELIN.Device.Base
                         // Each member triggers a separate query and a full Fill of that member, so
                         // a large group costs one lookup per member; members not found in Friend
                         // are left out of names.
-                        BaseWeChatContactRecord ctt = db.GetContactInfo(str);
-                        if (ctt != null)
+                        BaseWeChatContactRecord member = db.GetContactInfo(str);
+                        if (member != null)
                         {
-                            MsgNumber number = new MsgNumber(0, str, ctt.name);
+                            MsgNumber number = new MsgNumber(0, str, member.name);
                             // If several URLs parse, the last valid one becomes the thumbnail.
-                            foreach (string headurl in ctt.headimages)
+                            foreach (string headurl in member.headimages)
                             {
                                 if (Uri.TryCreate(headurl, UriKind.Absolute, out Uri uri))
                                 {
@@ -443,11 +443,11 @@ namespace ZALRELIN.Device.Base
         /// <returns></returns>
         public BaseWeChatContactRecord GetContactInfo(string chatid)
         {
-            FriendItem ftitem = this.helper.ExecuteDataItem<FriendItem>(selectContactInfoFromId, new SQLiteParameter("@chatid", chatid));
-            if (ftitem != null)
+            FriendItem friend = this.helper.ExecuteDataItem<FriendItem>(selectContactInfoFromId, new SQLiteParameter("@chatid", chatid));
+            if (friend != null)
             {
                 BaseWeChatContactRecord record = new BaseWeChatContactRecord();
-                ftitem.Fill(record, this);
+                friend.Fill(record, this);
                 return record;
             }
             return null;

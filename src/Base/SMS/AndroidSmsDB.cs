@@ -175,22 +175,22 @@ namespace ZALRELIN.Device.Base.SMS
 			{
 				sql=selectdeletedthreads;
 			}
-			foreach(var thread1 in helper.ExecuteDataReader<thread>(sql))
+			foreach(var row in helper.ExecuteDataReader<thread>(sql))
 			{
-				BaseSmsThreadRecord tr=new BaseSmsThreadRecord();
+				BaseSmsThreadRecord record=new BaseSmsThreadRecord();
 				try
 				{	
-					thread1.Fill(tr);
+					row.Fill(record);
 					// Threads read through the deleted-only query are all flagged recovered,
 					// whatever Fill set.
-					if(recoverOnly)tr.IsRecovered=true;
-					if(thread1.recipient_ids!=null)
+					if(recoverOnly)record.IsRecovered=true;
+					if(row.recipient_ids!=null)
 					{
 						List<string> list=new List<string>();
 						// recipient_ids is a space-separated id list; entries that do not parse as
 						// integers are dropped, so only numeric ids reach the IN clause built in
 						// GetAddress.
-						foreach(var s in thread1.recipient_ids.Split(' '))
+						foreach(var s in row.recipient_ids.Split(' '))
 						{
 							var s1=s.Trim();
 							int id;
@@ -203,11 +203,11 @@ namespace ZALRELIN.Device.Base.SMS
 						// rows instead.
 						if(list.Count>0)
 						{
-							tr.numberInfos.Add( GetAddress(StringUtils.Join(",",list)));
+							record.numberInfos.Add( GetAddress(StringUtils.Join(",",list)));
 						}
 						else
 						{
-							tr.numberInfos.Add( helper.ExecuteList<string>(selectaddress2,new SQLiteParameter("@thead_id",thread1._id)));
+							record.numberInfos.Add( helper.ExecuteList<string>(selectaddress2,new SQLiteParameter("@thead_id",row._id)));
 						}
 					}				
 				}
@@ -215,7 +215,7 @@ namespace ZALRELIN.Device.Base.SMS
 				{
 					Loger.Error(ex);
 				}			
-				yield return tr;
+				yield return record;
 			}
 		}
 		

@@ -68,7 +68,7 @@ namespace ZALRELIN.Device.Base.SMS
 				{
 					// Each byte is xored in and then multiplied by the prime; a null or empty
 					// array gives 0, not the starting value.
-					long hash = 0x811c9dc5;  // 这里将 hash 的类型扩大到 long  
+					long result = 0x811c9dc5;  // 这里将 result 的类型扩大到 long  
 					int prime = 0x01000193;  
 
 					for (int k = 0; k < bt.Length; k++)
@@ -76,9 +76,9 @@ namespace ZALRELIN.Device.Base.SMS
 						// Only the low 32 bits survive the cast below, and those bits of a product
 						// or an xor depend only on the low 32 bits of the inputs, so the extra
 						// high bits kept in the long never change the result.
-						hash = prime * (hash ^ bt[k]);
+						result = prime * (result ^ bt[k]);
 					} 
-					return (int)hash;
+					return (int)result;
 				}
 				return 0;
 			}
