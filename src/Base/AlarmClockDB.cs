@@ -837,9 +837,9 @@ namespace ZALRELIN.Device.Base
 				NSArray objectList = notificationsRecords.TryGetArray("$objects", null);
 				objectList.Clear();
 				objectList.Add("$null");
-                var dic1 = (Dictionary<string, object>)objectList.AddDict();
-                dic1["$class"] = new NSUID(2);
-                dic1["NS.objects"] = new NSArray();
+                var arrayRecord = (Dictionary<string, object>)objectList.AddDict();
+                arrayRecord["$class"] = new NSUID(2);
+                arrayRecord["NS.objects"] = new NSArray();
 				NSDictionary dictItem = objectList.AddDict();
 				dictItem.AddArray("$classes", "NSMutableArray", "NSArray", "NSObject");
 				dictItem["$classname"] = "NSMutableArray"; ;
@@ -893,65 +893,65 @@ namespace ZALRELIN.Device.Base
 				return;
 			}
 			// The trailing class record in $objects is removed here and the new objects go in its
-			// place. Its index, add1Uid, becomes the UID of the new notification, and the class
-			// record is appended again by SetAlarmClockEnabled.
-			int add1Uid = objects.Count - 1;
-			objects.RemoveAt(add1Uid);
+			// place. Its index, notificationUid, becomes the UID of the new notification, and the
+			// class record is appended again by SetAlarmClockEnabled.
+			int notificationUid = objects.Count - 1;
+			objects.RemoveAt(notificationUid);
 			((NSUID)classDict["$class"]).Value += 74;
-			((NSArray)classDict["NS.objects"]).Add(new NSUID(add1Uid));
-			// All UIDs in this method are offsets from the archive's base layout, shifted by num.
-			// For example, an archive with 5 objects gives add1Uid = 4 and num = 2, so the offset
-			// 0x2a refers to object 0x2c.
-			int num = add1Uid - 2;
-			// startupid tracks the index that the next appended object will get. Each
-			// AddUID(startupid++) must be followed by exactly one objects.Add, or every later
+			((NSArray)classDict["NS.objects"]).Add(new NSUID(notificationUid));
+			// All UIDs in this method are offsets from the archive's base layout, shifted by
+			// uidOffset. For example, an archive with 5 objects gives notificationUid = 4 and
+			// uidOffset = 2, so the offset 0x2a refers to object 0x2c.
+			int uidOffset = notificationUid - 2;
+			// nextUid tracks the index that the next appended object will get. Each
+			// AddUID(nextUid++) must be followed by exactly one objects.Add, or every later
 			// reference will point one slot off.
-			int startupid = 0x02 + num;
+			int nextUid = 0x02 + uidOffset;
 
-			NSDictionary newDict1 = objects.AddDict();
-			newDict1["$class"] = new NSUID(0x4b + num);
-			NSArray newArray = newDict1.AddArray("NS.keys");
-			NSArray newArray2 = newDict1.AddArray("NS.objects");
+			NSDictionary notificationDict = objects.AddDict();
+			notificationDict["$class"] = new NSUID(0x4b + uidOffset);
+			NSArray notificationKeys = notificationDict.AddArray("NS.keys");
+			NSArray notificationValues = notificationDict.AddArray("NS.objects");
 
-			// This skips the slot of newDict1 itself, which was appended just above.
-			startupid++;
+			// This skips the slot of notificationDict itself, which was appended just above.
+			nextUid++;
 			for (int i = 0; i < notificationKeyNames.Length; i++)
 			{
-				newArray.AddUID(startupid++);
+				notificationKeys.AddUID(nextUid++);
 				objects.Add(notificationKeyNames[i]);
 			}
-			newArray2.AddUID(startupid++);
+			notificationValues.AddUID(nextUid++);
 			objects.Add("Alarm");
-			newArray2.AddUID(startupid++);
+			notificationValues.AddUID(nextUid++);
 
 
 			var requestDateDict = objects.AddDict();
-			requestDateDict["$class"] = new NSUID(0x28 + num);
+			requestDateDict["$class"] = new NSUID(0x28 + uidOffset);
 			requestDateDict["NS.time"] = DateTime.Now.ToEpoch2001();
-			NSDictionary itemNest2 = objects.AddDict();
-			itemNest2.AddArray("$classes", "NSDate", "NSObject");
-			itemNest2["$classname"] = "NSDate";
+			NSDictionary dateClassDict = objects.AddDict();
+			dateClassDict.AddArray("$classes", "NSDate", "NSObject");
+			dateClassDict["$classname"] = "NSDate";
 			// This skips the NSDate class record appended just above, which no key or value refers
 			// to directly.
-			startupid++;
+			nextUid++;
 
-			newArray2.AddUID(startupid++);
+			notificationValues.AddUID(nextUid++);
 			objects.Add(17);
-			newArray2.AddUID(startupid++);
+			notificationValues.AddUID(nextUid++);
 			objects.Add(false);
-			newArray2.AddUID(startupid++);
+			notificationValues.AddUID(nextUid++);
 			objects.Add(item.ringTone);
-			newArray2.AddUID(startupid++);
+			notificationValues.AddUID(nextUid++);
 			objects.Add(1);
-			newArray2.AddUID(startupid++);
+			notificationValues.AddUID(nextUid++);
 			objects.Add(alarmId);
-			newArray2.AddUID(startupid++);
+			notificationValues.AddUID(nextUid++);
 			objects.Add(string.Format("AlarmSnoozedNotificationNamePrefix{0}", alarmId));
-			newArray2.AddUID(startupid++);
+			notificationValues.AddUID(nextUid++);
 			objects.Add(string.Format("AlarmFiredNotificationNamePrefix{0}", alarmId));
-			newArray2.AddUID(startupid++);
+			notificationValues.AddUID(nextUid++);
 			objects.Add(true);
-			newArray2.AddUID(startupid++);
+			notificationValues.AddUID(nextUid++);
 			if (!string.IsNullOrEmpty(item.label))
 			{
 				objects.Add(item.label);
@@ -960,89 +960,89 @@ namespace ZALRELIN.Device.Base
 			{
 				objects.Add("ALARM_DEFAULT_TITLE");
 			}
-			newArray2.AddUID(startupid++);
+			notificationValues.AddUID(nextUid++);
 
-			NSDictionary dictNest = objects.AddDict();
-			dictNest["$class"] = new NSUID(0x40 + num);
-			NSArray nestArray = dictNest.AddArray("NS.keys");
-			NSArray nestArray2 = dictNest.AddArray("NS.objects");
+			NSDictionary alarmInfoDict = objects.AddDict();
+			alarmInfoDict["$class"] = new NSUID(0x40 + uidOffset);
+			NSArray alarmInfoKeys = alarmInfoDict.AddArray("NS.keys");
+			NSArray alarmInfoValues = alarmInfoDict.AddArray("NS.objects");
 
 			for (int i = 0; i < alarmInfoKeyNames.Length; i++)
 			{
-				nestArray.AddUID(startupid++);
+				alarmInfoKeys.AddUID(nextUid++);
 				objects.Add(alarmInfoKeyNames[i]);
 			}
 
-			nestArray2.AddUID(startupid++);
+			alarmInfoValues.AddUID(nextUid++);
 			objects.Add(item.hour);
-			nestArray2.AddUID(startupid++);
+			alarmInfoValues.AddUID(nextUid++);
 			objects.Add(item.minutes);
 			// This is a back-reference to an object added earlier in this archive, reused here
 			// instead of appending a duplicate.
-			nestArray2.AddUID(0x2c + num);
-			nestArray2.AddUID(startupid++);
+			alarmInfoValues.AddUID(0x2c + uidOffset);
+			alarmInfoValues.AddUID(nextUid++);
 			objects.Add(alarmId);
-			nestArray2.AddUID(0x2a + num);
-			nestArray2.AddUID(0x2c + num);
-			nestArray2.AddUID(startupid++);
+			alarmInfoValues.AddUID(0x2a + uidOffset);
+			alarmInfoValues.AddUID(0x2c + uidOffset);
+			alarmInfoValues.AddUID(nextUid++);
 			objects.Add((int)ConvertAlarmRepeats(item.repeat));
-			nestArray2.AddUID(startupid++);
+			alarmInfoValues.AddUID(nextUid++);
 			var lastModifiedDict = objects.AddDict();
-			lastModifiedDict["$class"] = new NSUID(0x28 + num);
+			lastModifiedDict["$class"] = new NSUID(0x28 + uidOffset);
 			lastModifiedDict["NS.time"] = DateTime.Now.ToEpoch2001();
 
-			NSDictionary itemSubNest = objects.AddDict();
-			itemSubNest.AddArray("$classes", "NSDictionary", "NSObject");
-			itemSubNest["$classname"] = "NSDictionary";
-			// This skips the NSDictionary class record so that startupid again matches
+			NSDictionary dictionaryClassDict = objects.AddDict();
+			dictionaryClassDict.AddArray("$classes", "NSDictionary", "NSObject");
+			dictionaryClassDict["$classname"] = "NSDictionary";
+			// This skips the NSDictionary class record so that nextUid again matches
 			// objects.Count.
-			startupid++;
+			nextUid++;
 
-			newArray2.AddUID(startupid++);
+			notificationValues.AddUID(nextUid++);
 			objects.Add(0d);
-			newArray2.AddUID(0x2a + num);
-			newArray2.AddUID(0x2a + num);
-			newArray2.AddUID(0x30 + num);
-			newArray2.AddUID(0x2a + num);
-			newArray2.AddUID(startupid++);
+			notificationValues.AddUID(0x2a + uidOffset);
+			notificationValues.AddUID(0x2a + uidOffset);
+			notificationValues.AddUID(0x30 + uidOffset);
+			notificationValues.AddUID(0x2a + uidOffset);
+			notificationValues.AddUID(nextUid++);
 			if (string.IsNullOrEmpty(timezone))
 			{
 				timezone = TimeZoneHelper.CurrentTimeZoneId;
 			}
 			objects.Add(timezone);
-			newArray2.AddUID(0x2a + num);
-			newArray2.AddUID(0x2c + num);
-			newArray2.AddUID(0x30 + num);
-			newArray2.AddUID(0x2a + num);
-			newArray2.AddUID(0x2a + num);
-			newArray2.AddUID(startupid++);
+			notificationValues.AddUID(0x2a + uidOffset);
+			notificationValues.AddUID(0x2c + uidOffset);
+			notificationValues.AddUID(0x30 + uidOffset);
+			notificationValues.AddUID(0x2a + uidOffset);
+			notificationValues.AddUID(0x2a + uidOffset);
+			notificationValues.AddUID(nextUid++);
 			objects.Add(item.vibrate ? @"Alert" : string.Empty);
-			newArray2.AddUID(0x41 + num);
-			newArray2.AddUID(startupid++);
+			notificationValues.AddUID(0x41 + uidOffset);
+			notificationValues.AddUID(nextUid++);
 			objects.Add(0);
-			newArray2.AddUID(startupid++);
+			notificationValues.AddUID(nextUid++);
 			objects.Add(6);
-			newArray2.AddUID(0x30 + num);
-			newArray2.AddUID(startupid++);
+			notificationValues.AddUID(0x30 + uidOffset);
+			notificationValues.AddUID(nextUid++);
 			var triggerDateDict = objects.AddDict();
-			triggerDateDict["$class"] = new NSUID(0x28 + num);
+			triggerDateDict["$class"] = new NSUID(0x28 + uidOffset);
 			triggerDateDict["NS.time"] = 410595660d;
-			newArray2.AddUID(0x30 + num);
-			newArray2.AddUID(startupid++);
+			notificationValues.AddUID(0x30 + uidOffset);
+			notificationValues.AddUID(nextUid++);
 			objects.Add(string.Empty);
-			newArray2.AddUID(startupid++);
+			notificationValues.AddUID(nextUid++);
 			objects.Add("Local");
-			newArray2.AddUID(startupid++);
+			notificationValues.AddUID(nextUid++);
 			objects.Add("gregorian");
-			newArray2.AddUID(0x2a + num);
-			newArray2.AddUID(startupid++);
+			notificationValues.AddUID(0x2a + uidOffset);
+			notificationValues.AddUID(nextUid++);
 			objects.Add(16);
-			NSDictionary itemSubSubNest = objects.AddDict();
-			itemSubSubNest.AddArray("$classes", "NSMutableDictionary", "NSDictionary", "NSObject");
-			itemSubSubNest["$classname"] = "NSMutableDictionary";
+			NSDictionary mutableDictionaryClassDict = objects.AddDict();
+			mutableDictionaryClassDict.AddArray("$classes", "NSMutableDictionary", "NSDictionary", "NSObject");
+			mutableDictionaryClassDict["$classname"] = "NSMutableDictionary";
 			// This accounts for the trailing NSMutableDictionary class record. After this step
-			// startupid should equal objects.Count.
-			startupid++;
+			// nextUid should equal objects.Count.
+			nextUid++;
 		}
 
 		void AddClockStateOlder93(BaseAlarmClockRecord item, NSDictionary itemDict, NSArray objects, string alarmId)
@@ -1052,25 +1052,25 @@ namespace ZALRELIN.Device.Base
 			{
 				return;
 			}
-			int add1Uid = objects.Count - 1;
-			objects.RemoveAt(add1Uid);
+			int notificationUid = objects.Count - 1;
+			objects.RemoveAt(notificationUid);
 			((NSUID)classDict["$class"]).Value += 21;
-			((NSArray)classDict["NS.objects"]).Add(new NSUID(add1Uid));
-			// num = add1Uid - 2 is the base that every hard-coded UID below is shifted by. For
-			// example, fireDateDict is 3 + num, which is add1Uid + 1, the slot right after the
-			// notification object.
-			int num = add1Uid - 2;
+			((NSArray)classDict["NS.objects"]).Add(new NSUID(notificationUid));
+			// uidOffset = notificationUid - 2 is the base that every hard-coded UID below is
+			// shifted by. For example, fireDateDict is 3 + uidOffset, which is notificationUid + 1,
+			// the slot right after the notification object.
+			int uidOffset = notificationUid - 2;
 			var notificationDict = objects.AddDict();
-			notificationDict["$class"] = new NSUID(0x16 + num);
+			notificationDict["$class"] = new NSUID(0x16 + uidOffset);
 			notificationDict["_UILocalNotificationAlertAction"] = new NSUID(0);
-			notificationDict["_UILocalNotificationAlertBody"] = new NSUID(0x10 + num);
+			notificationDict["_UILocalNotificationAlertBody"] = new NSUID(0x10 + uidOffset);
 			notificationDict["_UILocalNotificationAlertLaunchImage"] = new NSUID(0);
 			notificationDict["_UILocalNotificationAllowSnooze"] = true;
 			notificationDict["_UILocalNotificationApplicationIconBadgeNumber"] = 0;
 			notificationDict["_UILocalNotificationCategoryKey"] = new NSUID(0);
-			notificationDict["_UILocalNotificationCustomLockSliderLabel"] = new NSUID(0x13 + num);
-			notificationDict["_UILocalNotificationFireDate"] = new NSUID(3 + num);
-			notificationDict["_UILocalNotificationFiredNotificationNameKey"] = new NSUID(20 + num);
+			notificationDict["_UILocalNotificationCustomLockSliderLabel"] = new NSUID(0x13 + uidOffset);
+			notificationDict["_UILocalNotificationFireDate"] = new NSUID(3 + uidOffset);
+			notificationDict["_UILocalNotificationFiredNotificationNameKey"] = new NSUID(20 + uidOffset);
 			notificationDict["_UILocalNotificationFireNotificationsWhenAppRunning"] = true;
 			notificationDict["_UILocalNotificationHasAction"] = false;
 			notificationDict["_UILocalNotificationHideAlertTitle"] = true;
@@ -1079,30 +1079,30 @@ namespace ZALRELIN.Device.Base
 			notificationDict["_UILocalNotificationRegionKey"] = new NSUID(0);
 			notificationDict["_UILocalNotificationRegionTriggersOnceKey"] = true;
 			notificationDict["_UILocalNotificationRemainingRepeatCount"] = 1;
-			notificationDict["_UILocalNotificationRepeatCalendar"] = new NSUID(10 + num);
+			notificationDict["_UILocalNotificationRepeatCalendar"] = new NSUID(10 + uidOffset);
 			notificationDict["_UILocalNotificationRepeatInterval"] = 0x10;
 			notificationDict["_UILocalNotificationResumeApplicationInBackground"] = false;
 			notificationDict["_UILocalNotificationShowAlarmStatusBarItem"] = true;
-			notificationDict["_UILocalNotificationSnoozedNotificationNameKey"] = new NSUID(0x15 + num);
-			notificationDict["_UILocalNotificationSoundName"] = new NSUID(0x11 + num);
+			notificationDict["_UILocalNotificationSnoozedNotificationNameKey"] = new NSUID(0x15 + uidOffset);
+			notificationDict["_UILocalNotificationSoundName"] = new NSUID(0x11 + uidOffset);
 			notificationDict["_UILocalNotificationSoundType"] = 1;
-			notificationDict["_UILocalNotificationTimeZone"] = new NSUID(5 + num);
+			notificationDict["_UILocalNotificationTimeZone"] = new NSUID(5 + uidOffset);
 			notificationDict["_UILocalNotificationTotalRepeatCount"] = 1;
-			notificationDict["_UILocalNotificationUserInfoData"] = new NSUID(0x12 + num);
+			notificationDict["_UILocalNotificationUserInfoData"] = new NSUID(0x12 + uidOffset);
 
 			var fireDateDict = objects.AddDict();
-			fireDateDict["$class"] = new NSUID(4 + num);
+			fireDateDict["$class"] = new NSUID(4 + uidOffset);
 			fireDateDict["NS.time"] = 410575500d;
-			NSDictionary itemNest1 = objects.AddDict();
-			NSArray dateClasses = itemNest1.CheckAddArray("$classes");
+			NSDictionary dateClassDict = objects.AddDict();
+			NSArray dateClasses = dateClassDict.CheckAddArray("$classes");
 			dateClasses.Add("NSDate");
 			dateClasses.Add("NSObject");
-			itemNest1["$classname"] = "NSDate";
+			dateClassDict["$classname"] = "NSDate";
 
 			var timeZoneDict = objects.AddDict();
-			timeZoneDict["$class"] = new NSUID(9 + num);
-			timeZoneDict["NS.data"] = new NSUID(7 + num);
-			timeZoneDict["NS.name"] = new NSUID(6 + num);
+			timeZoneDict["$class"] = new NSUID(9 + uidOffset);
+			timeZoneDict["NS.data"] = new NSUID(7 + uidOffset);
+			timeZoneDict["NS.name"] = new NSUID(6 + uidOffset);
 			if (string.IsNullOrEmpty(timezone))
 			{
 				timezone = TimeZoneHelper.CurrentTimeZoneId;
@@ -1110,39 +1110,39 @@ namespace ZALRELIN.Device.Base
 			objects.Add(timezone);
 
 			var timeZoneDataDict = objects.AddDict();
-			timeZoneDataDict["$class"] = new NSUID(8 + num);
+			timeZoneDataDict["$class"] = new NSUID(8 + uidOffset);
 			// The NS.data bytes are copied into the archive unchanged, and the code never builds
 			// or changes them from the timezone string added above.
 			timeZoneDataDict["NS.data"] = Convert.FromBase64String("VFppZgAAAAAAAAAAAAAAAAAAAAAAAAACAAAAAgAAAAAAAAAQAAAAAgAAAAjIXAGAyPoncMnVDoDK21rwHro2AB9pf3AgfmiAIUlhcCJeSoAjKUNwJEdnACUSX/AmJ0kAJvJB8CgHKwAo0iPwAAEAAQABAAEAAQABAAEAAQAAfpABAAAAcIAABENEVABDU1QAAAAAAA==");
-			NSDictionary itemNest = objects.AddDict();
-			itemNest.AddArray("$classes", "NSMutableData", "NSData", "NSObject");
-			itemNest["$classname"] = "NSMutableData";
+			NSDictionary mutableDataClassDict = objects.AddDict();
+			mutableDataClassDict.AddArray("$classes", "NSMutableData", "NSData", "NSObject");
+			mutableDataClassDict["$classname"] = "NSMutableData";
 
-			NSDictionary itemNest0 = objects.AddDict();
-			NSArray timeZoneClasses = itemNest0.CheckAddArray("$classes");
+			NSDictionary timeZoneClassDict = objects.AddDict();
+			NSArray timeZoneClasses = timeZoneClassDict.CheckAddArray("$classes");
 			timeZoneClasses.Add("NSTimeZone");
 			timeZoneClasses.Add("NSObject");
-			itemNest0["$classname"] = "NSTimeZone";
+			timeZoneClassDict["$classname"] = "NSTimeZone";
 
 			var calendarDict = objects.AddDict();
-			calendarDict["$class"] = new NSUID(0x0f + num);
+			calendarDict["$class"] = new NSUID(0x0f + uidOffset);
 			calendarDict["NS.firstwkdy"] = 1;
 			calendarDict["NS.gstartdate"] = new NSUID(0);
-			calendarDict["NS.identifier"] = new NSUID(11 + num);
-			calendarDict["NS.locale"] = new NSUID(12 + num);
+			calendarDict["NS.identifier"] = new NSUID(11 + uidOffset);
+			calendarDict["NS.locale"] = new NSUID(12 + uidOffset);
 			calendarDict["NS.mindays"] = 1;
-			calendarDict["NS.timezone"] = new NSUID(5 + num);
+			calendarDict["NS.timezone"] = new NSUID(5 + uidOffset);
 			objects.Add("gregorian");
 
 			var localeDict = objects.AddDict();
-			localeDict["$class"] = new NSUID(14 + num);
-			localeDict["NS.identifier"] = new NSUID(13 + num);
+			localeDict["$class"] = new NSUID(14 + uidOffset);
+			localeDict["NS.identifier"] = new NSUID(13 + uidOffset);
 			objects.Add(string.Empty);
-			NSDictionary itemNest3 = objects.AddDict();
-			NSArray localeClasses = itemNest3.CheckAddArray("$classes");
+			NSDictionary localeClassDict = objects.AddDict();
+			NSArray localeClasses = localeClassDict.CheckAddArray("$classes");
 			localeClasses.Add("NSLocale");
 			localeClasses.Add("NSObject");
-			itemNest3["$classname"] = "NSLocale";
+			localeClassDict["$classname"] = "NSLocale";
 
 			var calendarClassDict = objects.AddDict();
 			NSArray calendarClasses = calendarClassDict.CheckAddArray("$classes");
@@ -1161,7 +1161,7 @@ namespace ZALRELIN.Device.Base
 			objects.Add(item.ringTone);
 
 			var userInfoDict = objects.AddDict();
-			userInfoDict["$class"] = new NSUID(8 + num);
+			userInfoDict["$class"] = new NSUID(8 + uidOffset);
 			userInfoDict["NS.data"] = itemDict.GetBytes(NSPropertyListFormat.XmlFormat_v1_0);
 
 			objects.Add("ALARM_LOCK_LABEL");
