@@ -889,42 +889,42 @@ namespace ZALRELIN.Device.Base
         {
             // Results are produced one chat at a time while the reader is still open. The member
             // and contact queries inside the loop run while this reader is active.
-            foreach (var threadr in this.helper.ExecuteDataReader<WhatsappChat>(WhatsappMsgSql.selectWhatsappChats))
+            foreach (var chat in this.helper.ExecuteDataReader<WhatsappChat>(WhatsappMsgSql.selectWhatsappChats))
             {
-                var ret = new BaseWhatsappMsgThreadRecord();
-                threadr.Fill(ret);
-                ret.chatIcon = this.GetChatIcon(threadr.picturepath);
+                var record = new BaseWhatsappMsgThreadRecord();
+                chat.Fill(record);
+                record.chatIcon = this.GetChatIcon(chat.picturepath);
 
 				// numberInfos comes from the new record, so members are added directly to the
 				// returned chat.
-				MsgNumberList list = ret.numberInfos;
+				MsgNumberList list = record.numberInfos;
 
                 // Anything that is not P2P, including broadcast lists and status chats, gets its
                 // numbers from the active group member rows.
-                if (threadr.chattype != SmsChatType.P2P)
+                if (chat.chattype != SmsChatType.P2P)
                 {
                     const string selectChatMembers = "select a.Z_PK as id, a.ZMEMBERJID as number, a.ZCONTACTNAME as name, a.ZCONTACTIDENTIFIER as contactId, a.ZISADMIN as isadmin, c.ZPATH as picturepath from ZWAGROUPMEMBER as a left join ZWACHATSESSION as b on a.ZCHATSESSION=b.Z_PK left join ZWAPROFILEPICTUREITEM as c on a.ZMEMBERJID=c.ZJID where a.ZISACTIVE <> 0 and a.ZCHATSESSION=@chatid";
 
-                    foreach (var tr in this.helper.ExecuteDataReader<WhatsappMember>(selectChatMembers, new SQLiteParameter("@chatid", threadr.id)))
+                    foreach (var member in this.helper.ExecuteDataReader<WhatsappMember>(selectChatMembers, new SQLiteParameter("@chatid", chat.id)))
                     {
-                        string number = tr.number;
+                        string number = member.number;
                         // The shown number is the part of the JID before '@', so "x@y" becomes
                         // "x". A matching address-book entry replaces both the number and the
                         // name.
-                        string name = StringUtils.TrimAfter(tr.number, '@');
-                        string npushname = tr.name;
-                        var headimagepath = tr.picturepath;
+                        string name = StringUtils.TrimAfter(member.number, '@');
+                        string npushname = member.name;
+                        var headimagepath = member.picturepath;
 
-                        var contactInfo = this.GetContactInfo(tr.contactId);
+                        var contactInfo = this.GetContactInfo(member.contactId);
                         if (null != contactInfo)
                         {
                             name = contactInfo.number;
                             npushname = contactInfo.name;
                         }
 
-                        var detail = new MsgNumber(tr.id, number, name, npushname);
+                        var detail = new MsgNumber(member.id, number, name, npushname);
                         detail.HeadImage = this.GetChatIcon(headimagepath);
-                        detail.IsAdmin = tr.isadmin != 0;
+                        detail.IsAdmin = member.isadmin != 0;
                         list.Add(detail);
                     }
 
@@ -934,23 +934,23 @@ namespace ZALRELIN.Device.Base
                    
                     // A one-to-one chat has a single entry with id 0, because there is no group
                     // member row behind it.
-                    string number = threadr.contactJID;
-                    string name = StringUtils.TrimAfter(threadr.contactJID, '@');
-                    string npushname = threadr.chatname;
+                    string number = chat.contactJID;
+                    string name = StringUtils.TrimAfter(chat.contactJID, '@');
+                    string npushname = chat.chatname;
                     
                     
-                    var tr = this.GetContactInfo(threadr.contactId);
-                    if (null != tr)
+                    var contact = this.GetContactInfo(chat.contactId);
+                    if (null != contact)
                     {
-                        name = tr.number;
-                        npushname = tr.name;
+                        name = contact.number;
+                        npushname = contact.name;
                     }
 
                     list.Add(new MsgNumber(0, number, name, npushname));
                 }
                 
 
-                yield return ret;
+                yield return record;
             }
         }
 
@@ -1216,7 +1216,7 @@ namespace ZALRELIN.Device.Base
                 // the insert, so with Z_MAX at 5 the new group gets Z_PK 6.
                 this.maxgroupid++;
 
-                IMsgNumber num = thread.NumberInfos[0];
+                IMsgNumber creator = thread.NumberInfos[0];
 
                 //插入群信息
                 SQLiteParameter[] cparam = 
@@ -1227,10 +1227,10 @@ namespace ZALRELIN.Device.Base
                 new SQLiteParameter("@chatid", thread.Id),
                 new SQLiteParameter("@createtime", DateTimeUtils.ToEpoch2001(thread.Time)),
                 new SQLiteParameter("@subjecttime", DateTimeUtils.ToEpoch2001(thread.Time)),
-                new SQLiteParameter("@createJID", num.Number),
+                new SQLiteParameter("@createJID", creator.Number),
                 new SQLiteParameter("@pictureid", string.Empty),
-                new SQLiteParameter("@srcJID", num.Number),
-                new SQLiteParameter("@subjectownerJID", num.Number)
+                new SQLiteParameter("@srcJID", creator.Number),
+                new SQLiteParameter("@subjectownerJID", creator.Number)
             };
 
                 if (this.helper.ExecuteNonQuery(WhatsappMsgSql.insertGroupInfo, cparam) > 0)
@@ -1244,7 +1244,7 @@ namespace ZALRELIN.Device.Base
                     //插入群员信息
                     int isadmin = 0;  //群主是管理员
                     bool isfirst = true;
-                    foreach (var tr in thread.NumberInfos)
+                    foreach (var member in thread.NumberInfos)
                     {
                         // Each member gets the next cached member key, and Z_MAX is updated after
                         // every row below.
@@ -1267,7 +1267,7 @@ namespace ZALRELIN.Device.Base
                         new SQLiteParameter("@chatid", thread.Id),
                         new SQLiteParameter("@contactuid", thread.ContactId),
                         new SQLiteParameter("@contactname", thread.ContactName),
-                        new SQLiteParameter("@memberJID", tr.Number)
+                        new SQLiteParameter("@memberJID", member.Number)
                     };
                         this.helper.ExecuteNonQuery(WhatsappMsgSql.insertGroupMember, mparam);
                         this.helper.ExecuteNonQuery(WhatsappMsgSql.updateGroupMemberMaxid, new SQLiteParameter("@maxid", this.maxmemberid));
