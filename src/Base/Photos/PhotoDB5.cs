@@ -213,11 +213,11 @@ namespace ZALRELIN.Device.Base.Photos
                     if (this.movieassets != null)
                     {
                         List<string> uids = new List<string>();
-                        var nsp = NSPropertyList.FromData(this.movieassets);
-                        if (nsp != null)
+                        var plist = NSPropertyList.FromData(this.movieassets);
+                        if (plist != null)
                         {
-                            var spa = nsp.ContentDict.TryGetArray("$objects");
-                            foreach (var obj in spa)
+                            var objects = plist.ContentDict.TryGetArray("$objects");
+                            foreach (var obj in objects)
                             {
                                 if (obj is string)
                                 {
@@ -1196,10 +1196,10 @@ namespace ZALRELIN.Device.Base.Photos
                         // Both cached counts drop by one for each album that held the asset,
                         // whether it was a photo or a video.
                         connection.ExecuteNonQuery(UpdateAlbumByAlbumId, ps2);
-                        var acoverId = connection.ExecuteIntScalar(SelectCover, ps2);
+                        var currentCoverId = connection.ExecuteIntScalar(SelectCover, ps2);
                         // When the deleted asset was the album cover, the asset with the highest
                         // Z_PK left in that album becomes the new cover.
-                        if (acoverId == photoId)
+                        if (currentCoverId == photoId)
                         {
                             var coverId = connection.ExecuteIntScalar(selectCoverId, ps2);
                             var ps3 = new SQLiteParameter[] { new SQLiteParameter("@albumId", albumid), new SQLiteParameter("@coverId", coverId) };
@@ -1276,13 +1276,13 @@ namespace ZALRELIN.Device.Base.Photos
         public Int64 GetAllPhotoSize()
         {
             var selectTempPhotoSize = "select sum(addasset.ZORIGINALFILESIZE) from {0} as asset left join ZADDITIONALASSETATTRIBUTES as addasset on asset.Z_PK = addasset.ZASSET";
-            var zassettype = "ZGENERICASSET";
+            var assetTable = "ZGENERICASSET";
 
             if (dbVersion.Major >= 14)
             {
-                zassettype = "ZASSET";
+                assetTable = "ZASSET";
             }
-            var selectPhotoSizeSql = string.Format(selectTempPhotoSize, zassettype);
+            var selectPhotoSizeSql = string.Format(selectTempPhotoSize, assetTable);
             return connection.ExecuteInt64Scalar(selectPhotoSizeSql);
         }
 
@@ -1707,16 +1707,16 @@ namespace ZALRELIN.Device.Base.Photos
         {
             if (this.dbVersion.Major >= 8)
             {
-                string zassettype = "ZGENERICASSET";
+                string assetTable = "ZGENERICASSET";
                 if (dbVersion.Major >= 14)
                 {
-                    zassettype = "ZASSET";
+                    assetTable = "ZASSET";
                 }
-                string selectDistinctSql = string.Format(selectCameraVirtualAlbumType, zassettype);
+                string selectDistinctSql = string.Format(selectCameraVirtualAlbumType, assetTable);
                 var infos = connection.ExecuteDataReader<CameraType>(selectDistinctSql);
                 foreach (var info in infos)
                 {
-                    var selectSql = string.Format(selectCameraVirtualAlbums, zassettype, info.cameratype);
+                    var selectSql = string.Format(selectCameraVirtualAlbums, assetTable, info.cameratype);
                     var ainfos = connection.ExecuteDataReader<AlbumInfo>(selectSql);
                     foreach (var ainfo in ainfos)
                     {
@@ -1735,12 +1735,12 @@ namespace ZALRELIN.Device.Base.Photos
 
             if (this.dbVersion.Major >= 8)
             {
-                string zassettype = "ZGENERICASSET";
+                string assetTable = "ZGENERICASSET";
                 if (dbVersion.Major >= 14)
                 {
-                    zassettype = "ZASSET";
+                    assetTable = "ZASSET";
                 }
-                var selectBurtsSql = string.Format(selectCameraBurstsAlbums, zassettype);
+                var selectBurtsSql = string.Format(selectCameraBurstsAlbums, assetTable);
 
                 return connection.ExecuteDataItem<AlbumInfo>(selectBurtsSql);
             }
@@ -1752,12 +1752,12 @@ namespace ZALRELIN.Device.Base.Photos
 
             if (this.dbVersion.Major >= 11)
             {
-                string zassettype = "ZGENERICASSET";
+                string assetTable = "ZGENERICASSET";
                 if (dbVersion.Major >= 14)
                 {
-                    zassettype = "ZASSET";
+                    assetTable = "ZASSET";
                 }
-                var selectGifAnimatedSql = string.Format(selectGifAnimatedAlbums, zassettype);
+                var selectGifAnimatedSql = string.Format(selectGifAnimatedAlbums, assetTable);
 
                 return connection.ExecuteDataItem<AlbumInfo>(selectGifAnimatedSql);
             }
@@ -1767,12 +1767,12 @@ namespace ZALRELIN.Device.Base.Photos
         {
             if (this.dbVersion.Major >= 8)
             {
-                string zassettype = "ZGENERICASSET";
+                string assetTable = "ZGENERICASSET";
                 if (dbVersion.Major >= 14)
                 {
-                    zassettype = "ZASSET";
+                    assetTable = "ZASSET";
                 }
-                var selectVideoSql = string.Format(selectCameraVideosAlbums, zassettype);
+                var selectVideoSql = string.Format(selectCameraVideosAlbums, assetTable);
 
                 return connection.ExecuteDataItem<AlbumInfo>(selectVideoSql);
             }
@@ -1785,12 +1785,12 @@ namespace ZALRELIN.Device.Base.Photos
 
             if (this.dbVersion.Major >= 8)
             {
-                string zassettype = "ZGENERICASSET";
+                string assetTable = "ZGENERICASSET";
                 if (dbVersion.Major >= 14)
                 {
-                    zassettype = "ZASSET";
+                    assetTable = "ZASSET";
                 }
-                var selectFavoritSql = string.Format(selectFavoritesAlbum, zassettype);
+                var selectFavoritSql = string.Format(selectFavoritesAlbum, assetTable);
 
                 return connection.ExecuteDataItem<AlbumInfo>(selectFavoritSql);
             }
@@ -1802,12 +1802,12 @@ namespace ZALRELIN.Device.Base.Photos
 
             if (this.dbVersion.Major >= 9)
             {
-                string zassettype = "ZGENERICASSET";
+                string assetTable = "ZGENERICASSET";
                 if (dbVersion.Major >= 14)
                 {
-                    zassettype = "ZASSET";
+                    assetTable = "ZASSET";
                 }
-                var selectSelfeSql = string.Format(selectSelfiesAlbum, zassettype);
+                var selectSelfeSql = string.Format(selectSelfiesAlbum, assetTable);
 
                 return connection.ExecuteDataItem<AlbumInfo>(selectSelfeSql);
             }
@@ -1828,12 +1828,12 @@ namespace ZALRELIN.Device.Base.Photos
                 {
                     selectDistinctSql = selectPeopleAlbumId12;
                 }
-                string zassettype = "ZGENERICASSET";
+                string assetTable = "ZGENERICASSET";
                 if (dbVersion.Major >= 14)
                 {
-                    zassettype = "ZASSET";
+                    assetTable = "ZASSET";
                 }
-                string selectAlbumSql = string.Format(selectPeopleAlbum, zassettype);
+                string selectAlbumSql = string.Format(selectPeopleAlbum, assetTable);
 
                 var infos = connection.ExecuteDataReader<PeopleID>(selectDistinctSql);
                 foreach (var info in infos)
@@ -1854,16 +1854,16 @@ namespace ZALRELIN.Device.Base.Photos
             if (this.dbVersion.Major >= 10)
             {
                 var sql = selectDepthEffectAlbum;
-                string zassettype = "ZGENERICASSET";
+                string assetTable = "ZGENERICASSET";
                 if (dbVersion.Major >= 14)
                 {
-                    zassettype = "ZASSET";
+                    assetTable = "ZASSET";
                 }
                 if (dbVersion.Major >= 15)
                 {
                     sql = selectDepthEffectAlbumiOS15;
                 }
-                var selectSql = string.Format(sql, zassettype);
+                var selectSql = string.Format(sql, assetTable);
 
                 return connection.ExecuteDataItem<AlbumInfo>(selectSql);
             }
@@ -1874,12 +1874,12 @@ namespace ZALRELIN.Device.Base.Photos
         {
             if (this.dbVersion.Major >= 10)
             {
-                string zassettype = "ZGENERICASSET";
+                string assetTable = "ZGENERICASSET";
                 if (dbVersion.Major >= 14)
                 {
-                    zassettype = "ZASSET";
+                    assetTable = "ZASSET";
                 }
-                var selectCameraPlacesSql = string.Format(selectPlaceAlbum, zassettype);
+                var selectCameraPlacesSql = string.Format(selectPlaceAlbum, assetTable);
 
                 return connection.ExecuteDataItem<AlbumInfo>(selectCameraPlacesSql);
             }
@@ -1891,12 +1891,12 @@ namespace ZALRELIN.Device.Base.Photos
         {
             if (dbVersion.Major >= 8)
             {
-                string zassettype = "ZGENERICASSET";
+                string assetTable = "ZGENERICASSET";
                 if (dbVersion.Major >= 14)
                 {
-                    zassettype = "ZASSET";
+                    assetTable = "ZASSET";
                 }
-                var selectRecentlyDeletedSql = string.Format(selectRecentlyDeletedAlbum, zassettype);
+                var selectRecentlyDeletedSql = string.Format(selectRecentlyDeletedAlbum, assetTable);
                 return connection.ExecuteDataItem<AlbumInfo>(selectRecentlyDeletedSql);
             }
             return null;
@@ -1906,12 +1906,12 @@ namespace ZALRELIN.Device.Base.Photos
         {
             if (dbVersion.Major >= 12)
             {
-                string zassettype = "ZGENERICASSET";
+                string assetTable = "ZGENERICASSET";
                 if (dbVersion.Major >= 14)
                 {
-                    zassettype = "ZASSET";
+                    assetTable = "ZASSET";
                 }
-                var selectHiddenSql = string.Format(selectHiddenAlbum, zassettype);
+                var selectHiddenSql = string.Format(selectHiddenAlbum, assetTable);
                 return connection.ExecuteDataItem<AlbumInfo>(selectHiddenSql);
             }
             return null;
@@ -1929,12 +1929,12 @@ namespace ZALRELIN.Device.Base.Photos
                 InitPrimaryKeys();
                 if (dbVersion.Major >= 12)
                 {
-                    string zassettype = "ZGENERICASSET";
+                    string assetTable = "ZGENERICASSET";
                     if (dbVersion.Major >= 14)
                     {
-                        zassettype = "ZASSET";
+                        assetTable = "ZASSET";
                     }
-                    var selectAllImportSql = string.Format(selectCameraAllImportAlbums_12, zassettype);
+                    var selectAllImportSql = string.Format(selectCameraAllImportAlbums_12, assetTable);
 
                     return connection.ExecuteDataItem<AlbumInfo>(selectAllImportSql);
                 }
@@ -1977,12 +1977,12 @@ namespace ZALRELIN.Device.Base.Photos
 
             if (this.dbVersion.Major >= 8)
             {
-                string zassettype = "ZGENERICASSET";
+                string assetTable = "ZGENERICASSET";
                 if (dbVersion.Major >= 14)
                 {
-                    zassettype = "ZASSET";
+                    assetTable = "ZASSET";
                 }
-                var selectAlbumsSql = string.Format(selectIOS8AlbumsSql, zassettype);
+                var selectAlbumsSql = string.Format(selectIOS8AlbumsSql, assetTable);
 
                 return connection.ExecuteDataReader<AlbumInfo>(selectAlbumsSql);
             }
@@ -1998,12 +1998,12 @@ namespace ZALRELIN.Device.Base.Photos
         /// </summary>
         IEnumerable<AlbumInfo> QueryMemoryAlbums()
         {
-            string zassettype = "ZGENERICASSET";
+            string assetTable = "ZGENERICASSET";
             if (dbVersion.Major >= 14)
             {
-                zassettype = "ZASSET";
+                assetTable = "ZASSET";
             }
-            var selectAlbumsSql = string.Format(selectMemoryAlbums,zassettype);
+            var selectAlbumsSql = string.Format(selectMemoryAlbums,assetTable);
 
             var infos = connection.ExecuteDataReader<AlbumMemoryInfo>(selectAlbumsSql);
             foreach (var info in infos)
@@ -2272,12 +2272,12 @@ namespace ZALRELIN.Device.Base.Photos
             if (dbVersion.Major >= 8)
             {
                 InitPrimaryKeys();
-                string zassettype = "ZGENERICASSET";
+                string assetTable = "ZGENERICASSET";
                 if (dbVersion.Major >= 14)
                 {
-                    zassettype = "ZASSET";
+                    assetTable = "ZASSET";
                 }
-                var selectBurstsUUIDSql = string.Format(selectCameraBurstsUUID, zassettype);
+                var selectBurstsUUIDSql = string.Format(selectCameraBurstsUUID, assetTable);
                 var infos = connection.ExecuteDataReader<CameraBurstsUUID>(selectBurstsUUIDSql);
                 foreach (var info in infos)
                 {
