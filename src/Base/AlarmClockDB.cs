@@ -460,7 +460,8 @@ namespace ZALRELIN.Device.Base
             } 
 
 			// Records are loaded here when Save runs without a prior Load, for example when
-			// Commit is called on a fresh instance. They are always cleared before the enabled alarms are written.
+			// Commit is called on a fresh instance. They are always cleared before the enabled
+			// alarms are written.
 			if (notificationsRecords == null)
 			{
 				notificationsRecords = LoadNotificationRecords(applicationStatePath);

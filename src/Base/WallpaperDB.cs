@@ -526,7 +526,7 @@ namespace ZALRELIN.Device.Base
 
             foreach (BaseWallpaperRecord dbItem in this.items)
             {
-                if (dbItem.Path == item.Path || dbItem.Type == item.Type)
+                if (dbItem.Path == item.Path)
                 {
                     return dbItem;
                 }

@@ -79,8 +79,6 @@ namespace ZALRELIN
 				throw new FileNotFoundException("no alarm clock store: " + source.Path);
 			List<BaseAlarmClockRecord> records = source.GetItems().ToList();
 			var target = new AlarmClockDB(to, AlarmFolderVersion(to, fromVersion), null, true);
-			// ClearAll empties what was loaded, so the target's alarms are loaded first.
-			target.GetCount();
 			target.ClearAll();
 			// Items added to a list read as new, which UpdateItem inserts.
 			var items = new DataItemList<BaseAlarmClockItem<BaseAlarmClockRecord>, IAlarmClock>();
@@ -126,8 +124,6 @@ namespace ZALRELIN
 				throw new FileNotFoundException("no such file: " + from);
 			List<IOSBlockedCallItemRecord> records = new BlockedListDB(from, new Version(), false).GetItems().ToList();
 			var target = new BlockedListDB(to, new Version(), true);
-			// ClearAll empties what was loaded, so the target's entries are loaded first.
-			target.GetCount();
 			target.ClearAll();
 			var items = new DataItemList<BaseIOSBlockedCallItem<IOSBlockedCallItemRecord>, IIOSBlockedCallItem>();
 			int restored = 0;

@@ -73,8 +73,6 @@ namespace ZALRELIN
 			List<BaseWallpaperRecord> records = source.GetItems().ToList();
 			Directory.CreateDirectory(Path.Combine(to, "SpringBoard"));
 			var target = new WallpaperDB(to, WallpaperFolderVersion(to), Size.Empty, true);
-			// ClearAll empties what was loaded, so the target's wallpapers are loaded first.
-			target.GetCount();
 			target.ClearAll();
 			var items = new DataItemList<BaseWallpaper<BaseWallpaperRecord>, IWallpaper>();
 			int restored = 0;
