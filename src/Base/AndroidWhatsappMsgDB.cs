@@ -440,7 +440,7 @@ namespace ZALRELIN.Device.Base
             string sql = WhatsappMsgSql.selectWhatsappChats;
             if (recoveryOnly)
             {
-                sql += " where isdeleted";
+                sql += " where a.isdeleted";
             }
             sql += WhatsappMsgSql.selectWhatsappChatsGroupBy;
             sql += " order by a._id";

@@ -747,7 +747,7 @@ namespace ZALRELIN.Device.Base
             #endregion  
 
             #region message
-            public const string insertMessage = "insert into ZWAMESSAGE(Z_ENT, Z_OPT, ZCHILDMESSAGESDELIVEREDCOUNT, ZCHILDMESSAGESPLAYEDCOUNT, ZCHILDMESSAGESREADCOUNT, ZDATAITEMVERSION, ZDOCID, ZENCRETRYCOUNT, ZFILTEREDRECIPIENTCOUNT, ZFLAGS, ZGROUPEVENTTYPE, ZISFROMME, ZMESSAGEERRORSTATUS,ZMESSAGESTATUS, ZMESSAGETYPE, ZSORT, ZSPOTLIGHTSTATUS, ZCHATSESSION, ZGROUPMEMBER, ZMEDIAITEM, ZMESSAGEDATE, ZSENTDATE,ZFROMJID, ZPHASH, ZPUSHNAME, ZSTANZAID, ZTEXT, ZTOJID) values(@zmsgent, @zmsgopt, 0, 0, 0, 2, 0, 0, 0, 0, 0, @isfromme, 0, 0, 0, @sort, 0, @chatid, @groupmemberid, @attachmentid, @msgtime,@sendtime,  @fromJID, @hash, @pushname, @stanzaid, @text, @toJID)";
+            public const string insertMessage = "insert into ZWAMESSAGE(Z_ENT, Z_OPT, ZCHILDMESSAGESDELIVEREDCOUNT, ZCHILDMESSAGESPLAYEDCOUNT, ZCHILDMESSAGESREADCOUNT, ZDATAITEMVERSION, ZDOCID, ZENCRETRYCOUNT, ZFILTEREDRECIPIENTCOUNT, ZFLAGS, ZGROUPEVENTTYPE, ZISFROMME, ZMESSAGEERRORSTATUS,ZMESSAGESTATUS, ZMESSAGETYPE, ZSORT, ZSPOTLIGHTSTATUS, ZCHATSESSION, ZGROUPMEMBER, ZMEDIAITEM, ZMESSAGEDATE, ZSENTDATE,ZFROMJID, ZPHASH, ZPUSHNAME, ZSTANZAID, ZTEXT, ZTOJID) values(@zmsgent, @zmsgopt, 0, 0, 0, 2, 0, 0, 0, 0, 0, @isfromme, 0, 0, @msgtype, @sort, 0, @chatid, @groupmemberid, @attachmentid, @msgtime,@sendtime,  @fromJID, @hash, @pushname, @stanzaid, @text, @toJID)";
             public const string updateMsgMaxid = "update Z_PRIMARYKEY set Z_MAX = @maxid where Z_NAME = 'WAMessage'";
 
             public const string selectMsgZent = "select Z_ENT as zmsgent from  Z_PRIMARYKEY where Z_NAME = 'WAMessage'";
@@ -772,6 +772,7 @@ namespace ZALRELIN.Device.Base
             
             public const string deleteAttachmentUrl = "delete from ZWAMESSAGEDATAITEM where ZMESSAGE = @msgid";
             public const string deleteMsgInfo = "delete from ZWAMESSAGEINFO where ZMESSAGE = @msgid";
+            public const string deleteMsg = "delete from ZWAMESSAGE where Z_PK = @msgid";
             #endregion
             #region 初始化数据表
 
@@ -1183,8 +1184,8 @@ namespace ZALRELIN.Device.Base
         }
 
         /// <summary>
-        /// The media, data-item and info rows are removed by message id. Only the count from the
-        /// last delete is returned.
+        /// The media, data-item and info rows are removed by message id, then the message row.
+        /// Only the count from that last delete is returned.
         /// </summary>
         int DeleteItem(IWhatsappMsgItem item)
         {
@@ -1197,7 +1198,9 @@ namespace ZALRELIN.Device.Base
 
             this.helper.ExecuteNonQuery(WhatsappMsgSql.deleteAttachmentUrl, param);
 
-            return this.helper.ExecuteNonQuery(WhatsappMsgSql.deleteMsgInfo, param);
+            this.helper.ExecuteNonQuery(WhatsappMsgSql.deleteMsgInfo, param);
+
+            return this.helper.ExecuteNonQuery(WhatsappMsgSql.deleteMsg, param);
 
         }
 
@@ -1349,18 +1352,31 @@ namespace ZALRELIN.Device.Base
 
         /// <summary>
         /// Z_PK is left out, so SQLite assigns the message key. The group member is always 0, and
-        /// the sent date is the same as the message date.
+        /// the sent date is the same as the message date. Media kinds keep their stored type, the
+        /// reverse of the reader's mapping; every other kind is written as text.
         /// </summary>
         int AddItem(BaseWhatsappMessageRecord record, int chatid, object attachmentId)
         {
             var ret = 0;
             int groupid = 0;
+            WhatsappMsgType msgtype = WhatsappMsgType.Text;
+            switch (record.msgType)
+            {
+                case MsgType.Image: msgtype = WhatsappMsgType.Image; break;
+                case MsgType.Video: msgtype = WhatsappMsgType.Video; break;
+                case MsgType.Audio: msgtype = WhatsappMsgType.Audio; break;
+                case MsgType.vCard: msgtype = WhatsappMsgType.vCard; break;
+                case MsgType.Location: msgtype = WhatsappMsgType.Location; break;
+                case MsgType.Document: msgtype = WhatsappMsgType.Document; break;
+                case MsgType.Emotion: msgtype = WhatsappMsgType.Emotion; break;
+            }
             SQLiteParameter[] param = 
             {
                 new SQLiteParameter("@zmsgent", this.msgent),
                 new SQLiteParameter("@zmsgopt", 3),
                 new SQLiteParameter("@isfromme", record.isfromme),
                 new SQLiteParameter("@sort", record.sort),
+                new SQLiteParameter("@msgtype", (int)msgtype),
                 new SQLiteParameter("@chatid", chatid),
                 new SQLiteParameter("@groupmemberid", groupid),
                 new SQLiteParameter("@attachmentid", attachmentId),
@@ -1381,7 +1397,8 @@ namespace ZALRELIN.Device.Base
 
         /// <summary>
         /// Z_PK is left out here as well. The new key is read back from SQLite, saved as the cached
-        /// maximum and as Z_MAX, and returned through attachmentId.
+        /// maximum and as Z_MAX, and returned through attachmentId. A media row without a date
+        /// (read as DateTime.MinValue) is written back without one.
         /// </summary>
         int AddAttachment(IWhatsappAttachment attachment, out int attachmentId)
         {
@@ -1397,12 +1414,12 @@ namespace ZALRELIN.Device.Base
                 new SQLiteParameter("@msgid", msgid),
                 new SQLiteParameter("@latitude", record.latitude),
                 new SQLiteParameter("@longitude", record.longitude),
-                new SQLiteParameter("@mediaurltime", DateTimeUtils.ToEpoch2001(record.modifiedTime)),
+                new SQLiteParameter("@mediaurltime", record.modifiedTime == DateTime.MinValue ? (object)null : DateTimeUtils.ToEpoch2001(record.modifiedTime)),
                 new SQLiteParameter("@attachmentpath", record.path),
                 new SQLiteParameter("@mediaurl", record.attachmenturl),
                 new SQLiteParameter("@title", record.title),
                 new SQLiteParameter("@vcardname", record.vcardname),
-                new SQLiteParameter("@vcardstring", this.maxattachid),
+                new SQLiteParameter("@vcardstring", record.data != null ? record.data.Text : null),
                 new SQLiteParameter("@thumbpath", record.thumbpath),
                 new SQLiteParameter("@mediakey", null),
                 new SQLiteParameter("@metadata", null)

@@ -76,14 +76,10 @@ namespace ZALRELIN.Tests
 			}
 		}
 
-		static string WithoutType(string line)
-		{
-			var parts = line.Split(new[] { " | " }, StringSplitOptions.None).ToList();
-			if (line.StartsWith("  message "))
-				parts.RemoveAt(4);
-			return string.Join(" | ", parts);
-		}
-
+		/// <summary>
+		/// The copy keeps each message's type, so the image message brings its media row, with its
+		/// vCard text; a message deleted from the copy leaves the store.
+		/// </summary>
 		[Fact]
 		public void RestoreWhatsappCopiesChatsIntoANewStore()
 		{
@@ -91,6 +87,8 @@ namespace ZALRELIN.Tests
 			using (var to = new TestBackup("12.1"))
 			{
 				WriteWhatsapp(from);
+				using (var helper = new SqliteHelper(from.Storage.GetBackupFilePath(MsgFileId)))
+					helper.ExecuteNonQuery("update ZWAMEDIAITEM set ZVCARDSTRING = 'BEGIN:VCARD'");
 				string output;
 				int code = TestBackup.Run(out output, "restore", "whatsapp", from.Dir, to.Dir);
 				Assert.Equal("restored 2 chats, 3 messages", output.Trim());
@@ -98,16 +96,30 @@ namespace ZALRELIN.Tests
 
 				string copy;
 				Assert.Equal(0, TestBackup.Run(out copy, "whatsapp", to.Dir));
-				// The store writes every message as text (ZMESSAGETYPE 0), so the copy is compared
-				// without the type column, and its media rows are not listed under text messages.
+				string localPath = to.Storage.GetBackupFilePath(to.Storage.GetBackupFileId(Domain, "Message/" + MediaPath));
 				Assert.Equal(new[]
 				{
 					"chat 1 | 15550001@s.whatsapp.net | Alice | single | members: 15550001@s.whatsapp.net Alice | messages: 2",
-					"  message 1 | " + Date(600000000) + " | received | 15550001@s.whatsapp.net | hi bob",
-					"  message 2 | " + Date(600000100) + " | sent |  | look",
+					"  message 1 | " + Date(600000000) + " | received | 15550001@s.whatsapp.net | " + MsgType.Text + " | hi bob",
+					"  message 2 | " + Date(600000100) + " | sent |  | " + MsgType.Image + " | look",
+					"    attachment b.jpg | " + MediaType.Image + " | 1234 | " + MediaPath + " | " + localPath,
 					"chat 2 | 123-456@g.us | Team | group | members: 15550002@s.whatsapp.net Team, 15550003@s.whatsapp.net Team | messages: 1",
-					"  message 3 | " + Date(600000200) + " | received | 123-456@g.us | hello team",
-				}, TestBackup.Lines(copy).Select(WithoutType));
+					"  message 3 | " + Date(600000200) + " | received | 123-456@g.us | " + MsgType.Text + " | hello team",
+				}, TestBackup.Lines(copy));
+
+				using (var db = new WhatsappMsgDB(to.Storage, false))
+				{
+					var thread = new WhatsappThread(db.GetThreads().First());
+					foreach (var record in db.GetItems(thread).ToList())
+						thread.Items.ListAdd(new WhatsappMsgItem(thread, record));
+					thread.Items.AcceptChanges();
+					var item = (IWhatsappMsgItem)thread.Items[0];
+					item.Delete();
+					Assert.Equal(1, db.UpdateItem(item));
+					Assert.Equal(1, db.GetMsgCount(thread.Id));
+				}
+				using (var helper = new SqliteHelper(to.Storage.GetBackupFilePath(MsgFileId)))
+					Assert.Equal("BEGIN:VCARD", helper.ExecuteStringScalar("select ZVCARDSTRING from ZWAMEDIAITEM"));
 			}
 		}
 
@@ -173,6 +185,11 @@ namespace ZALRELIN.Tests
 				Assert.Equal(5, lines.Length);
 				using (var db = new AndroidWhatsappMsgDB(path, false))
 					Assert.Equal(new[] { 1600000100L, 1500000000L }, db.GetThreads().Select(t => new DateTimeOffset(t.time).ToUnixTimeSeconds()));
+				// Recovery lists only the chats marked deleted (both joined tables have the column).
+				using (var helper = new SqliteHelper(path))
+					helper.ExecuteNonQuery("update chat_list set isdeleted = 1 where _id = 8");
+				using (var db = new AndroidWhatsappMsgDB(path, true))
+					Assert.Equal(new[] { 8 }, db.GetThreads().Select(t => t.id));
 			}
 		}
 
