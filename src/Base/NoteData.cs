@@ -190,21 +190,25 @@ namespace ZALRELIN.Device.Base
                     lencont.Add((byte)(datalen));
                     lencont.Add((byte)(1));
                 }
-                // With NoteData, the first byte is reduced by 8 for sequences longer than two
-                // bytes, otherwise by 7. This gives the inner length field that follows the head
-                // markers.
+                // With NoteData, the length is reduced by 8 for sequences longer than two bytes,
+                // otherwise by 7, and written over the same bytes, seven bits each, so a borrow
+                // reaches the higher bytes. This gives the inner length field that follows the
+                // head markers.
                 if (NoteData)
                 {
                     if (lencont.Count > 2)
                     {
-                        num2 = lencont[0] - 8;
+                        num2 = datalen - 8;
                     }
                     else
                     {
-                        num2 = lencont[0] - 7;
+                        num2 = datalen - 7;
                     }
 
-                    lencont[0] = (byte)num2;
+                    for (int i = 0; i < lencont.Count; i++, num2 /= 128)
+                    {
+                        lencont[i] = (byte)(num2 % 128 + (i < lencont.Count - 1 ? 128 : 0));
+                    }
                 }
             }
             else
@@ -262,8 +266,8 @@ namespace ZALRELIN.Device.Base
 
                     notedata[3] = (byte)(num2);
                     notedata[4] =  (byte)(num1);
-                    notedata[10] = (byte)(num2 - 7);
-                    notedata[11] = (byte)(notedata[4]);
+                    notedata[10] = (byte)((num3 - 7) % 128 + 128);
+                    notedata[11] = (byte)((num3 - 7) / 128);
                 }
                 else
                 {
@@ -427,17 +431,18 @@ namespace ZALRELIN.Device.Base
             notedata.Add(0x12);
             notedata.AddRange(lencont);
             notedata.AddRange(byContext);
-            // The string-length size (1 to 3 bytes) selects the value written into byTextMiddle.
-            // This write stays on the instance for later calls.
+            // The string-length size (1 to 3 bytes) selects the value written into a copy of
+            // byTextMiddle, so the instance's later notes start from the unchanged field.
+            byte[] textMiddle = (byte[])byTextMiddle.Clone();
             if (lenstr.Count > 2)
             {
-                byTextMiddle[19] = 0x12;
+                textMiddle[19] = 0x12;
             }
             else if (lenstr.Count > 1)
             {
-                byTextMiddle[19] = 0x11;
+                textMiddle[19] = 0x11;
             }
-            notedata.AddRange(byTextMiddle);//插入开始
+            notedata.AddRange(textMiddle);//插入开始
             notedata.AddRange(lenstr);//插入长度
             notedata.AddRange(byTextEnd);//插入文本结尾
             // The encoded size of the string length chooses which marker, constant and tail set to

@@ -1098,9 +1098,11 @@ namespace ZALRELIN.Device.Base
                         folder.title = rootfolder.title;
                     }
 
-                    // User folders always take their root's category, whatever Fill set.
+                    // User folders always take their root's category, whatever Fill set. The
+                    // account row that AddLocalRootFolder writes is its own owner, so it comes
+                    // back here too, and is not yielded as a folder.
                     folder.category = rootfolder.category;
-                    if (!folder.isdelete)
+                    if (!folder.isdelete && folder.id != rootfolder.id)
                     {
                         yield return folder;
                     }
@@ -1252,7 +1254,9 @@ namespace ZALRELIN.Device.Base
             this.helper.ExecuteNonQuery(deletesql, new SQLiteParameter("@id", folder.Id));
             this.helper.ExecuteNonQuery(deletestate, new SQLiteParameter("@id", folder.Id));
 
-            if (this.version.Major >= 9)
+            // Only stores before 11 link notes through the join table; from 11 on the note's own
+            // ZFOLDER column does, and those schemas have no such table.
+            if (this.version.Major >= 9 && this.version.Major < 11)
             {
                 this.InitFolderKeys();
                 // The join table name is built from the ICFolder entity number, as in Z_11NOTES.

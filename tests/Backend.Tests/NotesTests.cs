@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Text;
+using ZALRELIN.Device;
 using ZALRELIN.Device.Base;
 using Xunit;
 
@@ -85,6 +87,14 @@ INSERT INTO ZNOTEBODY (Z_PK, ZOWNER, ZCONTENT) VALUES (1, 1, '<div>Hello</div><d
 			}
 		}
 
+		// A folder with its (here empty) list of notes, as the front end hands it in to be deleted.
+		class FolderWithNotes : BaseIOSNoteFolder<BaseIOSNoteFolderRecord>
+		{
+			class NoteList : List<INoteItem>, INoteItemList { }
+
+			public FolderWithNotes() { items = new NoteList(); }
+		}
+
 		[Fact]
 		public void RestoreNotesIntoNewStore()
 		{
@@ -98,6 +108,22 @@ INSERT INTO ZNOTEBODY (Z_PK, ZOWNER, ZCONTENT) VALUES (1, 1, '<div>Hello</div><d
 				Assert.Equal(0, TestBackup.Run(out output, "notes", to.Dir));
 				Assert.Contains("folder", output);
 				Assert.Matches(@"folder (\d+): Work[^\n]*\n  note \d+: Shopping \| [^\n]*\| Milk & eggs", output.Replace("\r", ""));
+				// The local account the restore wrote is no folder.
+				Assert.DoesNotContain("On My iPhone", output);
+
+				// From iOS 11 a folder is deleted without the join table those stores lack.
+				using (var db = new NotesDB9(to.Storage, false))
+				{
+					var folders = new DataItemList<FolderWithNotes, INoteFolder>();
+					foreach (BaseIOSNoteFolderRecord record in db.GetFolders().ToList())
+						folders.ListAdd(new FolderWithNotes { Record = record });
+					folders.AcceptChanges();
+					var work = folders.First(folder => folder.Title == "Work");
+					work.Delete();
+					Assert.Equal(1, db.UpdateFolder(work));
+					db.Commit();
+					Assert.DoesNotContain(db.GetFolders(), folder => folder.title == "Work");
+				}
 			}
 		}
 
@@ -152,23 +178,64 @@ INSERT INTO ZNOTEBODY (Z_PK, ZOWNER, ZCONTENT) VALUES (1, 1, '<div>Hello</div><d
 			}
 		}
 
-		// With attachments the body's length field is patched in place; it must read back as the
-		// body's length for every two-byte length (a low byte of exactly 128 took the wrong branch).
+		static byte[] Unzip(byte[] packed)
+		{
+			var body = new MemoryStream();
+			using (var gzip = new GZipStream(new MemoryStream(packed), CompressionMode.Decompress))
+				gzip.CopyTo(body);
+			return body.ToArray();
+		}
+
+		// Reads the length at pos (seven bits a byte, low first) and checks that it is the count of
+		// the bytes that follow it.
+		static void AssertLengthOfRest(byte[] data, ref int pos)
+		{
+			int length = 0;
+			for (int shift = 0; ; shift += 7)
+			{
+				byte b = data[pos++];
+				length += (b & 0x7f) << shift;
+				if (b < 0x80)
+					break;
+			}
+			Assert.Equal(data.Length - pos, length);
+		}
+
+		// Both length fields of a body, outer and inner, must read back as the length of what follows
+		// them, for text and for attachment bodies; subtracting from the first byte alone broke the
+		// inner field whenever its low seven bits were under the amount taken.
 		[Fact]
-		public void AttachmentBodyLengthFieldMatchesBody()
+		public void BodyLengthFieldsMatchBody()
 		{
 			var attachment = new BaseIOSNoteAttachmentRecord { uid = "U", utitype = "public.jpeg" };
 			for (int n = 60; n < 330; n++)
 			{
-				byte[] packed = new NoteData().CreateCompressedNoteData(true, 2, new byte[n], n, new List<BaseIOSNoteAttachmentRecord> { attachment });
-				var body = new MemoryStream();
-				using (var gzip = new GZipStream(new MemoryStream(packed), CompressionMode.Decompress))
-					gzip.CopyTo(body);
-				byte[] data = body.ToArray();
+				byte[] data = Unzip(new NoteData().CreateCompressedNoteData(true, 2, new byte[n], n, new List<BaseIOSNoteAttachmentRecord> { attachment }));
 				if (data.Length - 5 < 256)
 					continue;
-				Assert.Equal(data.Length - 5, (data[3] & 0x7f) + data[4] * 128);
+				int pos = 3;
+				AssertLengthOfRest(data, ref pos);
+				pos = 10;
+				AssertLengthOfRest(data, ref pos);
 			}
+			for (int n = 128; n < 400; n++)
+			{
+				byte[] data = Unzip(new NoteData().CreateCompressedNoteData(true, 2, Encoding.UTF8.GetBytes(new string('a', n)), n, new List<BaseIOSNoteAttachmentRecord>()));
+				int pos = 3;
+				AssertLengthOfRest(data, ref pos);
+				pos += 5;
+				AssertLengthOfRest(data, ref pos);
+			}
+		}
+
+		// A long note does not change the body of a short one made after it by the same instance.
+		[Fact]
+		public void LongNoteLeavesTheNextBodyAsItWas()
+		{
+			var none = new List<BaseIOSNoteAttachmentRecord>();
+			var noteData = new NoteData();
+			noteData.CreateCompressedNoteData(true, 2, new byte[300], 300, none);
+			Assert.Equal(Unzip(new NoteData().CreateCompressedNoteData(true, 2, new byte[5], 5, none)), Unzip(noteData.CreateCompressedNoteData(true, 2, new byte[5], 5, none)));
 		}
 	}
 }
