@@ -155,13 +155,14 @@ namespace ZALRELIN.Device.Base
                 record.InviteStatus = (CalendarEventInviteStatus)c.invite_status;
                 // A time zone name that is present and not "floating" means the stored seconds are
                 // absolute, so they are read as UTC; floating or empty zones are read as local
-                // wall-clock time, and no time zone is set on the record.
+                // wall-clock time, and no time zone is set on the record. A recurrence with no end
+                // date (NULL, read as 0) repeats for ever, which the record holds as MinValue.
                 if (!string.IsNullOrEmpty(c.start_tz) && !c.start_tz.ToLower().Contains("float"))
                 {
                     record.StartTime = DateTimeUtils.DateTimeFrom2001(c.start_date, DateTimeKind.Utc);
                     record.EndTime = DateTimeUtils.DateTimeFrom2001(c.end_date, DateTimeKind.Utc);
                     record.OriginDate = DateTimeUtils.DateTimeFrom2001(c.orig_date, DateTimeKind.Utc);
-                    record.RepeatUtilTime = DateTimeUtils.DateTimeFrom2001(c.Recurrence_End_Date, DateTimeKind.Utc);
+                    record.RepeatUtilTime = c.Recurrence_End_Date == 0 ? DateTime.MinValue : DateTimeUtils.DateTimeFrom2001(c.Recurrence_End_Date, DateTimeKind.Utc);
                     record.TimeZone = c.start_tz;
                 }
                 else
@@ -169,7 +170,7 @@ namespace ZALRELIN.Device.Base
                     record.StartTime = DateTimeUtils.DateTimeFrom2001(c.start_date, DateTimeKind.Local);
                     record.EndTime = DateTimeUtils.DateTimeFrom2001(c.end_date, DateTimeKind.Local);
                     record.OriginDate = DateTimeUtils.DateTimeFrom2001(c.orig_date, DateTimeKind.Local);
-                    record.RepeatUtilTime = DateTimeUtils.DateTimeFrom2001(c.Recurrence_End_Date, DateTimeKind.Local);
+                    record.RepeatUtilTime = c.Recurrence_End_Date == 0 ? DateTime.MinValue : DateTimeUtils.DateTimeFrom2001(c.Recurrence_End_Date, DateTimeKind.Local);
                 }
 
 
@@ -514,8 +515,9 @@ namespace ZALRELIN.Device.Base
                 DateTime end     = cEvent.EndTime;
                 bool success  = true;
 
-                // The occurrence end date is the repeat until date of the event.
-                DateTime endDate = (cEvent.Repeat == CalendarEventRepeatType.None || cEvent.RepeatUntilTime == DateTime.MinValue) ? DateTime.MinValue : cEvent.RepeatUntilTime.Date;
+                // The occurrence end date is the repeat until date of the event. An event that
+                // repeats with no until date repeats for ever, so it runs to the cap below.
+                DateTime endDate = cEvent.Repeat == CalendarEventRepeatType.None ? DateTime.MinValue : cEvent.RepeatUntilTime == DateTime.MinValue ? DateTime.MaxValue : cEvent.RepeatUntilTime.Date;
                 DateTime occurrenceEndDate = endDate;
                 // Caps generated occurrences at two years from today so an event that repeats far
                 // into the future does not insert an unbounded number of rows. Example: daily

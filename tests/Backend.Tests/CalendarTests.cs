@@ -62,8 +62,8 @@ INSERT INTO ZREMCDOBJECT (Z_PK, ZNAME1) VALUES (1, 'Groceries');";
 		}
 
 		// A calendar with two events, the first with its place, an every-two-weeks recurrence, the
-		// owner's accepted invitation, notes (and a URL-encoded URL) and an alarm 15 minutes before;
-		// and a reminder with its alarm in a reminders list (entity_type 3, no event).
+		// owner's accepted invitation, notes (and a URL-encoded URL) and an alarm 15 minutes before,
+		// the second weekly with no until date; and a reminder with its alarm in a reminders list (entity_type 3, no event).
 		const string CalendarRows = @"
 INSERT INTO Calendar (ROWID, store_id, title, flags, supported_entity_types) VALUES (1, 1, 'Work', 0, 4), (2, 1, 'Errands', 0, 8);
 INSERT INTO Participant VALUES (1, 2);
@@ -71,7 +71,7 @@ INSERT INTO CalendarItem (ROWID, summary, description, start_date, start_tz, end
  VALUES (1, 'Standup', 'sync', 600000000, 'Europe/Paris', 600003600, 0, 1, '50%25%20off%20%2B%20more', 1, 2);
 INSERT INTO CalendarItem (ROWID, summary, start_date, end_date, calendar_id, entity_type) VALUES (2, 'Lunch', 600010000, 600013600, 1, 2), (3, 'Call Bob', 0, 0, 2, 3);
 INSERT INTO Location (title, item_owner_id) VALUES ('Room 4', 1);
-INSERT INTO Recurrence (frequency, interval, count, end_date, owner_id) VALUES (2, 2, 0, 631152000, 1);
+INSERT INTO Recurrence (frequency, interval, count, end_date, owner_id) VALUES (2, 2, 0, 631152000, 1), (2, 1, 0, NULL, 2);
 INSERT INTO Alarm (trigger_interval, owner_id) VALUES (-900, 1), (0, 3);";
 
 		[Fact]
@@ -130,6 +130,10 @@ INSERT INTO Alarm (trigger_interval, calendaritem_owner_id) VALUES (0, 2);");
 				Assert.Contains("| list Home", output);
 				Assert.Equal(1L, Scalar(store, "select count(*) from Alarm where calendaritem_owner_id = 2"));
 				Assert.Equal(600010000.0, Scalar(store, "select start_date from CalendarItem where summary = 'Lunch'"));
+				// A weekly event with no until date keeps none, and gets its weeks up to two years
+				// ahead, not one.
+				Assert.Equal(DBNull.Value, Scalar(store, "select end_date from Recurrence where owner_id = (select ROWID from CalendarItem where summary = 'Lunch')"));
+				Assert.True((long)Scalar(store, "select count(*) from OccurrenceCache where event_id = (select ROWID from CalendarItem where summary = 'Lunch')") > 300);
 			}
 		}
 
