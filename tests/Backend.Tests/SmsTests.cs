@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using ZALRELIN.Common;
 using ZALRELIN.Common.Data;
 using ZALRELIN.Device.Base;
@@ -129,6 +130,9 @@ namespace ZALRELIN.Tests
 					"  message 1: " + Local1970(1300000000) + ", received, +15550100, SMS: Hi",
 					"  message 2: " + Local1970(1300000060) + ", sent, +15550100, SMS: Yes",
 				}, output.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries));
+				// Both SMS are read (read 1), so the group has none unread.
+				using (var db = new SMSDB5(backup.FilePath(SmsDomain, SmsDbPath), new Version(5, 1, 1), false))
+					Assert.Equal(0, db.GetThreads().First(thread => !thread.ismadrid).unreadcount);
 			}
 		}
 

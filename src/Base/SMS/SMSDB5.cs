@@ -151,7 +151,7 @@ namespace ZALRELIN.Device.Base.SMS
           "left outer join (select group_id, group_concat(address, '|') as address, group_concat(country, '|') as country from group_member group by group_id) as handle on chat.ROWID=handle.group_id " +
           "left outer join (select msg.group_id as chat_id, " +
           "count(msg.ROWID) as msgcount, " +
-          "count(case when msg.read != 0 then 1 else NULL end) as unread_count, " +
+          "count(case when msg.read == 0 then 1 else NULL end) as unread_count, " +
           "max(msg.ROWID) as lastmsgid, " +
           "msg.text as text, " +
           "msg.subject as subject, " +
