@@ -449,8 +449,8 @@ namespace ZALRELIN.Device.Base
         }
 
         /// <summary>
-        /// Every column goes through its own max(), so the returned values may come from different
-        /// rows. The body is the largest by text order, not necessarily the newest. An empty table
+        /// Only CreateTime goes through max(); SQLite takes the other, bare columns from the row
+        /// that holds that maximum, so the values all come from the newest message. An empty table
         /// yields one row of nulls.
         /// </summary>
         public BaseWeChatMsgRecord GetLastItem(BaseWeChatChatRecord threadRecord)
@@ -458,9 +458,9 @@ namespace ZALRELIN.Device.Base
             var chatusrname = threadRecord.id;
             var tableName = string.Format("Chat_{0}", HashHelper.ComputeMD5(chatusrname, Encoding.UTF8, false));
             var sql 
-                = "select max(TableVer) as tableid, max(MesLocalID) as localid, max(MesSvrID) as serverid, "
-                + "max(CreateTime) as createtime, max(Message) as msg, max(Status) as status, "
-                + "max(ImgStatus) as imgstatus, max(Type) as type, max(Des) as des from " + tableName;
+                = "select TableVer as tableid, MesLocalID as localid, MesSvrID as serverid, "
+                + "max(CreateTime) as createtime, Message as msg, Status as status, "
+                + "ImgStatus as imgstatus, Type as type, Des as des from " + tableName;
 
             return this.msghelper.ExecuteDataItem<MsgInfo, BaseWeChatMsgRecord>(
                     (info, record) => { info.Fill(record, chatusrname); }, sql);

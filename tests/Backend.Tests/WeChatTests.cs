@@ -6,6 +6,7 @@ using System.Security.Cryptography;
 using System.Text;
 using Xunit;
 using ZALRELIN.Common.Data;
+using ZALRELIN.Device.Base;
 using ZALRELIN.Serialization;
 
 namespace ZALRELIN.Tests
@@ -135,6 +136,9 @@ namespace ZALRELIN.Tests
 				string output;
 				Assert.Equal(0, TestBackup.Run(out output, "wechat", backup.Dir));
 				Assert.Equal(Expected(dir), TestBackup.Lines(output));
+				// A chat's snippet is its newest message, not the largest text.
+				using (var db = new WeChatMsgDB(backup.Storage, false))
+					Assert.Equal("<img/>", db.GetThreads().First(chat => chat.id == "wxid_bob").snippet);
 			}
 		}
 
