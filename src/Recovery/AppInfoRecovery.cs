@@ -294,9 +294,7 @@ namespace ZALRELIN.Device.Recovery
                     }
                 case MESSAGETYPE.GROUP_NAMECHANGED:
                     {
-                        // A group name change is stored with msgType DELETED, unlike the other
-                        // notices.
-                        record.msgType = MsgType.DELETED;
+                        record.msgType = MsgType.NOTICE;
                         record.noticeType = MsgNoticeType.TYPE_NAME_CHANGED;
                         break;
                     }

@@ -22,6 +22,11 @@ namespace ZALRELIN.Tests
 			var record = new BaseMsgItemRecord();
 			record.ParseMsgType(MESSAGETYPE.IMAGE, GROUPEVENTTYPE.UNKOWN);
 			Assert.Equal(MsgType.PHOTO, record.msgType);
+			// A group's name change is a notice, like the other group events.
+			var renamed = new BaseMsgItemRecord();
+			renamed.ParseMsgType(MESSAGETYPE.GROUP_NAMECHANGED, GROUPEVENTTYPE.UNKOWN);
+			Assert.Equal(MsgType.NOTICE, renamed.msgType);
+			Assert.Equal(MsgNoticeType.TYPE_NAME_CHANGED, renamed.noticeType);
 		}
 
 		[Fact]
