@@ -82,29 +82,31 @@ namespace ZALRELIN.Device.Base
 
         /// <summary>
         /// Sources are tried in order: raw bytes, thumbnail file, original (scaled), then URL
-        /// download. Returns null when all are missing.
+        /// download. Returns null when all are missing. GDI+ reads an image's stream for as long
+        /// as the image lives, so each image gets a memory stream that is left open.
         /// </summary>
         public System.Drawing.Image GetThumbnailImage(Size resolution)
         {
             if (thumbnaildata != null && thumbnaildata.Length > 0)
             {
-                using (var dataStream = new MemoryStream(thumbnaildata))
-                {
-                    return Image.FromStream(dataStream);
-                }
+                return Image.FromStream(new MemoryStream(thumbnaildata));
             }
             else if (thumbnailSource != null && thumbnailSource.Exists)
             {
                 using (var thumbnailStream = thumbnailSource.OpenRead())
                 {
-                    return Image.FromStream(thumbnailStream);
+                    var imageStream = new MemoryStream();
+                    thumbnailStream.CopyTo(imageStream);
+                    return Image.FromStream(imageStream);
                 }
             }
             else if (source != null && source.Exists)
             {
                 using (var sourceStream = source.OpenRead())
                 {
-                    var image = Image.FromStream(sourceStream);
+                    var imageStream = new MemoryStream();
+                    sourceStream.CopyTo(imageStream);
+                    var image = Image.FromStream(imageStream);
                     return StretchImage(image, resolution, StretchSizeMode.PreserveAspectRatio);
                 }
             }
@@ -120,7 +122,9 @@ namespace ZALRELIN.Device.Base
                     {
                         using (var thumbnailStream = thumbnailSource.OpenRead())
                         {
-                            return Image.FromStream(thumbnailStream);
+                            var imageStream = new MemoryStream();
+                            thumbnailStream.CopyTo(imageStream);
+                            return Image.FromStream(imageStream);
                         }
                     }
                 }
