@@ -773,6 +773,7 @@ namespace ZALRELIN.Device.Base
             public const string deleteAttachmentUrl = "delete from ZWAMESSAGEDATAITEM where ZMESSAGE = @msgid";
             public const string deleteMsgInfo = "delete from ZWAMESSAGEINFO where ZMESSAGE = @msgid";
             public const string deleteMsg = "delete from ZWAMESSAGE where Z_PK = @msgid";
+            public const string updateAttachmentMsgid = "update ZWAMEDIAITEM set ZMESSAGE = @msgid where Z_PK = @attachid";
             #endregion
             #region 初始化数据表
 
@@ -1337,7 +1338,7 @@ namespace ZALRELIN.Device.Base
                 {
                     int newattachid;
                     this.AddAttachment(child, out newattachid);
-                    this.AddItem(record, threadid, newattachid);
+                    ret += this.AddItem(record, threadid, newattachid);
                 }
             }
             else
@@ -1391,6 +1392,10 @@ namespace ZALRELIN.Device.Base
             };
 
             ret += this.helper.ExecuteNonQuery(WhatsappMsgSql.insertMessage, param);
+            // The media row was written before its message, under the message's old id, so it is
+            // pointed at the key SQLite gave the message.
+            if (attachmentId != null)
+                this.helper.ExecuteNonQuery(WhatsappMsgSql.updateAttachmentMsgid, new SQLiteParameter("@msgid", this.helper.GetLastInsertRowId()), new SQLiteParameter("@attachid", attachmentId));
 
             return ret;
         }

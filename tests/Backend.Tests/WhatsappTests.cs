@@ -78,7 +78,7 @@ namespace ZALRELIN.Tests
 
 		/// <summary>
 		/// The copy keeps each message's type, so the image message brings its media row, with its
-		/// vCard text; a message deleted from the copy leaves the store.
+		/// vCard text, tied to the message's new key; a message deleted from the copy leaves the store.
 		/// </summary>
 		[Fact]
 		public void RestoreWhatsappCopiesChatsIntoANewStore()
@@ -87,8 +87,10 @@ namespace ZALRELIN.Tests
 			using (var to = new TestBackup("12.1"))
 			{
 				WriteWhatsapp(from);
+				// The image message's key is 5 (a deleted message's key is free), and its media row
+				// also carries a vCard text.
 				using (var helper = new SqliteHelper(from.Storage.GetBackupFilePath(MsgFileId)))
-					helper.ExecuteNonQuery("update ZWAMEDIAITEM set ZVCARDSTRING = 'BEGIN:VCARD'");
+					helper.ExecuteNonQuery("update ZWAMESSAGE set Z_PK = 5 where Z_PK = 2; update ZWACHATSESSION set ZLASTMESSAGE = 5 where Z_PK = 1; update ZWAMEDIAITEM set ZMESSAGE = 5, ZVCARDSTRING = 'BEGIN:VCARD'");
 				string output;
 				int code = TestBackup.Run(out output, "restore", "whatsapp", from.Dir, to.Dir);
 				Assert.Equal("restored 2 chats, 3 messages", output.Trim());
