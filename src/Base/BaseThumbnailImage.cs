@@ -78,6 +78,17 @@ namespace ZALRELIN.Device.Base
             return image;
         }
 
+        /// <summary>
+        /// The image in a memory copy of the stream; the copy stays open for the image's life, so
+        /// the caller may close the stream.
+        /// </summary>
+        private static Image ImageFromCopy(Stream stream)
+        {
+            var imageStream = new MemoryStream();
+            stream.CopyTo(imageStream);
+            return Image.FromStream(imageStream);
+        }
+
         #region IThumbnailImage 成员
 
         /// <summary>
@@ -95,18 +106,14 @@ namespace ZALRELIN.Device.Base
             {
                 using (var thumbnailStream = thumbnailSource.OpenRead())
                 {
-                    var imageStream = new MemoryStream();
-                    thumbnailStream.CopyTo(imageStream);
-                    return Image.FromStream(imageStream);
+                    return ImageFromCopy(thumbnailStream);
                 }
             }
             else if (source != null && source.Exists)
             {
                 using (var sourceStream = source.OpenRead())
                 {
-                    var imageStream = new MemoryStream();
-                    sourceStream.CopyTo(imageStream);
-                    var image = Image.FromStream(imageStream);
+                    var image = ImageFromCopy(sourceStream);
                     return StretchImage(image, resolution, StretchSizeMode.PreserveAspectRatio);
                 }
             }
@@ -122,9 +129,7 @@ namespace ZALRELIN.Device.Base
                     {
                         using (var thumbnailStream = thumbnailSource.OpenRead())
                         {
-                            var imageStream = new MemoryStream();
-                            thumbnailStream.CopyTo(imageStream);
-                            return Image.FromStream(imageStream);
+                            return ImageFromCopy(thumbnailStream);
                         }
                     }
                 }
